@@ -1,0 +1,153 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CharacterPanelEntry : MonoBehaviour {
+    [SerializeField]
+    private Transform bodyModelParent;
+
+    [SerializeField]
+    private GameObject lockObject;
+
+    [SerializeField]
+    private Text lockText;
+
+    [SerializeField]
+    private CharacterPanel characterPanel;
+
+    [SerializeField]
+    private GameObject selectedImage;
+
+    [SerializeField]
+    private RectTransform scrollRect;
+
+    [SerializeField]
+    private GameObject contents;
+    
+    [SerializeField]
+    private Image mainImage;
+
+    private bool locked;
+
+    private int index;
+
+    private string id = string.Empty;
+
+    /// <summary>
+    /// Builds a posed, shadowless preview body on the UI layer. If the head or body can't be
+    /// created, the entry destroys itself.
+    /// </summary>
+    public void Populate(string headId, int index) {
+        this.index = index;
+        Head localPlayerHead = Head.Create(headId);
+
+        if (localPlayerHead == null) {
+            Destroy(gameObject);
+            return;
+        }
+
+        Body localPlayerBody = localPlayerHead.CreateBody();
+
+        if (localPlayerBody == null) {
+            Destroy(localPlayerHead.gameObject);
+            Destroy(gameObject);
+            return;
+        }
+
+        localPlayerBody.RigHead(localPlayerHead);
+        localPlayerBody.transform.SetParent(bodyModelParent);
+        localPlayerBody.transform.localPosition = Vector3.zero;
+        localPlayerBody.transform.localRotation = Quaternion.Euler(0, -15, 0);
+        localPlayerBody.transform.localScale = Vector3.one;
+
+        MeshRenderer[] renderers = GetComponentsInChildren<MeshRenderer>();
+
+        foreach (MeshRenderer r in renderers) {
+            r.receiveShadows = false;
+            r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+        }
+
+        Util.SetLayerRecursively(localPlayerBody.gameObject, LayerMask.NameToLayer("UI"));
+
+        Animator[] anims = localPlayerBody.GetComponentsInChildren<Animator>();
+        // Animators are turned off so the preview stays in its static pose.
+        foreach (var an in anims) {
+            an.enabled = false;
+        }
+
+        if (localPlayerHead.IsUnlocked()) {
+            lockObject.SetActive(false);
+            locked = false;
+        } else {
+            lockObject.SetActive(true);
+            locked = true;
+        }
+
+        id = headId;
+
+        if (string.Equals(Head.SelectedHeadId(), headId)) {
+            Select();
+            // Repeated a frame later, after the newly created head has initialised, so the
+            // shooting look sticks.
+            StartCoroutine(switchHead(true));
+        } else {
+            Deselect();
+        }
+    }
+
+    public void OnButtonPressed() {
+        // An empty id means Populate never finished, so the entry can't be chosen.
+        if (!locked && !string.IsNullOrEmpty(id)) {
+            // The selection is stored in PlayerPrefs under "selectedHead"; Head.SelectedHeadId
+            // presumably reads it back.
+            PlayerPrefs.SetString("selectedHead", id);
+            SoldierStand.Instance().Repopulate();
+            SoundManager.PlaySound2D(GameSound.Menu_Switch);
+            characterPanel.gameObject.SetActive(false);
+            CurrencyUI.Instance().transform.GetChild(0).gameObject.SetActive(true);
+            MenuCharacter.Instance().CheckDoTutorial();
+            foreach (CharacterPanelEntry entry in characterPanel.GetComponentsInChildren<CharacterPanelEntry>()) {
+                entry.Deselect();
+            }
+            Select();
+        } else {
+            SoundManager.PlaySound2D(GameSound.Menu_Error);
+            InfoAnimController.Instance().ShowInfo("Open Costume Boxes to unlock");
+        }
+    }
+
+    public void Select() {
+        selectedImage.SetActive(true);
+        SwitchHead(true);
+        characterPanel.ScrollToIndex(index);
+    }
+
+    public void Deselect() {
+        selectedImage.SetActive(false);
+        SwitchHead(false);
+    }
+
+    private void SwitchHead(bool shooting) {
+        Head head = GetComponentInChildren<Head>();
+        if (head != null) {
+            if (shooting) {
+                head.ShowShootingHead();
+            } else {
+                head.ShowNormalHead();
+            }
+        }
+    }
+
+    private IEnumerator switchHead(bool shooting) {
+        yield return new WaitForEndOfFrame();
+        Head h = GetComponentInChildren<Head>();
+
+        if (h != null) {
+            if (shooting) {
+                h.ShowShootingHead();
+            } else {
+                h.ShowNormalHead();
+            }
+        }
+    }
+}

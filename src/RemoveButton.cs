@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class RemoveButton : MonoBehaviour 
+{
+    public void OnPressed()
+    {
+	}
+}
