@@ -880,7 +880,7 @@ public class AIController : SimpleFSM {
 					// takes the first item, and an empty crate gives nothing.
 					if (aiPlayer.NeedsGun()) {
 						foreach(WorldPickup contentPickup in ((CratePickup)worldPickup).contents) {
-							if (contentPickup is WeaponPickup && (((WeaponPickup)contentPickup).gunDescriptor != null && ((WeaponPickup)contentPickup).gunDescriptor.type != GunType.PISTOL)) {
+							if (contentPickup is WeaponPickup && (((WeaponPickup)contentPickup).gunDescriptor != null && ((WeaponPickup)contentPickup).gunDescriptor.type != Weapon.Type.MELEE)) {
 								contentPickup.photonView.RPC("PickUp", PhotonTargets.MasterClient, new object[] { aiPlayer.photonView.viewID });
 								pickedUpGun = true;
 								break;

@@ -1074,7 +1074,7 @@ public class AIPlayer : NetworkedPlayer
         }
         // A melee weapon that is not COMMON counts as a real weapon, so the bot stops looking for
         // guns.
-        if (meleeDescriptor != null && meleeDescriptor.rarity != Weapon.Rarity.COMMON)
+        if (meleeDescriptor != null && meleeDescriptor.rarity != Rarity.COMMON)
         {
             return false;
         }
@@ -1108,7 +1108,7 @@ public class AIPlayer : NetworkedPlayer
                 break;
 
             case Weapon.Type.MELEE:
-                if (meleeDescriptor == null || meleeDescriptor.rarity == Weapon.Rarity.COMMON)
+                if (meleeDescriptor == null || meleeDescriptor.rarity == Rarity.COMMON)
                 {
                     return true;
                 }

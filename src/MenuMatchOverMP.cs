@@ -1,4 +1,4 @@
-using Clothing;
+using static Clothing;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
@@ -157,7 +157,7 @@ public class MenuMatchOverMP : Menu {
             break;
         }
         // A shotgun scores 10 less than its rarity, so a common shotgun adds 0.
-        if (weaponDescriptor.type == Weapon.WeaponType.SHOTGUN) {
+        if (weaponDescriptor.type == Weapon.Type.MEDIUM) {
           num2 -= 10;
         }
       }

@@ -11,7 +11,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
     protected PhotonPlayer leaderPhotonPlayer_last = null;
     public static string staticHeadId = string.Empty;
 
-    public WeaponType weaponType;
+    public Weapon.Type weaponType;
 
     public int teamId = -1;
     public static int myTeam = -1;
@@ -2139,7 +2139,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                 case AnimationState.WALK_RIGHT:
                 case AnimationState.WALK_FORWARD:
                 case AnimationState.WALK_BACKWARD:
-                    if (fireEffect.AttackAnimationType() == FireEffect.AttackType.SHOOT) {
+                    if (fireEffect.AttackAnimationType() == E_ATTACK_ANIMATION_TYPE.SHOOT) {
                         animator.SetBool("Shooting", true);
                     } else {
                         animator.SetBool("Shooting", false);

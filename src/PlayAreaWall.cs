@@ -222,7 +222,7 @@ public class PlayAreaWall : Photon.MonoBehaviour
 		}
 	}
 
-	public static bool IsInArea( Vector3 position, bool safeZoneOnly )
+	public static bool IsInArea( Vector3 position, bool safeZoneOnly = false )
 	{
 		if ( safeZoneOnly && safeZoneActive )
 		{

@@ -216,7 +216,7 @@ public class UIManager : PunBehaviour
 	/// </summary>
 	public void PopulateTeammateUI( List<NetworkedPlayer> teammates )
 	{
-		if( MatchManager.Instance().gameType == MatchManager.GameType.FREE_FOR_ALL ) return;
+		if( MatchManager.Instance().gameType == GameType.FFA ) return;
 
 		if( TeammateList.Instance != null )
 		{
@@ -486,7 +486,7 @@ public class UIManager : PunBehaviour
 
 		if( MatchManager.Instance().MatchStarted() )
 		{
-			if(MatchManager.Instance().gameType == MatchManager.GameType.FREE_FOR_ALL)
+			if(MatchManager.Instance().gameType == GameType.FFA)
 			{
 				if(MatchManager.Instance().MatchStarted() && curPlayers <= 1)
 				{
@@ -585,7 +585,7 @@ public class UIManager : PunBehaviour
 			else
 			{
 				CoverScreen();
-				if(MatchManager.Instance().gameType == MatchManager.GameType.FREE_FOR_ALL)
+				if(MatchManager.Instance().gameType == GameType.FFA)
 				{
 					MenuMatchOverMP.Instance().Populate( MatchManager.Instance().RemainingPlayers(), MatchManager.Instance().TotalPlayers() );
 				}

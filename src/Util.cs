@@ -27,7 +27,7 @@ public class Util
 	/// Picks one choice with probability proportional to its weight. For example, weights {1, 3}
 	/// give about 25% and 75%. Weights and choices must line up by index.
 	/// </summary>
-	public static T WeightedChoice<T>(float[] weights, T[] choices)
+	public static T WeightedChoice<T>(float[] weights, params T[] choices)
 	{
 		float num = 0f;
 		foreach (float num2 in weights)

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// Marks where attacks come from; Body picks the one with the highest priority.
+public class AttackTransform : MonoBehaviour
+{
+	public int priority;
+}

@@ -1,0 +1,2 @@
+// Why a reported player died.
+public enum DeathReason { FRAG }

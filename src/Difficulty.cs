@@ -1,0 +1,2 @@
+// The bots' skill, compared by order.
+public enum Difficulty { EASY, MEDIUM, HARD, PRO }

@@ -1,0 +1,1 @@
+public enum E_ATTACK_ANIMATION_TYPE { MELEE, SHOOT }

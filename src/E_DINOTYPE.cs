@@ -1,0 +1,2 @@
+// Dilophosaurs are not rideable; the others are.
+public enum E_DINOTYPE { DILOPHOSAUR, RAPTOR }

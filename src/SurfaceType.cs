@@ -1,0 +1,1 @@
+public enum SurfaceType { Grass, Stone, Wood, Water }

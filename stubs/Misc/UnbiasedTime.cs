@@ -1,0 +1,9 @@
+// Stand-in for the UnbiasedTime asset (a clock that ignores device clock changes): here the real system clock.
+using System;
+
+public class UnbiasedTime
+{
+	static UnbiasedTime instance;
+	public static UnbiasedTime Instance { get { return instance ?? (instance = new UnbiasedTime()); } }
+	public DateTime Now() { return DateTime.Now; }
+}

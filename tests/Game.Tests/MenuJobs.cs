@@ -1,0 +1,50 @@
+using UnityEngine;
+using Xunit;
+
+public class MenuJobs
+{
+	[Fact]
+	public void Terms_are_asked_until_accepted_and_remembered()
+	{
+		using (Run run = new Run().Start())
+		{
+			Assert.Contains("Terms of Service", run.Type("wait 1"));
+			string link = run.Type("answer Terms of Service", "wait 1");
+			Assert.Contains("OpenURL https://www.studio.example/about/termsofservice", link);
+			Assert.Contains("Accept", link);
+			run.Type("answer Accept");
+			Assert.Equal(1, PlayerPrefs.GetInt("agreedToTOS"));
+			Assert.Contains("CloseTutorialButton", run.Type("show"));
+			Host.Boot(run.Data, null, null);
+			Assert.DoesNotContain("Terms of Service", run.Type("wait 1"));
+		}
+	}
+
+	[Fact]
+	public void Intro_opens_the_start_menu_whose_play_button_opens_characters()
+	{
+		using (Run run = new Run().Start())
+		{
+			string shown = run.Type("wait 1", "answer Accept", "click CloseTutorialButton", "wait 5", "show");
+			Assert.Contains("STARTMenu/Title", shown);
+			Assert.DoesNotContain("CHARACTERMenu", shown);
+			shown = run.Type("click PlayButton", "show");
+			Assert.Contains("CHARACTERMenu/Title", shown);
+			Assert.DoesNotContain("STARTMenu", shown);
+		}
+	}
+
+	[Fact]
+	public void Menus_switch_back_reload_and_quit()
+	{
+		using (Run run = new Run().Start())
+		{
+			run.Type("wait 1", "answer Accept", "click CloseTutorialButton", "wait 5", "click FriendsButton");
+			Assert.Contains("FRIENDSMenu/Title", run.Type("show"));
+			Assert.Contains("STARTMenu/Title", run.Type("click BackButton", "show"));
+			run.Type("click ReloadButton", "wait 5");
+			Assert.Contains("STARTMenu/Title", run.Type("show"));
+			Assert.False(Host.Command("click QuitButton"));
+		}
+	}
+}
