@@ -2,14 +2,19 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// A coroutine that can be killed, even from inside itself: it runs on a hidden runner object that
-/// outlives scene loads, and after Kill no more of it runs.
+/// A coroutine that can be killed, even from inside itself: after Kill no more of it runs. It runs
+/// on a hidden runner object of the current scene, so a scene load ends every job.
 /// </summary>
 public class Job {
 	class Runner : MonoBehaviour { }
 	static Runner runner;
+	Runner host;
 	IEnumerator routine;
-	public bool running { get; private set; }
+	bool alive;
+
+	public bool running {
+		get { return alive && host != null; }
+	}
 
 	public Job(IEnumerator routine, bool startNow = true) {
 		this.routine = routine;
@@ -18,21 +23,18 @@ public class Job {
 
 	public void Start() {
 		if (running) return;
-		if (runner == null) {
-			var go = new GameObject("Jobs");
-			Object.DontDestroyOnLoad(go);
-			runner = go.AddComponent<Runner>();
-		}
-		running = true;
-		runner.StartCoroutine(Run());
+		if (runner == null) runner = new GameObject("Jobs").AddComponent<Runner>();
+		host = runner;
+		alive = true;
+		host.StartCoroutine(Run());
 	}
 
 	IEnumerator Run() {
-		while (running && routine.MoveNext()) yield return routine.Current;
-		running = false;
+		while (alive && routine.MoveNext()) yield return routine.Current;
+		alive = false;
 	}
 
 	public void Kill() {
-		running = false;
+		alive = false;
 	}
 }

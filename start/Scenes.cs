@@ -12,7 +12,15 @@ public static partial class Scenes
 	public static void Register()
 	{
 		SceneManager.Register(0, "Boot", BuildBoot);
+		RegisterPrefabs();
+		RegisterLevels();
+		RegisterTestScenes();
 	}
+
+	// Prefab templates (Resources) and the other scenes, each in its own file.
+	static partial void RegisterPrefabs();
+	static partial void RegisterLevels();
+	static partial void RegisterTestScenes();
 
 	/// <summary>The roots that the boot scene keeps across loads (DontDestroyOnLoad).</summary>
 	public static IEnumerable<GameObject> Persistent()
@@ -55,6 +63,32 @@ public static partial class Scenes
 		return w;
 	}
 
+	/// <summary>What the boot scene's parts share while it is built.</summary>
+	public class Boot
+	{
+		public GameObject managers, popups;
+		public Transform canvas;
+		public AdController ads;
+		public readonly List<Menu> menus = new List<Menu>();
+	}
+
+	/// <summary>A menu of the menus manager: an inactive object under the menu canvas with a title.</summary>
+	static T Menu<T>(Boot boot, MenuType type) where T : Menu
+	{
+		T m = Obj(type + "Menu", boot.canvas, false).AddComponent<T>();
+		m.menuType = type;
+		Label("Title", m.transform, type.ToString());
+		boot.menus.Add(m);
+		return m;
+	}
+
+	// The boot scene's parts, each in its own file.
+	static partial void BuildOnline(Boot boot);
+	static partial void BuildCharacters(Boot boot);
+	static partial void BuildResults(Boot boot);
+	static partial void BuildShop(Boot boot);
+	static partial void BuildExtras(Boot boot);
+
 	static void BuildBoot()
 	{
 		GameObject managers = Obj("Managers");
@@ -93,34 +127,44 @@ public static partial class Scenes
 			.Set("connectingPrompt", Obj("ConnectingPrompt", overlayCanvas.transform, false)).Set("loadingPrompt", Obj("LoadingPrompt", overlayCanvas.transform, false))
 			.Set("failsafeButton", Obj("FailsafeButton", overlayCanvas.transform, false));
 
-		GameObject canvas = Obj("MenuCanvas");
-		GameObject light = Obj("MenuLight", canvas.transform);
-		MenuArena arena = Obj("MenuArena").AddComponent<MenuArena>();
+		Boot boot = new Boot { managers = managers, popups = popups };
+		boot.canvas = Obj("MenuCanvas").transform;
+		GameObject light = Obj("MenuLight", boot.canvas);
+		Obj("MenuArena").AddComponent<MenuArena>();
+		Text coins = Label("Coins", Obj("Currency", boot.canvas).transform, "");
+		coins.transform.parent.gameObject.AddComponent<CurrencyUI>().Set("coinsText", coins).Set("gemsText", Label("Gems", coins.transform.parent, ""));
+		managers.AddComponent<TorrinexTimer>();
+		managers.AddComponent<MissionsManager>();
+		managers.AddComponent<TrophiesManager>();
+		boot.ads = managers.AddComponent<AdController>();
 
 		MenusManager menus = managers.AddComponent<MenusManager>();
-		var list = new List<Menu>();
-		foreach (MenuType t in new[] { MenuType.START, MenuType.CHARACTER, MenuType.FRIENDS })
-		{
-			Menu m = Obj(t + "Menu", canvas.transform, false).AddComponent<Menu>();
-			m.menuType = t;
-			Label("Title", m.transform, t.ToString());
-			list.Add(m);
-		}
-		Transform start = list[0].transform;
+		MenuStart startMenu = Menu<MenuStart>(boot, MenuType.START);
+		startMenu.Set("characterName", Label("CharacterName", startMenu.transform, "")).Set("earnableCoinsText", Label("EarnableCoins", startMenu.transform, ""));
+		boot.ads.Set("startMenu", startMenu);
+		MenuCharacter characterMenu = Menu<MenuCharacter>(boot, MenuType.CHARACTER);
+		characterMenu.Set("tutorialHint", Label("TutorialHint", characterMenu.transform, "Pick your fighter!").gameObject);
+		Menu<Menu>(boot, MenuType.FRIENDS);
+		Transform start = startMenu.transform;
 		start.gameObject.AddComponent<ShowMenuArena>();
 		StartMenuTransitionButton transition = Obj("Transition", start).AddComponent<StartMenuTransitionButton>();
 		Btn("PlayButton", start, "PLAY", () => { menus.PrepareCharacterMenuTransition(); transition.SwitchSound(); transition.DoTransition(); });
 		Btn("FriendsButton", start, "FRIENDS", () => { menus.PrepareFriendsMenuTransition(); transition.DoTransition(); });
 		Btn("QuitButton", start, "QUIT", Obj("Quit", start).AddComponent<QuitBack>().Press);
 		Btn("ReloadButton", start, "RELOAD", null).gameObject.AddComponent<ReloadScene>();
-		foreach (Menu m in list)
-			if (m != list[0])
+		BuildOnline(boot);
+		BuildCharacters(boot);
+		BuildResults(boot);
+		BuildShop(boot);
+		BuildExtras(boot);
+		foreach (Menu m in boot.menus)
+			if (m.menuType != MenuType.START)
 				Btn("BackButton", m.transform, "BACK", m.gameObject.AddComponent<BackButton>().Press);
-		menus.menus = list.ToArray();
+		menus.menus = boot.menus.ToArray();
 		menus.menuLight = light;
-		menus.Set("matchmakingPanelObj", Obj("MatchmakingPanel", canvas.transform, false));
+		menus.Set("matchmakingPanelObj", Obj("MatchmakingPanel", boot.canvas, false));
 
-		TutorialPanels tutorial = Obj("TutorialPanels", canvas.transform).AddComponent<TutorialPanels>();
+		TutorialPanels tutorial = Obj("TutorialPanels", boot.canvas).AddComponent<TutorialPanels>();
 		tutorial.panels = Obj("Panels", tutorial.transform, false);
 		Label("Text", tutorial.panels.transform, "Drop in, loot, be the last one standing.");
 		Btn("CloseTutorialButton", tutorial.panels.transform, "OK", tutorial.CloseTutorialPanels);
