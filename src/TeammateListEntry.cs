@@ -17,7 +17,7 @@ public class TeammateListEntry : MonoBehaviour {
 		this.iconColor = iconColor;
 		this.nameColor = nameColor;
 		this.deadColor = deadColor;
-		nameText.text = player.name;
+		if (player != null) nameText.text = player.name;
 		gameObject.SetActive(true);
 		Update();
 	}
