@@ -95,16 +95,8 @@ public class ClothingPickup : WorldPickup
 	[PunRPC]
 	void PickUp(int pickerId)
 	{
-		if (!PhotonNetwork.isMasterClient || (isHidden && crateId == -1) || descriptor == null)
-			return;
-		PhotonView pickerView = PhotonView.Find(pickerId);
-		NetworkedPlayer picker;
-		if (pickerView != null && NetworkedPlayer.TryGetFromPhotonView(pickerView, out picker) && picker != null)
-		{
-			picker.photonView.RPC("EquipClothingWithDescriptor", PhotonTargets.All, JsonUtility.ToJson(descriptor));
-			isHidden = true;
-			Uncrate();
-		}
+		if (descriptor != null)
+			GiveTo(pickerId, "EquipClothingWithDescriptor", JsonUtility.ToJson(descriptor));
 	}
 
 	public override void RegisterWithPlayer(NetworkedPlayer player)

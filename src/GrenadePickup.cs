@@ -14,15 +14,6 @@ public class GrenadePickup : WorldPickup
 	[PunRPC]
 	void PickUp(int pickerId)
 	{
-		if (!PhotonNetwork.isMasterClient || (isHidden && crateId == -1))
-			return;
-		PhotonView pickerView = PhotonView.Find(pickerId);
-		NetworkedPlayer picker;
-		if (pickerView != null && NetworkedPlayer.TryGetFromPhotonView(pickerView, out picker) && picker != null)
-		{
-			picker.photonView.RPC("GiveGrenadePickup", PhotonTargets.All, photonView.viewID);
-			isHidden = true;
-			Uncrate();
-		}
+		GiveTo(pickerId, "GiveGrenadePickup", photonView.viewID);
 	}
 }

@@ -26,16 +26,7 @@ public class HealthPickup : WorldPickup
 	[PunRPC]
 	void PickUp(int pickerId)
 	{
-		if (!PhotonNetwork.isMasterClient || (isHidden && crateId == -1))
-			return;
-		PhotonView pickerView = PhotonView.Find(pickerId);
-		NetworkedPlayer picker;
-		if (pickerView != null && NetworkedPlayer.TryGetFromPhotonView(pickerView, out picker) && picker != null)
-		{
-			picker.photonView.RPC("GiveHealthPickup", PhotonTargets.All, photonView.viewID);
-			isHidden = true;
-			Uncrate();
-		}
+		GiveTo(pickerId, "GiveHealthPickup", photonView.viewID);
 	}
 
 	public override void RegisterWithPlayer(NetworkedPlayer player)

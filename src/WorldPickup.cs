@@ -113,6 +113,22 @@ public class WorldPickup : Photon.PunBehaviour, IWorldPickup
 		isHidden = false;
 	}
 
+	// On the master: sends the picker the RPC that gives it this pickup, which leaves the world
+	// (and its crate). Each kind's [PunRPC] PickUp(int) calls this.
+	protected void GiveTo(int pickerId, string rpc, params object[] args)
+	{
+		if (!PhotonNetwork.isMasterClient || (isHidden && crateId == -1))
+			return;
+		PhotonView pickerView = PhotonView.Find(pickerId);
+		NetworkedPlayer picker;
+		if (pickerView != null && NetworkedPlayer.TryGetFromPhotonView(pickerView, out picker) && picker != null)
+		{
+			picker.photonView.RPC(rpc, PhotonTargets.All, args);
+			isHidden = true;
+			Uncrate();
+		}
+	}
+
 	// Leaves the crate the pickup was in, if any; the crate drops it from its contents.
 	public void Uncrate()
 	{

@@ -21,6 +21,8 @@ public static partial class Scenes
 	static partial void RegisterPrefabs();
 	static partial void RegisterLevels();
 	static partial void RegisterTestScenes();
+	// The match world's own parts (dinosaurs, zone, loot...), called by the match level's builder.
+	static partial void BuildWorld(GameObject level);
 
 	/// <summary>The roots that the boot scene keeps across loads (DontDestroyOnLoad).</summary>
 	public static IEnumerable<GameObject> Persistent()
