@@ -16,6 +16,11 @@ public class ArMatchManager : MonoBehaviour {
 		inArMode = true;
 	}
 
+	// Each client brings its own ArClient to the table.
+	void Start() {
+		PhotonNetwork.Instantiate("Prefabs/ArClient", Vector3.zero, Quaternion.identity, 0);
+	}
+
 	void OnDestroy() {
 		inArMode = freeze = false;
 	}

@@ -11,6 +11,11 @@ public class ChristmasObject : MonoBehaviour {
 	void Start () {
 		
 	}
+
+	// Each time it shows, it follows the server's Christmas setting.
+	void OnEnable () {
+		if (ServerSideSettings.CurrentSettings().ShouldShowXmasOffer()) MakeChristmas(); else MakeRegular();
+	}
 	
 	public void MakeChristmas()
 	{

@@ -373,7 +373,7 @@ public class EventManager : MonoBehaviour {
         var sinceReference = now - startReferenceUTC;
         
         // Generate the current event's ID for a custom event
-        eventId = Mathf.FloorToInt((float)sinceReference.TotalHours / hoursPerEvent);
+        eventId = (int)Math.Floor(sinceReference.TotalHours / hoursPerEvent);
         if (eventId < 0)
         {
             // This isn't possible when the user's clock is set properly

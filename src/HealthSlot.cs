@@ -32,6 +32,13 @@ public class HealthSlot : MonoBehaviour {
 		currentComparisonPickup = forPickup;
 	}
 
+	// Takes the compared health pack (the slot's "take" button), as the weapon and clothing slots do.
+	public void TakeComparedHealth() {
+		if (currentComparisonPickup != null && NetworkedPlayer.myPlayer != null) {
+			currentComparisonPickup.photonView.RPC("PickUp", PhotonTargets.MasterClient, NetworkedPlayer.myPlayer.photonView.viewID);
+		}
+	}
+
 	public void UseHealth() {
 		if (NetworkedPlayer.myPlayer == null || !NetworkedPlayer.myPlayer.UseHealth()) {
 			SoundManager.PlaySound2D(GameSound.Menu_Error, 1f);

@@ -2,8 +2,9 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// A coroutine that can be killed, even from inside itself: after Kill no more of it runs. It runs
-/// on a hidden runner object of the current scene, so a scene load ends every job.
+/// A coroutine that can be killed, even from inside itself: after Kill no more of it runs. It starts
+/// on the next frame (so jobs that change their state machine's state at once can't loop within a
+/// frame) and runs on a hidden runner object of the current scene, so a scene load ends every job.
 /// </summary>
 public class Job {
 	class Runner : MonoBehaviour { }
@@ -30,6 +31,7 @@ public class Job {
 	}
 
 	IEnumerator Run() {
+		yield return null;
 		while (alive && routine.MoveNext()) yield return routine.Current;
 		alive = false;
 	}

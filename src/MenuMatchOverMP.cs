@@ -343,8 +343,9 @@ public class MenuMatchOverMP : Menu {
     if (rank <= HighScoreSnapshot.highestRank || HighScoreSnapshot.highestRank <= 0)
       HighScoreSnapshot.Instance().SaveInfo(Head.SelectedHeadId(), clothing, gun, inTraining ? 0 : rank);
 
-      // Not part of the if above: the delayed snapshot runs after every match.
-      StartCoroutine(WaitThenMakeSnapshot(3f, Head.SelectedHeadId(), clothing, gun, inTraining ? 0 : rank));
+      // Not part of the if above: the delayed snapshot runs after every match, on the snapshot's
+      // object since this menu is still closed (inactive) here.
+      HighScoreSnapshot.Instance().StartCoroutine(WaitThenMakeSnapshot(3f, Head.SelectedHeadId(), clothing, gun, inTraining ? 0 : rank));
 
     // Read by ResultsSound for the first-place fanfare; 0 in training so it never plays.
     placement = inTraining ? 0 : rank;
@@ -387,6 +388,16 @@ public class MenuMatchOverMP : Menu {
     DoResultsMenu();
 
     ResultsSound();
+  }
+
+  // The prize coins (match, ad and trophy) reach the wallet when the results close.
+  public override void CloseMenu() {
+    base.CloseMenu();
+    if (numPrizeCoins > 0) {
+      GameController.GetCoins(numPrizeCoins);
+      numPrizeCoins = 0;
+      CurrencyUI.Instance().UpdateUI();
+    }
   }
 
   public void ResultsSound() {

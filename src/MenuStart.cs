@@ -1,10 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>The start menu: the focused character's name and the coins still to earn in matches.</summary>
+/// <summary>The start menu: the focused character's name and unlock buttons, and the coins still to earn in matches.</summary>
 public class MenuStart : Menu {
   [SerializeField] private Text characterName;
   [SerializeField] private Text earnableCoinsText;
+  [SerializeField] private Text eventText;
+  [SerializeField] private CharacterSelectButtons characterSelectButtons;
   public static MenuStart Instance { get; private set; }
 
   protected override void Awake() {
@@ -15,10 +17,18 @@ public class MenuStart : Menu {
   public override void OpenMenu() {
     base.OpenMenu();
     UpdateEarnableCoinsUI();
+    EventManager.Instance.FetchCurrentEventInfo(ShowEvent);
+    AdController.Instance().ShowInterstitialAd();
   }
 
   public void OnFocusCharacter(CharacterWheel.CharacterEntry entry, bool onlyUI) {
     characterName.text = entry.id;
+    characterSelectButtons.UpdateButtonUI(entry);
+  }
+
+  // The event card: the current event's game type, map and time left.
+  void ShowEvent(EventManager.EventInfo info) {
+    eventText.text = string.Format("{0} ON {1}: {2:h\\:mm} LEFT", info.gameType, info.map, info.timeRemaining);
   }
 
   public void UpdateEarnableCoinsUI() {

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Counts the progress of every mission goal, saved in PlayerPrefs ("mission_GOAL"). A target hit
-/// with a weapon counts once toward that weapon's goal; an item counts once when first equipped.
+/// with a weapon counts once a match toward that weapon's goal; an item counts once when first equipped.
 /// </summary>
 public class MissionsManager : MonoBehaviour {
   private static MissionsManager instance;
@@ -11,6 +11,8 @@ public class MissionsManager : MonoBehaviour {
 
   private void Awake() {
     MissionsManager.instance = this;
+    // Each level loaded is a new match, whose targets and items count anew.
+    UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => counted.Clear();
   }
 
   public static MissionsManager Instance() {

@@ -176,6 +176,10 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 	private string splitPlayGameVersion = null;
 
 	void Awake() {
+		// The player's friend id: made once, kept in PlayerPrefs.
+		if(!PlayerPrefs.HasKey("friendId")) {
+			PlayerPrefs.SetString("friendId", UnityEngine.Random.Range(100000, 1000000).ToString());
+		}
 		splitPlayGameVersion = gameVersion;
 		if(!ServerSideSettings.CurrentSettings().crossPlay) {
 			splitPlayGameVersion = String.Format("{0}and", gameVersion);

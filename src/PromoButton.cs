@@ -163,6 +163,11 @@ public class PromoButton : MonoBehaviour
         Destroy(gameObject);
     }
 
+    private void Start()
+    {
+        Present();
+    }
+
     private void OnEnable()
     {
         widget.SetActive(false);

@@ -419,6 +419,9 @@ public class Purchaser : MonoBehaviour, IStoreListener
 
         //sets the price of the gems package button
         coins1Text.text = controller.products.WithID(kProductIDGemsPack).metadata.localizedPriceString;
+
+        //this launch's chance of the one-time offer, now that the store can sell it
+        ShowOneTime();
     }
 
     //gets the price of the product

@@ -26,10 +26,10 @@ public class RateUsPrompt : MonoBehaviour
         //set to the correct platform app store link
         link = appStoreLinkAnd;
 
-        //hides the prompt at a certain number of launches based on an interger
+        //shows the prompt at a certain number of launches based on an interger
         if (gameLaunchesRateUs > 2 && (gameLaunchesRateUs + 1) % 5 == 0 && !PlayerPrefs.HasKey("DidRateUs"))
         {
-            prompt.SetActive(false);
+            prompt.SetActive(true);
         }
     }
 

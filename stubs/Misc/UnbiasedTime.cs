@@ -5,5 +5,7 @@ public class UnbiasedTime
 {
 	static UnbiasedTime instance;
 	public static UnbiasedTime Instance { get { return instance ?? (instance = new UnbiasedTime()); } }
-	public DateTime Now() { return DateTime.Now; }
+	// Test hook: when set, the clock reads this time.
+	public static DateTime? StandInNow;
+	public DateTime Now() { return StandInNow ?? DateTime.Now; }
 }

@@ -20,7 +20,8 @@ namespace UnityEngine
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
         public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public void Render() { }
+        // Renders at once (nothing to draw here); scripts on the camera's object get OnPostRender, as after a real render.
+        public void Render() { gameObject.SendMessage("OnPostRender", SendMessageOptions.DontRequireReceiver); }
 
         // Half the view's height and width at distance 1 (perspective) or in world units (orthographic).
         Vector2 Half()
