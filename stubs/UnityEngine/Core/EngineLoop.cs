@@ -127,12 +127,12 @@ namespace UnityEngine
 		}
 
 		// ---- messages by name (private allowed), cached per type ----
-		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo[]> cache = new Dictionary<KeyValuePair<Type, string>, MethodInfo[]>();
+		static readonly Dictionary<(Type, string), MethodInfo[]> cache = new Dictionary<(Type, string), MethodInfo[]>();
 		static readonly object[] none = new object[0];
 
 		internal static MethodInfo[] Methods(Type t, string name)
 		{
-			var key = new KeyValuePair<Type, string>(t, name);
+			var key = (t, name);
 			MethodInfo[] r;
 			if (cache.TryGetValue(key, out r)) return r;
 			var l = new List<MethodInfo>();

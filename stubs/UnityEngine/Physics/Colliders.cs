@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's colliders (physics engine not available here): world-space shapes for queries and contacts.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -111,7 +112,8 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		bool _enabled = true;
-		public Collider() { Physics.Hook(); }
+		internal static readonly List<Collider> all = new List<Collider>();
+		public Collider() { Physics.Hook(); all.Add(this); }
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
 		public bool isTrigger { get; set; }
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }

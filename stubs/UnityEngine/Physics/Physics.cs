@@ -72,8 +72,9 @@ namespace UnityEngine
 		{
 			bool trig = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
 			var l = new List<Collider>();
-			foreach (var c in Object.FindObjectsOfType<Collider>())
-				if (c.InScene && (mask & (1 << c.gameObject.layer)) != 0 && (trig || !c.isTrigger)) l.Add(c);
+			Collider.all.RemoveAll(c => c == null);
+			foreach (var c in Collider.all)
+				if (c.InScene && !c.gameObject.Tpl && (mask & (1 << c.gameObject.layer)) != 0 && (trig || !c.isTrigger)) l.Add(c);
 			return l;
 		}
 
