@@ -57,10 +57,6 @@ public static partial class Scenes
 				me.photonView.RPC("DoEmote", PhotonTargets.All, GameController.selectedEmoteType);
 		});
 		ui.gameObject.AddComponent<PingWatch>();
-		// A UI graphic lives on a RectTransform (the teammates' map icons and edge markers are placed through it).
-		foreach (Graphic g in ui.GetComponentsInChildren<Graphic>(true))
-			if (!(g.transform is RectTransform))
-				g.gameObject.AddComponent<RectTransform>();
 	}
 
 	// The ridden dinosaur and the emote effects, made once a boot; the players' prefabs get the emotes.

@@ -93,6 +93,9 @@ public static partial class Scenes
 
 	static void BuildBoot()
 	{
+		// A reload builds scene 0 anew: what the old one kept across loads goes with it.
+		foreach (GameObject old in Persistent())
+			Object.DestroyImmediate(old);
 		GameObject managers = Obj("Managers");
 		persistent.Add(managers);
 		GameObject popups = Obj("Popups");
