@@ -2593,7 +2593,6 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         Debug.LogFormat("Setting animator 'EmoteType' integer to {0} and 'Emote' trigger to TRUE", emoteType);
         animator.SetInteger("EmoteType", emoteType);
         animator.SetTrigger("Emote");
-        body.PlayEmoteEffect();
         yield return new WaitForSeconds(emoteEffect != null ? emoteEffect.duration + 0.1f : 1f);
         animationState = AnimationState.NONE;
         _emoting = false;

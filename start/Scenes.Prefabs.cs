@@ -127,14 +127,21 @@ public static partial class Scenes
 		return player;
 	}
 
-	/// <summary>The body's animation clips' events: a pick-up or heal clip (PickingUp) ends after its length with ResetPickup.</summary>
+	/// <summary>The body's animation clips' events: a pick-up or heal clip (PickingUp) ends after its length with ResetPickup;
+	/// an emote clip (the Emote trigger) plays the emote's effect.</summary>
 	class ClipEvents : MonoBehaviour
 	{
 		float since = -1;
 
 		void Update()
 		{
-			bool on = GetComponent<Animator>().GetBool("PickingUp");
+			Animator animator = GetComponent<Animator>();
+			if (animator.GetBool("Emote"))
+			{
+				animator.ResetTrigger("Emote");
+				SendMessage("PlayEmoteEffect");
+			}
+			bool on = animator.GetBool("PickingUp");
 			since = !on ? -1 : since < 0 ? Time.time : since;
 			if (on && Time.time >= since + 0.5f)
 				SendMessage("ResetPickup");
