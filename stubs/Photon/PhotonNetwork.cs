@@ -66,7 +66,9 @@ public static class PhotonNetwork
 	public static RoomInfo[] GetRoomList() { return rooms.Where(r => r.IsVisible).ToArray<RoomInfo>(); }
 
 	public static double time { get { return Time.time; } }
-	public static int GetPing() { return 30; }
+	/// <summary>The round trip to the cloud in ms (30 here); a test may set it to try a bad connection.</summary>
+	public static int StandInPing = 30;
+	public static int GetPing() { return StandInPing; }
 	public static void FetchServerTimestamp() { }
 	public static void SendOutgoingCommands() { }
 
@@ -406,7 +408,7 @@ public static class PhotonNetwork
 		queue.Clear(); views.Clear(); spawned.Clear(); rooms.Clear(); lastId.Clear();
 		cur = null; offline = offLobby = false; st = ClientState.PeerCreated; session++; nextSer = 0f;
 		me = new PhotonPlayer();
-		StandInFailConnect = false; isMessageQueueRunning = true; autoJoinLobby = false; gameVersion = null; AuthValues = null;
+		StandInFailConnect = false; StandInPing = 30; isMessageQueueRunning = true; autoJoinLobby = false; gameVersion = null; AuthValues = null;
 		ExitGames.Client.Photon.Chat.ChatClient.ResetAll();
 	}
 }
