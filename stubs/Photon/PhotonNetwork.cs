@@ -117,6 +117,9 @@ public static class PhotonNetwork
 	}
 
 	// Host hook: the connection breaks (OnConnectionFail(DisconnectCause.DisconnectByServerTimeout), then OnDisconnectedFromPhoton).
+	/// <summary>A second human joins the room late (a test's hook): the game's OnPhotonPlayerConnected handlers run for it in a
+	/// later frame, and what is sent to it alone is kept in its StandInReceived ("viewID method(args)"), as its client would get it.</summary>
+	public static PhotonPlayer StandInLateJoiner() { var p = new PhotonPlayer { ID = 2 }; Notify("OnPhotonPlayerConnected", p); return p; }
 	public static void StandInDropConnection() { if (!offline && connected) Drop(DisconnectCause.DisconnectByServerTimeout); }
 
 	static void Drop(object cause)
@@ -298,7 +301,7 @@ public static class PhotonNetwork
 	{
 		if (cur == null) { Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + name + "\" gets executed locally only, if at all."); return; }
 		if (v.viewID == 0) { Debug.LogError("Illegal view ID:0 method: " + name + " GO:" + v.gameObject.name); return; }
-		if (p != null) { if (p == me) Exec(v, name, args); return; }
+		if (p != null) { if (p == me) Exec(v, name, args); else p.StandInReceived.Add(v.viewID + " " + name + "(" + string.Join(", ", args ?? new object[0]) + ")"); return; }
 		if (target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered) return;
 		if (target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer) Enqueue(() => { if (v != null && cur != null) Exec(v, name, args); });
 		else Exec(v, name, args);

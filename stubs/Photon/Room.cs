@@ -65,6 +65,7 @@ public class PhotonPlayer
 	public bool IsMasterClient { get { return this == PhotonNetwork.masterClient; } }
 	public bool isMasterClient { get { return IsMasterClient; } }
 	public Hashtable CustomProperties { get; } = new Hashtable();
+	public readonly List<string> StandInReceived = new List<string>();
 	public Hashtable customProperties { get { return CustomProperties; } }
 
 	public static PhotonPlayer Find(int id) { var p = PhotonNetwork.player; return PhotonNetwork.inRoom && p.ID == id ? p : null; }
