@@ -62,6 +62,15 @@ public class CharacterWheel : MonoBehaviour
         minPosition = Mathf.InverseLerp(0, angleRange, minAxisAngle);
         maxPosition = Mathf.InverseLerp(0, angleRange, maxAxisAngle);
 
+        ScrollToSelected();
+        
+        // Snaps and focuses right away so a character is selected before any input.
+        OnStopped();
+    }
+
+    // A panel may have chosen another head while the wheel was hidden: the wheel turns to it.
+    void ScrollToSelected()
+    {
         string head = Head.SelectedHeadId();
         for (int i = 0; i < characters.Length; i++)
         {
@@ -74,16 +83,16 @@ public class CharacterWheel : MonoBehaviour
                 break;
             }
         }
-        
-        // Snaps and focuses right away so a character is selected before any input.
-        OnStopped();
     }
 
     void OnEnable()
     {
         // Start already snaps on the first enable, so only later re-enables snap again here.
         if (!_firstEnable)
+        {
+            ScrollToSelected();
             OnStopped();
+        }
         else
             _firstEnable = false;
     }

@@ -6,6 +6,7 @@ public class MenuStart : Menu {
   [SerializeField] private Text characterName;
   [SerializeField] private Text earnableCoinsText;
   [SerializeField] private Text eventText;
+  [SerializeField] private Renderer eventImage;
   [SerializeField] private CharacterSelectButtons characterSelectButtons;
   public static MenuStart Instance { get; private set; }
 
@@ -23,11 +24,16 @@ public class MenuStart : Menu {
 
   public void OnFocusCharacter(CharacterWheel.CharacterEntry entry, bool onlyUI) {
     characterName.text = entry.id;
+    if (!onlyUI && entry.IsUnlocked()) {
+      PlayerPrefs.SetString("selectedHead", entry.id);
+      SoldierStand.Instance().Repopulate();
+    }
     characterSelectButtons.UpdateButtonUI(entry);
   }
 
-  // The event card: the current event's game type, map and time left.
+  // The event card: the current event's image, game type, map and time left.
   void ShowEvent(EventManager.EventInfo info) {
+    eventImage.material.mainTexture = info.GetImage();
     eventText.text = string.Format("{0} ON {1}: {2:h\\:mm} LEFT", info.gameType, info.map, info.timeRemaining);
   }
 

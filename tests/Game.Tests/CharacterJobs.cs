@@ -25,7 +25,7 @@ public class CharacterJobs
 		{
 			GameController.coinMultLevel = 5;
 			run.Type("click BotsButton", "wait 14");
-			string results = run.Type("click QuitMatchButton", "wait 4", "show");
+			string results = run.Type("click QuitMatchButton", "click QuitYesButton", "wait 4", "show");
 			// Last of 20, no kills, the start pistol: the score's floor, 5; at coin level 5 that is one coin, three with the ad.
 			Assert.Contains("Score 5 reported: True", results);
 			Assert.Contains("MP_MATCH_OVERMenu/rankValueText \"20/20\"", results);
@@ -104,6 +104,22 @@ public class CharacterJobs
 			run.Type("click HeadSwatch2");
 			Assert.Equal(2, PlayerPrefs.GetInt("headSwatch"));
 			Assert.Equal(Color.blue, GameObject.Find("HeadColor").GetComponent<Image>().color);
+		}
+	}
+
+	[Fact]
+	public void Turning_the_wheel_to_an_unlocked_character_selects_it_and_the_wheel_turns_to_a_panel_choice()
+	{
+		using (Run run = Started())
+		{
+			run.Type("click WheelRightButton", "wait 0.5");
+			Assert.Equal("head1", Head.SelectedHeadId());
+			Assert.Equal("head1", SoldierStand.Instance().GetComponentInChildren<Head>().Id());
+			run.Type("click WheelRightButton", "wait 0.5");
+			Assert.Equal("head1", Head.SelectedHeadId());
+			string shown = run.Type("click PlayButton", "wait 1", "click HeadsButton", "wait 1", "click Heads_head0", "click BackButton", "wait 1", "show");
+			Assert.Contains("STARTMenu/CharacterName \"head0\"", shown);
+			Assert.Equal("head0", Head.SelectedHeadId());
 		}
 	}
 
