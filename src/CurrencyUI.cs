@@ -22,5 +22,7 @@ public class CurrencyUI : MonoBehaviour {
   public void UpdateUI() {
     coinsText.text = GameController.numCoins.ToString();
     gemsText.text = GameController.numGems.ToString();
+    foreach (UpgradeBar bar in FindObjectsOfType<UpgradeBar>())
+      bar.UpdateUI();
   }
 }

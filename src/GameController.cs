@@ -97,12 +97,14 @@ public static class GameController {
   public static void GetCoins(int n) {
     numCoins = Mathf.Max(0, numCoins + n);
     Save();
+    if (CurrencyUI.Instance() != null) CurrencyUI.Instance().UpdateUI();
   }
 
   /// <summary>Adds (or, negative, spends) gems.</summary>
   public static void GetGems(int n) {
     numGems = Mathf.Max(0, numGems + n);
     Save();
+    if (CurrencyUI.Instance() != null) CurrencyUI.Instance().UpdateUI();
   }
 
   public static void AddEarnableCoins(int n) {

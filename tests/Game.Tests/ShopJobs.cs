@@ -130,11 +130,13 @@ public class ShopJobs : IDisposable
 			Assert.Equal(10, GameController.numGems);
 			Assert.Equal(1, PlayerPrefs.GetInt("speedLevel"));
 			Assert.Contains("SpeedPanel/Cost \"40\"", shown);
+			Assert.Contains("Currency/Gems \"10\"", shown);
+			Assert.Contains("UpgradeBar/Gems \"15\"", run.Type("click FreeGemsButton", "wait 0.1", "show"));
 			Transform bar = GameObject.Find("UpgradeBar").transform;
 			Assert.True(bar.Find("SpeedRow/Star1").GetComponent<Image>().enabled);
 			Assert.False(bar.Find("SpeedRow/Star2").GetComponent<Image>().enabled);
 			run.Type("click UpgradeSpeedButton");
-			Assert.Equal(10, GameController.numGems);
+			Assert.Equal(15, GameController.numGems);
 			Assert.Equal(1, GameController.speedLevel);
 		}
 	}
