@@ -17,7 +17,9 @@ public static partial class Scenes
 		// Start menu: the version / players-online line, the event card and the news.
 		Text version = Label("VersionText", start, "");
 		version.gameObject.AddComponent<VersionAndPlayers>().Set("text", version);
-		start.GetComponent<MenuStart>().Set("eventText", Label("EventText", start, ""));
+		MeshRenderer eventImage = Obj("EventImage", start).AddComponent<MeshRenderer>();
+		eventImage.sharedMaterial = new Material((Shader)null);
+		start.GetComponent<MenuStart>().Set("eventText", Label("EventText", start, "")).Set("eventImage", eventImage);
 		GameObject news = Obj("NewsPanel", popups, false);
 		popups.Find("NewsBody").SetParent(news.transform, false);
 		Btn("CloseNewsButton", news.transform, "CLOSE", () => news.SetActive(false));

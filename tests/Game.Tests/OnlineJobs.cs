@@ -72,6 +72,8 @@ public class OnlineJobs
 			{
 				run.Type(Ready);
 				Assert.Contains("EventText \"SOLO ON BigIsland: ", run.Type("show"));
+				Assert.True(EventManager.Instance.currentEventInfo.IsCustomEvent());
+				Assert.Same(EventManager.Instance.currentEventInfo.GetImage(), GameObject.Find("EventImage").GetComponent<Renderer>().material.mainTexture);
 				List<EventManager.EventInfo> got = FetchEvent(run, UnbiasedTime.StandInNow.Value);
 				Assert.Equal(2, got.Count);
 				Assert.False(got[0].IsCustomEvent());
