@@ -102,6 +102,8 @@ public static partial class Scenes
 		Obj("LeaderboardInit").AddComponent<LeaderboardInit>().leaderboardIds = new LEADERBOARDIDS { LEADERBOARDID = "highscores" };
 		Btn("LeaderboardButton", start, "", null).gameObject.AddComponent<SetText>().gameObject.AddComponent<OpenLeaderboard>();
 		Btn("PostScoreButton", start, "POST SCORE", null).gameObject.AddComponent<PostScore>();
+		Button signIn = Btn("SignInBG", start, "", null);
+		signIn.onClick.AddListener(signIn.gameObject.AddComponent<SignInBG>().Dismiss);
 
 		// The share snapshot: the best result posed before its camera; sharing it unlocks the prize.
 		ShareSnapshot share = Snapshot<ShareSnapshot, SnapshotShareCamera>("ShareSnapshot", "shareSnapshot");

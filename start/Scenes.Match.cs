@@ -203,7 +203,11 @@ public static partial class Scenes
 		Btn("TakeHealthButton", health.transform, "TAKE", health.TakeComparedHealth);
 		ui.Set("healthSlot", health).Set("healthText", Label("HealthPacks", health.transform, "")).Set("grenadeText", Label("Grenades", play.transform, ""))
 			.Set("playerCountRemaining", Label("PlayersLeft", play.transform, "")).Set("killReportProto", Label("KillReport", play.transform, ""));
-		Btn("QuitMatchButton", play.transform, "QUIT", ui.EndGameButtonClicked);
+		GameObject quit = Obj("QuitPrompt", play.transform, false);
+		Label("Text", quit.transform, "").gameObject.AddComponent<QuitGamePrompt>();
+		Btn("QuitYesButton", quit.transform, "QUIT", ui.EndGameButtonClicked);
+		Btn("QuitNoButton", quit.transform, "CANCEL", () => quit.SetActive(false));
+		Btn("QuitMatchButton", play.transform, "QUIT", () => quit.SetActive(true));
 		Btn("DinoButton", play.transform, "DINO", ui.OnDinoButtonPressed);
 		Btn("MiniMapButton", play.transform, "MAP", ui.ShowHideMiniMap);
 
@@ -244,6 +248,11 @@ public static partial class Scenes
 		// The thumbsticks: left half moves, right half aims.
 		InputManager input = Obj("InputManager", hud).AddComponent<InputManager>();
 		input.Set("canvasOrigin", Obj("Origin", input.transform).transform).Set("canvasRight", Rect("Right", input.transform, 1280, 0)).Set("canvasTop", Rect("Top", input.transform, 0, 720)).Wire();
+		// The scores list, shown in place of the thumbsticks.
+		GameObject scores = Obj("ScoresList", play.transform, false);
+		Label("Title", scores.transform, "SCORES");
+		Button scoresButton = Btn("ScoresButton", play.transform, "SCORES", null);
+		scoresButton.onClick.AddListener(scoresButton.gameObject.AddComponent<ScoresButton>().Set("scoresList", scores).Set("inputManager", input.gameObject).OnPressed);
 	}
 
 	/// <summary>The event system's part for the match HUD: a tap (touch and release without a drag) clicks the pointer handlers under it (the spawn map).</summary>

@@ -27,12 +27,14 @@ public static partial class Scenes
 		GameObject alert = popups.Find("AlertWindow").gameObject;
 		alert.transform.Find("DismissAlertButton").GetComponent<Button>().onClick.AddListener(() => alert.SetActive(false));
 
-		// Beside the battle button (it quick-plays): the game type, bots, the tutorial.
+		// Beside the battle button (it quick-plays): the matchmaking panel (the game type; a choice closes it), bots, the tutorial.
+		GameObject matchmaking = Obj("MatchmakingPanel", boot.canvas, false);
+		Btn("MatchmakingButton", start, "MODE", boot.managers.GetComponent<MenusManager>().Set("matchmakingPanelObj", matchmaking).OpenMatchmakingMenu);
 		foreach (GameType g in new[] { GameType.SOLO, GameType.DUO, GameType.SQUAD })
 		{
 			GameType t = g;
 			string n = t.ToString();
-			Button b = Btn(n[0] + n.Substring(1).ToLower() + "sButton", start, n, () => { GameController.SelectedGameType = t; GameController.Save(); });
+			Button b = Btn(n[0] + n.Substring(1).ToLower() + "sButton", matchmaking.transform, n, () => { GameController.SelectedGameType = t; GameController.Save(); matchmaking.SetActive(false); });
 			if (t == GameType.SOLO)
 				b.gameObject.AddComponent<SolosButton>();
 		}

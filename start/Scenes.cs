@@ -167,7 +167,6 @@ public static partial class Scenes
 				Btn("BackButton", m.transform, "BACK", m.gameObject.AddComponent<BackButton>().Press);
 		menus.menus = boot.menus.ToArray();
 		menus.menuLight = light;
-		menus.Set("matchmakingPanelObj", Obj("MatchmakingPanel", boot.canvas, false));
 
 		TutorialPanels tutorial = Obj("TutorialPanels", boot.canvas).AddComponent<TutorialPanels>();
 		tutorial.panels = Obj("Panels", tutorial.transform, false);

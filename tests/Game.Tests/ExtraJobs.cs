@@ -37,7 +37,7 @@ public class ExtraJobs
 			Assert.Contains("analytics: AttemptedIAPPurchase {IAP_ID=torrinex_dinosroyale_gemspack, gameVersion=0.1}", printed);
 			Assert.Contains("analytics: WatchedRewardedAd {gameVersion=0.1}", run.Type("click PlayButton", "click BonusGunButton", "wait 1", "click BackButton"));
 			Assert.Contains("analytics: StartedMatch {gameVersion=0.1}", run.Type("click BotsButton", "wait 14"));
-			Assert.Contains("analytics: FinishedMatch {matchNum=1, coins=0, gameVersion=0.1}", run.Type("click QuitMatchButton", "wait 2"));
+			Assert.Contains("analytics: FinishedMatch {matchNum=1, coins=0, gameVersion=0.1}", run.Type("click QuitMatchButton", "click QuitYesButton", "wait 2"));
 		}
 	}
 
@@ -101,7 +101,7 @@ public class ExtraJobs
 			Assert.Equal(1, MissionsManager.Progress(MissionGoal.SMG_KILLS));
 			// A bot's shot, as its tracer sends it.
 			Me.photonView.RPC("HitCheck", PhotonTargets.All, 0.3f, Me.transform.position, Vector3.forward, 0, bot.photonView.viewID, Weapon.Effect.NORMAL);
-			run.Type("click HealthButton", "wait 0.5", "click QuitMatchButton", "wait 2");
+			run.Type("click HealthButton", "wait 0.5", "click QuitMatchButton", "click QuitYesButton", "wait 2");
 			Assert.Equal(1, MissionsManager.Progress(MissionGoal.HEALS));
 			int xp = MissionsManager.Progress(MissionGoal.XP);
 			Assert.InRange(xp, 5, 99);

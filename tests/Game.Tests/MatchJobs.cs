@@ -285,7 +285,7 @@ public class MatchJobs
 			Assert.Contains("Tutorial/Prompt \"Drag on the right to shoot\"", run.Type("show"));
 			run.Type(Drag(Vector3.forward, true), "wait 2.5", "release");
 			Assert.Contains("Tutorial/Prompt \"Pick up armour\"", run.Type("show"));
-			string shown = run.Type("click QuitMatchButton", "wait 1", "show");
+			string shown = run.Type("click QuitMatchButton", "click QuitYesButton", "wait 1", "show");
 			Assert.Equal("Empty", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Assert.Contains("STARTMenu/Title", shown);
 			Assert.False(MatchManager.isInTutorial);

@@ -47,4 +47,23 @@ public class MenuJobs
 			Assert.False(Host.Command("click QuitButton"));
 		}
 	}
+
+	[Fact]
+	public void Sign_in_background_matchmaking_panel_scores_list_and_quit_prompt_open_and_close()
+	{
+		using (Run run = new Run().Start())
+		{
+			Assert.Contains("STARTMenu/SignInBG", run.Type("wait 1", "answer Accept", "click CloseTutorialButton", "wait 5", "show"));
+			Assert.DoesNotContain("SignInBG", run.Type("click SignInBG", "show"));
+			Assert.DoesNotContain("MatchmakingPanel", run.Type("click MatchmakingButton", "click SquadsButton", "show"));
+			Assert.Equal(GameType.SQUAD, GameController.SelectedGameType);
+			run.Type("click BotsButton", "wait 1", "click ScoresButton");
+			Assert.True(GameObject.Find("ScoresList").activeSelf);
+			Assert.Null(GameObject.Find("InputManager"));
+			Assert.Contains("QuitPrompt/Text \"Leave the match? It counts as a death.\"", run.Type("click ScoresButton", "click QuitMatchButton", "show"));
+			Assert.NotNull(GameObject.Find("InputManager"));
+			Assert.DoesNotContain("QuitPrompt", run.Type("click QuitNoButton", "wait 13", "show"));
+			Assert.Contains("MP_MATCH_OVERMenu", run.Type("click QuitMatchButton", "click QuitYesButton", "wait 4", "show"));
+		}
+	}
 }
