@@ -10,7 +10,7 @@ public static partial class Scenes
 		NetworkManagerTorrinex net = boot.managers.GetComponent<NetworkManagerTorrinex>();
 		ServerSideSettings settings = boot.managers.GetComponent<ServerSideSettings>();
 		boot.managers.AddComponent<EventManager>().Set("defaultEventImage", new Texture2D(2, 2));
-		boot.managers.AddComponent<LobbyManager>();
+		LobbyManager party = boot.managers.AddComponent<LobbyManager>();
 		Transform popups = boot.popups.transform, start = boot.menus.Find(m => m.menuType == MenuType.START).transform;
 		Transform friends = boot.menus.Find(m => m.menuType == MenuType.FRIENDS).transform;
 
@@ -57,6 +57,13 @@ public static partial class Scenes
 		Btn("AddFriendButton", friends, "ADD FRIEND", () => { if (entry.text != "") net.AddFriend(entry.text); entry.text = ""; });
 		Btn("JoinRoomButton", friends, "JOIN ROOM", () => { net.JoinGame(entry.text, false, true, null); entry.text = ""; });
 		Btn("InviteButton", friends, "INVITE", net.InviteFriend);
+		// The party: friends' parties (or this one's members), host, join the typed id, leave, invite-only, the host's battle.
+		party.Set("partyText", Label("PartyText", friends, ""));
+		Btn("HostPartyButton", friends, "HOST PARTY", party.HostGameLobby);
+		Btn("JoinPartyButton", friends, "JOIN PARTY", () => { party.JoinGameLobby(entry.text); entry.text = ""; });
+		Btn("LeavePartyButton", friends, "LEAVE PARTY", party.LeaveGameLobby);
+		Btn("InviteOnlyButton", friends, "INVITE ONLY", party.ToggleInviteOnly);
+		Btn("PartyBattleButton", friends, "PARTY BATTLE", party.CreateGame);
 		Transform list = Obj("FriendsList", friends).transform;
 		NetworkManagerTorrinex.onFriendStatusesChanged = statuses =>
 		{

@@ -61,6 +61,28 @@ namespace ExitGames.Client.Photon.Chat
 
 		internal static void ResetAll() { online.Clear(); }
 
+		// Host hook for tests: a second chat user (a friend's game) in this process, online at once; its callbacks go nowhere.
+		public static ChatClient StandInUser(string userId)
+		{
+			var c = new ChatClient(new Nobody());
+			c.Connect(null, null, new AuthenticationValues(userId));
+			c.Service();
+			return c;
+		}
+
+		class Nobody : IChatClientListener
+		{
+			public void DebugReturn(DebugLevel level, string message) { }
+			public void OnDisconnected() { }
+			public void OnConnected() { }
+			public void OnChatStateChange(ChatState state) { }
+			public void OnGetMessages(string channelName, string[] senders, object[] messages) { }
+			public void OnPrivateMessage(string sender, object message, string channelName) { }
+			public void OnSubscribed(string[] channels, bool[] results) { }
+			public void OnUnsubscribed(string[] channels) { }
+			public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { }
+		}
+
 		void Change(ChatState s) { State = s; listener.OnChatStateChange(s); }
 
 		public bool Connect(string appId, string appVersion, AuthenticationValues authValues)

@@ -151,7 +151,7 @@ public static class PhotonNetwork
 	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby, string[] expectedUsers = null)
 	{
 		if (!Ready("CreateRoom")) return false;
-		var r = new Room(string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName, roomOptions ?? new RoomOptions());
+		var r = new Room(string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName, roomOptions ?? new RoomOptions()) { ExpectedUsers = expectedUsers };
 		if (!offline && rooms.Any(x => x.Name == r.Name)) Fail("OnPhotonCreateRoomFailed", ErrorCode.GameIdAlreadyExists, "A game with the specified id already exist.");
 		else Enter(r, true);
 		return true;

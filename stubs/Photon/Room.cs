@@ -39,6 +39,7 @@ public class RoomInfo
 public class Room : RoomInfo
 {
 	internal Room(string roomName, RoomOptions o) : base(roomName, o) { }
+	public string[] ExpectedUsers { get; internal set; }
 	public new byte MaxPlayers { get { return maxPlayersField; } set { maxPlayersField = value; } }
 	public new byte maxPlayers { get { return maxPlayersField; } set { maxPlayersField = value; } }
 	public new bool IsOpen { get { return openField; } set { openField = value; } }
