@@ -11,7 +11,12 @@ public class ArMatchManager : MonoBehaviour {
 	public static ArMatchManager Instance { get; private set; }
 	List<ArClient> clients = new List<ArClient>();
 
+	// The level's AR parts (this board, its READY button) are there in AR mode only.
 	void Awake() {
+		if (!GameController.arMode) {
+			DestroyImmediate(gameObject);
+			return;
+		}
 		Instance = this;
 		inArMode = true;
 	}
@@ -23,6 +28,10 @@ public class ArMatchManager : MonoBehaviour {
 
 	void OnDestroy() {
 		inArMode = freeze = false;
+	}
+
+	public void ToggleReady() {
+		ArClient.mine.ToggleReady();
 	}
 
 	public void RegisterClient(ArClient client) {

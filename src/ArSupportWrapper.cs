@@ -9,8 +9,18 @@ public class ArSupportWrapper : MonoBehaviour {
 		return instance;
 	}
 
+	// The session object starts inactive: a menu scene built anew is outside AR.
 	void Awake() {
 		instance = this;
+		GameController.arMode = false;
+	}
+
+	/// <summary>The AR button: AR mode with the session on, and an offline match to play on the table.</summary>
+	public void PlayAr() {
+		GameController.arMode = true;
+		StartSession(true);
+		NetworkManagerTorrinex.Instance().EnterOfflineMode();
+		NetworkManagerTorrinex.Instance().JoinRandomGame();
 	}
 
 	public void StartSession(bool start) {

@@ -50,9 +50,11 @@ public class MatchManager : Photon.PunBehaviour {
 	/// <summary>
 	/// Closes the menus and the loading overlay, creates the local player and, on the master, the
 	/// loot: one hidden default gun per possible player, every loot area and the extra drops.
+	/// Tells the HUD the ping once a second (the bad-ping warning).
 	/// </summary>
 	void Start() {
 		startTime = Time.time;
+		InvokeRepeating("CheckPing", 1f, 1f);
 		if (ConnectionOverlay.Instance() != null) ConnectionOverlay.Instance().HideAll();
 		if (MenusManager.Instance() != null) MenusManager.Instance().CloseAllMenus();
 		Arena a = Arena.Current();
@@ -63,6 +65,10 @@ public class MatchManager : Photon.PunBehaviour {
 		int i = 0;
 		while (a.SpawnAreaLoot(i)) i++;
 		for (i = 0; i < s.extra_numDrops; i++) a.SpawnExtraLoot();
+	}
+
+	void CheckPing() {
+		UIManager.Instance().ShowHidePingWarning(PhotonNetwork.GetPing());
 	}
 
 	/// <summary>

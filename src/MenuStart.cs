@@ -31,6 +31,12 @@ public class MenuStart : Menu {
     eventText.text = string.Format("{0} ON {1}: {2:h\\:mm} LEFT", info.gameType, info.map, info.timeRemaining);
   }
 
+  /// <summary>The SOLO / DUO / SQUAD buttons: the game type of the next match, kept.</summary>
+  public void SelectGameType(int type) {
+    GameController.SelectedGameType = (GameType)type;
+    GameController.Save();
+  }
+
   public void UpdateEarnableCoinsUI() {
     earnableCoinsText.text = GameController.earnableCoins.ToString();
   }

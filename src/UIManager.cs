@@ -814,6 +814,14 @@ public class UIManager : PunBehaviour
 		}
 	}
 
+	public void EmoteButtonPressed()
+	{
+		if( NetworkedPlayer.myPlayer != null )
+		{
+			NetworkedPlayer.myPlayer.photonView.RPC("DoEmote", PhotonTargets.All, GameController.selectedEmoteType);
+		}
+	}
+
 	public void DidGetWeapon( Weapon.WeaponDescriptor withDescriptor, bool alreadyCarrying, bool equip )
 	{
 		// The MELEE type fills the pistol slot and counts as the pistol goal.

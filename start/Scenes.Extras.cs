@@ -15,24 +15,25 @@ public static partial class Scenes
 		GameObject session = Obj("ARCoreSession", boot.managers.transform, false);
 		session.AddComponent<ARCoreController>().Set("TrackedPlanePrefab", arTable).Set("quitButton", session.AddComponent<MenuSwitchButton>().Set("menuType", MenuType.START));
 		ArSupportWrapper ar = boot.managers.AddComponent<ArSupportWrapper>().Set("session", session);
-		NetworkManagerTorrinex net = boot.managers.GetComponent<NetworkManagerTorrinex>();
-		Btn("ArButton", boot.menus.Find(m => m.menuType == MenuType.START).transform, "AR", () => { GameController.arMode = true; ar.StartSession(true); net.EnterOfflineMode(); net.JoinRandomGame(); });
+		Btn("ArButton", boot.menus.Find(m => m.menuType == MenuType.START).transform, "AR", ar.PlayAr);
 	}
 
-	// A level loaded in AR mode is a board (the arena's corners) mapped onto the table; the players get ready there.
+	// A level's AR parts (ArMatchManager keeps them in AR mode only): a board (the arena's corners) mapped onto the table,
+	// where the players get ready.
 	static void ArLevel(Scene scene, LoadSceneMode mode)
 	{
 		Arena arena = Arena.Current();
-		if (!GameController.arMode || arena == null)
+		if (arena == null)
 			return;
-		arena.gameObject.AddComponent<StaticPlaySurface>().Set("origin", arena.origin).Set("forward", arena.forward).Set("right", arena.right);
-		Obj("ArMatchManager").AddComponent<ArMatchManager>();
-		Btn("ReadyButton", GameObject.Find("HUD").transform, "READY", () => ArClient.mine.ToggleReady());
+		GameObject board = Obj("ArMatchManager", null, false);
+		board.AddComponent<StaticPlaySurface>().Set("origin", arena.origin).Set("forward", arena.forward).Set("right", arena.right);
+		board.AddComponent<Canvas>();
+		Btn("ReadyButton", board.transform, "READY", board.AddComponent<ArMatchManager>().ToggleReady);
+		board.SetActive(true);
 	}
 
 	static partial void RegisterTestScenes()
 	{
-		GameController.arMode = false; // a start begins outside AR
 		arTable = EngineLoop.NewPrefab("ArTable");
 		arTable.AddComponent<GoogleARCore.HelloAR.TrackedPlaneVisualizer>();
 		Transform forward = Obj("Forward", arTable.transform).transform, right = Obj("Right", arTable.transform).transform;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,7 +29,7 @@ public static partial class Scenes
 		{
 			GameType t = g;
 			string n = t.ToString();
-			Button b = Btn(n[0] + n.Substring(1).ToLower() + "sButton", start, n, () => { GameController.SelectedGameType = t; GameController.Save(); });
+			Button b = Btn(n[0] + n.Substring(1).ToLower() + "sButton", start, n, () => start.GetComponent<MenuStart>().SelectGameType((int)t));
 			if (t == GameType.SOLO)
 				b.gameObject.AddComponent<SolosButton>();
 		}
@@ -54,23 +53,13 @@ public static partial class Scenes
 			Btn("Key" + k, friends, k, () => entry.text += k);
 		}
 		Btn("ClearKey", friends, "CLEAR", () => entry.text = "");
-		Btn("AddFriendButton", friends, "ADD FRIEND", () => { if (entry.text != "") net.AddFriend(entry.text); entry.text = ""; });
-		Btn("JoinRoomButton", friends, "JOIN ROOM", () => { net.JoinGame(entry.text, false, true, null); entry.text = ""; });
+		MenuFriends menu = friends.GetComponent<MenuFriends>();
+		Btn("AddFriendButton", friends, "ADD FRIEND", menu.AddFriend);
+		Btn("JoinRoomButton", friends, "JOIN ROOM", menu.JoinRoom);
 		Btn("InviteButton", friends, "INVITE", net.InviteFriend);
-		Transform list = Obj("FriendsList", friends).transform;
-		NetworkManagerTorrinex.onFriendStatusesChanged = statuses =>
-		{
-			if (list == null)
-				return;
-			for (int i = list.childCount - 1; i >= 0; i--)
-				Object.DestroyImmediate(list.GetChild(i).gameObject);
-			foreach (KeyValuePair<string, NetworkManagerTorrinex.FriendStatus> f in statuses)
-			{
-				string id = f.Key;
-				string state = f.Value.Ingame() ? "IN GAME" : f.Value.isOnline ? "ONLINE" : "OFFLINE";
-				Btn("Remove" + id, Label("Friend" + id, list, f.Value.displayName + " (" + id + ") " + state).transform, "REMOVE", () => NetworkManagerTorrinex.Instance().RemoveFriend(id));
-			}
-		};
+		Text proto = Obj("FriendEntry", friends, false).AddComponent<Text>();
+		Btn("Remove", proto.transform, "REMOVE", null);
+		menu.Set("entry", entry).Set("list", Obj("FriendsList", friends).transform).Set("friendProto", proto);
 		JoinGamePromptController join = Obj("JoinGamePrompt", popups).AddComponent<JoinGamePromptController>();
 		GameObject prompt = Obj("Prompt", join.transform, false);
 		join.Set("prompt", prompt).Set("promptText", Label("Text", prompt.transform, ""));

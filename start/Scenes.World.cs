@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The match world's own parts: rideable dinosaurs, cover that hides the player (visibility volumes),
-// the emotes and their HUD button, and the ping watch.
+// the emotes and their HUD button.
 public static partial class Scenes
 {
 	// World dinosaurs (x z), huts with a roof that hides who stands below (x z).
@@ -49,14 +49,7 @@ public static partial class Scenes
 		}
 		level.GetComponent<Arena>().lootAreas = loot.ToArray();
 		UIManager ui = Object.FindObjectOfType<UIManager>();
-		Transform play = ui.transform.Find("GameplayUI");
-		Btn("EmoteButton", play, "EMOTE", () =>
-		{
-			NetworkedPlayer me = NetworkedPlayer.myPlayer;
-			if (me != null)
-				me.photonView.RPC("DoEmote", PhotonTargets.All, GameController.selectedEmoteType);
-		});
-		ui.gameObject.AddComponent<PingWatch>();
+		Btn("EmoteButton", ui.transform.Find("GameplayUI"), "EMOTE", ui.EmoteButtonPressed);
 	}
 
 	// The ridden dinosaur and the emote effects, made once a boot; the players' prefabs get the emotes.
@@ -90,20 +83,6 @@ public static partial class Scenes
 			GameObject player = Resources.Load(p) as GameObject;
 			if (player != null)
 				player.GetComponent<NetworkedPlayer>().Set("emoteEffects", emoteEffects);
-		}
-	}
-
-	/// <summary>Tells the HUD the round-trip time once a second (the bad-ping warning).</summary>
-	class PingWatch : MonoBehaviour
-	{
-		void Start()
-		{
-			InvokeRepeating("Check", 1f, 1f);
-		}
-
-		void Check()
-		{
-			GetComponent<UIManager>().ShowHidePingWarning(PhotonNetwork.GetPing());
 		}
 	}
 }

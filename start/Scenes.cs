@@ -149,7 +149,7 @@ public static partial class Scenes
 		boot.ads.Set("startMenu", startMenu);
 		MenuCharacter characterMenu = Menu<MenuCharacter>(boot, MenuType.CHARACTER);
 		characterMenu.Set("tutorialHint", Label("TutorialHint", characterMenu.transform, "Pick your fighter!").gameObject);
-		Menu<Menu>(boot, MenuType.FRIENDS);
+		Menu<MenuFriends>(boot, MenuType.FRIENDS);
 		Transform start = startMenu.transform;
 		start.gameObject.AddComponent<ShowMenuArena>();
 		StartMenuTransitionButton transition = Obj("Transition", start).AddComponent<StartMenuTransitionButton>();
