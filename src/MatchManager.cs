@@ -131,6 +131,8 @@ public class MatchManager : Photon.PunBehaviour {
 		if (isInTutorial) menu = MenuType.START;
 		else if (started) PlayerPrefs.SetInt("hasPlayedFirstGame", 1);
 		CleanUp();
+		GameController.arMode = false; // the menus are outside AR
+		ArSupportWrapper.Instance().StartSession(false);
 		PhotonNetwork.LeaveRoom();
 		SceneManager.LoadScene("Empty");
 		if (MenusManager.Instance() != null) MenusManager.Instance().OpenMenu(menu);

@@ -149,4 +149,17 @@ public class ExtraJobs
 			Assert.Equal("Empty", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		}
 	}
+
+	[Fact]
+	public void Job46_leaving_an_ar_match_for_the_menus_ends_ar()
+	{
+		using (Run run = new Run().Start())
+		{
+			Boot(run);
+			run.Type("click ArButton", "wait 2", "click QuitMatchButton", "wait 1");
+			Assert.False(ArSupportWrapper.Instance().transform.Find("ARCoreSession").gameObject.activeSelf);
+			Assert.DoesNotContain("ReadyButton", run.Type("click BotsButton", "wait 2", "show"));
+			Assert.False(ArMatchManager.inArMode);
+		}
+	}
 }
