@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -34,7 +33,7 @@ public static partial class Scenes
 		{
 			GameType t = g;
 			string n = t.ToString();
-			Button b = Btn(n[0] + n.Substring(1).ToLower() + "sButton", matchmaking.transform, n, () => { GameController.SelectedGameType = t; GameController.Save(); matchmaking.SetActive(false); });
+			Button b = Btn(n[0] + n.Substring(1).ToLower() + "sButton", matchmaking.transform, n, () => { start.GetComponent<MenuStart>().SelectGameType((int)t); matchmaking.SetActive(false); });
 			if (t == GameType.SOLO)
 				b.gameObject.AddComponent<SolosButton>();
 		}
@@ -58,30 +57,20 @@ public static partial class Scenes
 			Btn("Key" + k, friends, k, () => entry.text += k);
 		}
 		Btn("ClearKey", friends, "CLEAR", () => entry.text = "");
-		Btn("AddFriendButton", friends, "ADD FRIEND", () => { if (entry.text != "") net.AddFriend(entry.text); entry.text = ""; });
-		Btn("JoinRoomButton", friends, "JOIN ROOM", () => { net.JoinGame(entry.text, false, true, null); entry.text = ""; });
+		MenuFriends menu = friends.GetComponent<MenuFriends>();
+		Btn("AddFriendButton", friends, "ADD FRIEND", menu.AddFriend);
+		Btn("JoinRoomButton", friends, "JOIN ROOM", menu.JoinRoom);
 		Btn("InviteButton", friends, "INVITE", net.InviteFriend);
 		// The party: friends' parties (or this one's members), host, join the typed id, leave, invite-only, the host's battle.
 		party.Set("partyText", Label("PartyText", friends, ""));
 		Btn("HostPartyButton", friends, "HOST PARTY", party.HostGameLobby);
-		Btn("JoinPartyButton", friends, "JOIN PARTY", () => { party.JoinGameLobby(entry.text); entry.text = ""; });
+		Btn("JoinPartyButton", friends, "JOIN PARTY", menu.JoinParty);
 		Btn("LeavePartyButton", friends, "LEAVE PARTY", party.LeaveGameLobby);
 		Btn("InviteOnlyButton", friends, "INVITE ONLY", party.ToggleInviteOnly);
 		Btn("PartyBattleButton", friends, "PARTY BATTLE", party.CreateGame);
-		Transform list = Obj("FriendsList", friends).transform;
-		NetworkManagerTorrinex.onFriendStatusesChanged = statuses =>
-		{
-			if (list == null)
-				return;
-			for (int i = list.childCount - 1; i >= 0; i--)
-				Object.DestroyImmediate(list.GetChild(i).gameObject);
-			foreach (KeyValuePair<string, NetworkManagerTorrinex.FriendStatus> f in statuses)
-			{
-				string id = f.Key;
-				string state = f.Value.Ingame() ? "IN GAME" : f.Value.isOnline ? "ONLINE" : "OFFLINE";
-				Btn("Remove" + id, Label("Friend" + id, list, f.Value.displayName + " (" + id + ") " + state).transform, "REMOVE", () => NetworkManagerTorrinex.Instance().RemoveFriend(id));
-			}
-		};
+		Text proto = Obj("FriendEntry", friends, false).AddComponent<Text>();
+		Btn("Remove", proto.transform, "REMOVE", null);
+		menu.Set("entry", entry).Set("list", Obj("FriendsList", friends).transform).Set("friendProto", proto);
 		JoinGamePromptController join = Obj("JoinGamePrompt", popups).AddComponent<JoinGamePromptController>();
 		GameObject prompt = Obj("Prompt", join.transform, false);
 		join.Set("prompt", prompt).Set("promptText", Label("Text", prompt.transform, ""));
