@@ -156,7 +156,7 @@ public class ExtraJobs
 		using (Run run = new Run().Start())
 		{
 			Boot(run);
-			run.Type("click ArButton", "wait 2", "click QuitMatchButton", "wait 1");
+			run.Type("click ArButton", "wait 2", "click QuitMatchButton", "click QuitYesButton", "wait 1");
 			Assert.False(ArSupportWrapper.Instance().transform.Find("ARCoreSession").gameObject.activeSelf);
 			Assert.DoesNotContain("ReadyButton", run.Type("click BotsButton", "wait 2", "show"));
 			Assert.False(ArMatchManager.inArMode);
