@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Runs one match: the registered players and bots, their teams, the scoreboard and kills, the
 /// countdown to the start (the master fills the match with bots 3 seconds before it ends and then
-/// spawns everyone) and the end, which leaves the room for the "Empty" scene and a menu.
+/// spawns everyone) and the end, which leaves the room (and the offline mode) for the "Empty" scene and a menu.
 /// </summary>
 public class MatchManager : Photon.PunBehaviour {
 	public static bool isInTutorial;
@@ -48,13 +48,14 @@ public class MatchManager : Photon.PunBehaviour {
 	}
 
 	/// <summary>
-	/// Closes the menus and the loading overlay, creates the local player and, on the master, the
+	/// Closes the menus and the loading overlay, readies the results for this match, creates the local player and, on the master, the
 	/// loot: one hidden default gun per possible player, every loot area and the extra drops.
 	/// </summary>
 	void Start() {
 		startTime = Time.time;
 		if (ConnectionOverlay.Instance() != null) ConnectionOverlay.Instance().HideAll();
 		if (MenusManager.Instance() != null) MenusManager.Instance().CloseAllMenus();
+		if (MenuMatchOverMP.Instance() != null) MenuMatchOverMP.Instance().ClearDonePopulate();
 		Arena a = Arena.Current();
 		a.Initialize();
 		if (!PhotonNetwork.isMasterClient) return;
@@ -126,6 +127,7 @@ public class MatchManager : Photon.PunBehaviour {
 		else if (started) PlayerPrefs.SetInt("hasPlayedFirstGame", 1);
 		CleanUp();
 		PhotonNetwork.LeaveRoom();
+		if (PhotonNetwork.offlineMode) NetworkManagerTorrinex.Instance().ExitOfflineMode();
 		SceneManager.LoadScene("Empty");
 		if (MenusManager.Instance() != null) MenusManager.Instance().OpenMenu(menu);
 	}
