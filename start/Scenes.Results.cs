@@ -10,6 +10,31 @@ public static partial class Scenes
 	/// <summary>The loot box screen (made here; the shop's prize panel opens it too).</summary>
 	public static LootBoxMenuController lootBoxMenu;
 
+	/// <summary>The match-over menu's animator clips: OfferRewardedAd shows the x3 coins offer, DismissRewardedAd hides it,
+	/// and the GetCoins clip's event sets the coins label (UpdateCoinsValueText).</summary>
+	class ResultsClips : MonoBehaviour
+	{
+		[SerializeField] GameObject offer;
+
+		void Update()
+		{
+			Animator animator = GetComponent<Animator>();
+			if (Fired(animator, "OfferRewardedAd"))
+				offer.SetActive(true);
+			if (Fired(animator, "DismissRewardedAd"))
+				offer.SetActive(false);
+			if (Fired(animator, "GetCoins"))
+				SendMessage("UpdateCoinsValueText");
+		}
+
+		static bool Fired(Animator animator, string trigger)
+		{
+			bool on = animator.GetBool(trigger);
+			animator.ResetTrigger(trigger);
+			return on;
+		}
+	}
+
 	static partial void BuildResults(Boot boot)
 	{
 		MenuMatchOverMP menu = Menu<MenuMatchOverMP>(boot, MenuType.MP_MATCH_OVER);
@@ -32,10 +57,11 @@ public static partial class Scenes
 		Button pictureButton = Btn("PictureButton", m, "PICTURE", () => HighScoreSnapshot.Instance().Share(sharePrize));
 		pictureButton.onClick.AddListener(pictureButton.gameObject.AddComponent<ShareButton>().Share);
 		menu.Set("playAgainButtons", new[] { Btn("PlayAgainButton", buttons.transform, "PLAY AGAIN", () => menu.PlayAgain("")) })
-			.Set("continueButtons", buttons).Set("rewardedAdButton", Obj("RewardedAdButton", m, false)).Set("tripleCoinsText", Label("TripleCoins", offer.transform, ""))
+			.Set("continueButtons", buttons).Set("rewardedAdButton", offer).Set("tripleCoinsText", Label("TripleCoins", offer.transform, ""))
 			.Set("pictureButton", pictureButton.gameObject.AddComponent<Animator>()).Set("dmAnimator", menu.gameObject.AddComponent<Animator>())
 			.Set("confettii", Obj("Confetti", m).AddComponent<ParticleSystem>()).Set("trophies", trophies).Set("trophyTitles", titles)
 			.Set("topBands", trophies).Set("midBands", trophies).Set("bottomBands", trophies);
+		menu.gameObject.AddComponent<ResultsClips>().Set("offer", offer);
 
 		MeshRenderer quad = picture.AddComponent<MeshRenderer>();
 		quad.sharedMaterial = new Material((Shader)null);
