@@ -35,6 +35,9 @@ public class CharacterJobs
 			Assert.Contains("MP_MATCH_OVERMenu/AdOffer/TripleCoins \"3\"", results);
 			Assert.Equal(1, SavedStats().offlineMatches);
 			Assert.Contains("ad: rewardedVideo", run.Type("click WatchAdButton", "wait 1"));
+			results = run.Type("show");
+			Assert.Contains("MP_MATCH_OVERMenu/coinsValueText \"3\"", results);
+			Assert.DoesNotContain("WatchAdButton", results);
 			Assert.Equal(0, PlayerPrefs.GetInt("numCoins"));
 			run.Type("click PlayAgainButton", "wait 2");
 			Assert.False(MatchManager.Instance().GameHasEnded());

@@ -47,4 +47,21 @@ public class MenuJobs
 			Assert.False(Host.Command("click QuitButton"));
 		}
 	}
+
+	[Fact]
+	public void After_bots_back_on_the_results_opens_start_and_battle_plays_a_scored_online_match()
+	{
+		using (Run run = new Run().Start())
+		{
+			run.Type("wait 1", "answer Accept", "click CloseTutorialButton", "wait 5", "click BotsButton", "wait 14");
+			// No coins at the score's floor: no x3 coins offer.
+			Assert.DoesNotContain("AdOffer", run.Type("click QuitMatchButton", "wait 4", "show"));
+			Assert.Contains("STARTMenu/Title", run.Type("click BackButton", "wait 1", "show"));
+			ServerSideSettings.settings.onlineMatchmakingLength = 5f;
+			run.Type("click BattleButton", "wait 7");
+			Assert.True(PhotonNetwork.inRoom && !PhotonNetwork.offlineMode);
+			Assert.Contains("MP_MATCH_OVERMenu/killsLabelText \"Kills\"", run.Type("click QuitMatchButton", "wait 4", "show"));
+			Assert.Equal(10, MissionsManager.Progress(MissionGoal.XP));
+		}
+	}
 }
