@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Runs one match: the registered players and bots, their teams, the scoreboard and kills, the
 /// countdown to the start (the master fills the match with bots 3 seconds before it ends and then
-/// spawns everyone) and the end, which leaves the room for the "Empty" scene and a menu.
+/// spawns everyone) and the end, which leaves the room (and the offline mode) for the "Empty" scene and a menu.
 /// </summary>
 public class MatchManager : Photon.PunBehaviour {
 	public static bool isInTutorial;
@@ -48,7 +48,7 @@ public class MatchManager : Photon.PunBehaviour {
 	}
 
 	/// <summary>
-	/// Closes the menus and the loading overlay, creates the local player and, on the master, the
+	/// Closes the menus and the loading overlay, readies the results for this match, creates the local player and, on the master, the
 	/// loot: one hidden default gun per possible player, every loot area and the extra drops.
 	/// Tells the HUD the ping once a second (the bad-ping warning).
 	/// </summary>
@@ -57,6 +57,7 @@ public class MatchManager : Photon.PunBehaviour {
 		InvokeRepeating("CheckPing", 1f, 1f);
 		if (ConnectionOverlay.Instance() != null) ConnectionOverlay.Instance().HideAll();
 		if (MenusManager.Instance() != null) MenusManager.Instance().CloseAllMenus();
+		if (MenuMatchOverMP.Instance() != null) MenuMatchOverMP.Instance().ClearDonePopulate();
 		Arena a = Arena.Current();
 		a.Initialize();
 		if (!PhotonNetwork.isMasterClient) return;
@@ -134,6 +135,7 @@ public class MatchManager : Photon.PunBehaviour {
 		GameController.arMode = false; // the menus are outside AR
 		ArSupportWrapper.Instance().StartSession(false);
 		PhotonNetwork.LeaveRoom();
+		if (PhotonNetwork.offlineMode) NetworkManagerTorrinex.Instance().ExitOfflineMode();
 		SceneManager.LoadScene("Empty");
 		if (MenusManager.Instance() != null) MenusManager.Instance().OpenMenu(menu);
 	}
