@@ -176,10 +176,14 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 	private string splitPlayGameVersion = null;
 
 	void Awake() {
-		// The player's friend id: made once, kept in PlayerPrefs.
+		// The player's friend id and name: made once, kept in PlayerPrefs.
 		if(!PlayerPrefs.HasKey("friendId")) {
 			PlayerPrefs.SetString("friendId", UnityEngine.Random.Range(100000, 1000000).ToString());
 		}
+		if(!PlayerPrefs.HasKey("playerName")) {
+			PlayerPrefs.SetString("playerName", GameController.RandomName(true));
+		}
+		PhotonNetwork.playerName = PlayerPrefs.GetString("playerName");
 		splitPlayGameVersion = gameVersion;
 		if(!ServerSideSettings.CurrentSettings().crossPlay) {
 			splitPlayGameVersion = String.Format("{0}and", gameVersion);

@@ -180,7 +180,8 @@ public class OnlineJobs
 			int added = changes;
 			Assert.Contains("Friend777 \"unknown (777) OFFLINE\"", run.Type("wait 6", "show"));
 			Assert.True(changes > added);
-			string link = "https://games.example/dinosroyale.html?friendId=" + PlayerPrefs.GetString("friendId") + "&displayName=";
+			string link = "https://games.example/dinosroyale.html?friendId=" + PlayerPrefs.GetString("friendId") + "&displayName=" + PlayerPrefs.GetString("playerName");
+			Assert.Matches("displayName=[A-Za-z]+[0-9]+$", link);
 			Assert.Contains("share: Join me in a match! " + link, run.Type("click InviteButton"));
 			run.Type("answer SHARED", "click Remove777");
 			Assert.DoesNotContain("777", PlayerPrefs.GetString("friendsList"));
