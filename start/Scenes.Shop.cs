@@ -109,7 +109,7 @@ public static partial class Scenes
 			premium.Set(k + "Button", Btn(k == "blue" ? "BlueBoxButton" : "PurpleBoxButton", premium.transform, k.ToUpper() + " BOX", null))
 				.Set(k + "Disabled", Label(k + "Disabled", premium.transform, "Coming soon").gameObject);
 		PerkPrompt perk = Obj("PerkPrompt", chars).AddComponent<PerkPrompt>();
-		perk.Set("bonusGun", new Weapon.WeaponDescriptor { baseId = "rifle", type = Weapon.Type.HEAVY, rarity = Rarity.RARE, isReward = true, capacity = 45, damageStat = 0.9f, rateOfFireStat = 0.9f });
+		perk.Set("bonusGun", new Weapon.WeaponDescriptor { baseId = "rifleRARE", type = Weapon.Type.HEAVY, rarity = Rarity.RARE, projectileType = E_EFFECTTYPE.BULLET_LONG, isReward = true, capacity = 45, damageStat = 0.9f, rateOfFireStat = 0.9f });
 		Label("Text", perk.transform, "Watch a video to start your next match with a rare rifle");
 		Btn("BonusGunButton", perk.transform, "WATCH", () => ads.ShowRewardedVideoAd(Reward.POWER_UP));
 

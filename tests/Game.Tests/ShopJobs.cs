@@ -208,7 +208,10 @@ public class ShopJobs : IDisposable
 			AdController.Instance().ShowRewardedVideoAd(AdController.RewardID.COINS_20);
 			Assert.DoesNotContain("PerkPrompt", run.Type("wait 0.1", "click BonusGunButton", "wait 0.1", "show"));
 			Assert.Equal(20, GameController.numCoins);
-			Assert.Contains("\"baseId\":\"rifle\"", PlayerPrefs.GetString("StartBonusDescriptor"));
+			run.Type("click BackButton", "click BotsButton", "wait 8", "touch 640 360", "release", "wait 12");
+			Assert.Equal("rifleRARE", NetworkedPlayer.myPlayer.GunDescriptors()[3].baseId);
+			Assert.Equal("rifleRARE", NetworkedPlayer.myPlayer.GetComponentInChildren<Weapon>().descriptor.baseId);
+			Assert.False(PlayerPrefs.HasKey("StartBonusDescriptor"));
 		}
 	}
 
