@@ -11,8 +11,8 @@ public static partial class Scenes
 {
 	// Heads: id, male, unlock (type:count or type:identifier; none = free).
 	static readonly string[] heads = { "head0 m", "head1 f", "cowgirl f IAP_SINGLE:torrinex_dinosroyale_cowgirl", "cyborg m GEMS:200", "kitten f VIDEOS_WATCHED:3" };
-	// Weapons: baseId, type, damage, seconds between shots, capacity, spread shots, bursts, spread angle, reach.
-	static readonly string[] weapons = { "smg LIGHT 0.06 0.1 60 1 1 4 1.5", "shotgun MEDIUM 0.08 0.9 10 5 1 12 1.5", "rifle HEAVY 0.25 0.6 40 1 1 1 1.5" };
+	// Weapons: baseId, type, damage, seconds between shots, capacity, spread shots, bursts, spread angle, reach, projectile.
+	static readonly string[] weapons = { "smg LIGHT 0.06 0.1 60 1 1 4 1.5 PROJECTILE_LASERSHORT", "shotgun MEDIUM 0.08 0.9 10 5 1 12 1.5 BULLET_SHORT", "rifle HEAVY 0.25 0.6 40 1 1 1 1.5 BULLET_LONG" };
 	// Clothing: id, type.
 	static readonly string[] clothing = { "cap HAT", "helmet HEAD_ARMOR", "mask MASK", "vest BODY_ARMOR", "pants LEG_ARMOR", "boots SHOES", "backpack BACKPACK" };
 	static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
@@ -209,7 +209,7 @@ public static partial class Scenes
 				{
 					baseId = w[0] + (Rarity)r, type = (Weapon.Type)Enum.Parse(typeof(Weapon.Type), w[1]), rarity = (Rarity)r, _actualDamage = F(w[2]), _actualPeriod = F(w[3]),
 					capacity = int.Parse(w[4]), spreadShots = int.Parse(w[5]), bursts = int.Parse(w[6]), _actualAngle = F(w[7]), _actualMeleeReach = F(w[8]),
-					shotSound = GameSound.Gameplay_Fire_1911, projectileType = E_EFFECTTYPE.NONE,
+					shotSound = GameSound.Gameplay_Fire_1911, projectileType = (E_EFFECTTYPE)Enum.Parse(typeof(E_EFFECTTYPE), w[9]),
 				};
 				GameObject g = NewPrefab("Weapons/" + d.baseId, 11);
 				Obj("muzzle", g.transform).AddComponent<ParticleSystem>();

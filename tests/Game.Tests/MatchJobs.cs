@@ -158,6 +158,31 @@ public class MatchJobs
 	}
 
 	[Fact]
+	public void A_looted_smg_fires_a_laser_bolt_that_flies_to_a_bot_and_hurts_it()
+	{
+		using (Run run = Join(before: () => Bonus("smgCOMMON", Weapon.Type.LIGHT, 60)))
+		{
+			WeaponPickup gun = Lying<WeaponPickup>(p => p.gunDescriptor.type == Weapon.Type.LIGHT);
+			SpawnNear(run, gun.transform.position);
+			WalkTo(run, () => gun.transform.position);
+			run.Type("click TakeSmgButton", "wait 1");
+			Assert.Equal(gun.photonView.viewID, Me.GunDescriptors()[1].worldCounterpartId);
+			AIPlayer bot = NearestBot();
+			Vector3 at = Me.transform.position + Me.GetBody().bodyPivot.forward * 8;
+			bot.navAgent.Warp(at);
+			bot.transform.position = at;
+			bot.navAgent.enabled = false;
+			float health = bot.health;
+			run.Type("touch 960 360", "release", "wait 0.3");
+			Projectile bolt = UnityEngine.Object.FindObjectsOfType<Projectile>().Single();
+			Assert.InRange(Vector3.Distance(bolt.transform.position, at), 2f, 6f);
+			Assert.Equal(health, bot.health);
+			run.Type("wait 0.3");
+			Assert.True(bot.health < health);
+		}
+	}
+
+	[Fact]
 	public void A_weapon_slot_button_equips_that_weapon()
 	{
 		using (Run run = Join(before: () => Bonus("smgCOMMON", Weapon.Type.LIGHT, 60)))
