@@ -98,6 +98,17 @@ public static partial class Scenes
 			tutorial.zoneStartPosition = Obj("ZoneStart", tutorial.transform).transform;
 			string[] steps = { "Drag on the left to move", "Drag on the right to shoot", "Pick up armour", "Pick up an SMG", "Well done! Stay inside the zone" };
 			tutorial.Set("prompts", Array.ConvertAll(steps, text => Label("Prompt", tutorial.transform, text).gameObject));
+			// Its targets: a hologram beside each loot area, on the players' layer so that the bullets' tracers hit it.
+			for (int i = 0; i < loot.Count; i++)
+			{
+				HologramEnemy holo = Obj("Hologram" + i, tutorial.transform).AddComponent<HologramEnemy>();
+				holo.gameObject.layer = 8;
+				holo.transform.position = loot[i].transform.position + Vector3.right * 5;
+				CapsuleCollider body = holo.gameObject.AddComponent<CapsuleCollider>();
+				body.center = Vector3.up;
+				holo.Set("spawnEffect", prefabs["Effects/HologramSpawn"]).Set("dieEffect", prefabs["Effects/HologramDie"])
+					.Set("spawnSound", new AudioClip { name = "HologramSpawn" }).Set("dieSound", new AudioClip { name = "HologramDie" });
+			}
 		}
 		Networked<MatchManager>("MatchManager");
 		PlayAreaWall wall = Networked<PlayAreaWall>("PlayAreaWall");

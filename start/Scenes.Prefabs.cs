@@ -252,6 +252,8 @@ public static partial class Scenes
 		foreach (E_EFFECTTYPE e in Enum.GetValues(typeof(E_EFFECTTYPE)))
 			effects.Add(e == E_EFFECTTYPE.NONE ? null : Effect(e));
 		effectPrefabs = effects.ToArray();
+		foreach (string holo in new[] { "HologramSpawn", "HologramDie" })
+			NewPrefab("Effects/" + holo).AddComponent<DestroyAfter>();
 	}
 
 	static object[] factoryEntries;

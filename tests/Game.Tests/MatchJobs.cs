@@ -271,11 +271,13 @@ public class MatchJobs
 	}
 
 	[Fact]
-	public void The_tutorial_starts_on_its_map_advances_with_moving_and_shooting_and_quits_to_the_menus()
+	public void The_tutorial_starts_on_its_map_advances_with_moving_and_shooting_has_holograms_to_shoot_and_quits_to_the_menus()
 	{
 		using (Run run = new Run().Start())
 		{
-			run.Type("wait 1", "answer Accept", "click CloseTutorialButton", "wait 5", "click TutorialButton", "wait 3");
+			run.Type("wait 1", "answer Accept", "click CloseTutorialButton", "wait 5");
+			Bonus("smgCOMMON", Weapon.Type.LIGHT, 60);
+			run.Type("click TutorialButton", "wait 3");
 			Assert.Equal("MAP1", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Assert.True(MatchManager.isInTutorial);
 			Assert.Equal(80f, PlayAreaWall.Instance().lastRadius);
@@ -283,12 +285,20 @@ public class MatchJobs
 			Assert.Contains("Tutorial/Prompt \"Drag on the left to move\"", run.Type("show"));
 			run.Type(Drag(Vector3.right), "wait 2", "release");
 			Assert.Contains("Tutorial/Prompt \"Drag on the right to shoot\"", run.Type("show"));
-			run.Type(Drag(Vector3.forward, true), "wait 2.5", "release");
+			HologramEnemy target = UnityEngine.Object.FindObjectsOfType<HologramEnemy>().OrderBy(h => Vector3.Distance(h.transform.position, Me.transform.position)).First();
+			WalkTo(run, () => target.transform.position, 8f);
+			run.Type(Drag(target.transform.position - Me.transform.position, true), "wait 0.2", "release");
+			Transform muzzle = Me.GetComponentInChildren<FireEffect>().attackOrigin;
+			run.Type(Drag(target.transform.position - muzzle.position, true), "wait 0.5");
+			Assert.False(target.gameObject.activeSelf);
+			Assert.NotNull(GameObject.Find("HologramDie(Clone)"));
+			run.Type("wait 2", "release");
 			Assert.Contains("Tutorial/Prompt \"Pick up armour\"", run.Type("show"));
 			string shown = run.Type("click QuitMatchButton", "wait 1", "show");
 			Assert.Equal("Empty", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Assert.Contains("STARTMenu/Title", shown);
 			Assert.False(MatchManager.isInTutorial);
+			Assert.Null(EngineLoop.LastException);
 		}
 	}
 

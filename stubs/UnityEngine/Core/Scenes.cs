@@ -63,7 +63,7 @@ namespace UnityEngine.SceneManagement
 			if (!scenes.ContainsKey(sceneBuildIndex)) { Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded"); return; }
 			pending = sceneBuildIndex;
 			pendingOp = null;
-			if (!EngineLoop.inFrame) RunPending();
+			if (!EngineLoop.inFrame && !active.IsValid()) RunPending();
 		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(Index(sceneName)); }
