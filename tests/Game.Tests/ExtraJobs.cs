@@ -56,16 +56,12 @@ public class ExtraJobs
 		{
 			run.Type("wait 0.1");
 			Assert.Equal(5, Object.FindObjectsOfType<Body>().Count(b => b.GetComponentInChildren<Clothing>().type == Clothing.Type.HAT));
-			Input.SetKey(KeyCode.RightArrow, true);
-			run.Type("wait 0.5");
-			Input.SetKey(KeyCode.RightArrow, false);
+			run.Type("key RightArrow 0.5");
 			Assert.Equal(new Vector3(2, 0, -6), Camera.main.transform.position);
 		}
 		using (Run run = new Run().Start("VisiblityTest"))
 		{
-			Input.SetKey(KeyCode.Space, true);
-			run.Type("wait 0.1");
-			Input.SetKey(KeyCode.Space, false);
+			run.Type("key Space 0.1");
 			Assert.Equal(1, Shader.GetGlobalInt("_FlashesLength"));
 			run.Type("wait 7");
 			Assert.Equal(0, Shader.GetGlobalInt("_FlashesLength"));
