@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Runs one match: the registered players and bots, their teams, the scoreboard and kills, the
 /// countdown to the start (the master fills the match with bots 3 seconds before it ends and then
-/// spawns everyone) and the end, which leaves the room (and the offline mode) for the "Empty" scene and a menu.
+/// spawns everyone) and the end, which leaves the room for the "Empty" scene and a menu.
 /// </summary>
 public class MatchManager : Photon.PunBehaviour {
 	public static bool isInTutorial;
@@ -135,7 +135,6 @@ public class MatchManager : Photon.PunBehaviour {
 		GameController.arMode = false; // the menus are outside AR
 		ArSupportWrapper.Instance().StartSession(false);
 		PhotonNetwork.LeaveRoom();
-		if (PhotonNetwork.offlineMode) NetworkManagerTorrinex.Instance().ExitOfflineMode();
 		SceneManager.LoadScene("Empty");
 		if (MenusManager.Instance() != null) MenusManager.Instance().OpenMenu(menu);
 	}

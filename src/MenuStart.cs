@@ -15,8 +15,10 @@ public class MenuStart : Menu {
     MenuStart.Instance = this;
   }
 
+  // Back at the start an offline match (bots, AR) is over: BATTLE plays online again.
   public override void OpenMenu() {
     base.OpenMenu();
+    if (PhotonNetwork.offlineMode) NetworkManagerTorrinex.Instance().ExitOfflineMode();
     UpdateEarnableCoinsUI();
     EventManager.Instance.FetchCurrentEventInfo(ShowEvent);
     AdController.Instance().ShowInterstitialAd();
