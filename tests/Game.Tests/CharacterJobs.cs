@@ -41,6 +41,7 @@ public class CharacterJobs
 			Assert.Equal(0, PlayerPrefs.GetInt("numCoins"));
 			run.Type("click PlayAgainButton", "wait 2");
 			Assert.False(MatchManager.Instance().GameHasEnded());
+			Assert.True(PhotonNetwork.offlineMode);
 			Assert.Equal(3, PlayerPrefs.GetInt("numCoins"));
 		}
 	}
