@@ -41,7 +41,7 @@ public class MenuFriends : Menu {
       friend.gameObject.SetActive(true);
       friend.name = "Friend" + id;
       friend.text = f.Value.displayName + " (" + id + ") " + (f.Value.Ingame() ? "IN GAME" : f.Value.isOnline ? "ONLINE" : "OFFLINE");
-      Button remove = friend.GetComponentInChildren<Button>();
+      Button remove = friend.GetComponentInChildren<Button>(true);
       remove.name = "Remove" + id;
       remove.onClick.AddListener(() => NetworkManagerTorrinex.Instance().RemoveFriend(id));
     }

@@ -56,6 +56,7 @@ public class PartyJobs
 			run.Type(Ready);
 			ChatClient rex = ChatClient.StandInUser("777");
 			Assert.Contains("PartyText \"JOIN Rex (777)\"", JoinRexsParty(run, rex, 19));
+			run.Type("click BackButton");
 			PhotonNetwork.StandInAddRoom("rex", new RoomOptions { customRoomProperties = new ExitGames.Client.Photon.Hashtable { { "map", (int)Level.MAP1 } } });
 			Status(rex, null, "rex");
 			run.Type("wait 1");
