@@ -37,7 +37,6 @@ public class MenuCharacter : Menu {
 
   public void FinishedRewardedVideo() {
     GameController.GetCoins(coinsPerVideo);
-    CurrencyUI.Instance().UpdateUI();
     SoundManager.PlaySound2D(GameSound.Menu_Coin_ChaChing);
   }
 }

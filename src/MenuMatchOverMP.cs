@@ -396,7 +396,6 @@ public class MenuMatchOverMP : Menu {
     if (numPrizeCoins > 0) {
       GameController.GetCoins(numPrizeCoins);
       numPrizeCoins = 0;
-      CurrencyUI.Instance().UpdateUI();
     }
   }
 

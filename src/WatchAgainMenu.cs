@@ -6,7 +6,6 @@ public class WatchAgainMenu : MonoBehaviour {
 
   public void FinishedRewardedVideo() {
     GameController.GetGems(gemsPerVideo);
-    CurrencyUI.Instance().UpdateUI();
     SoundManager.PlaySound2D(GameSound.Menu_Coin_ChaChing);
     gameObject.SetActive(true);
   }
