@@ -98,16 +98,12 @@ public class OnlineJobs
 	[Fact]
 	public void The_event_id_holds_to_the_last_second_of_its_six_hours()
 	{
-		try
+		using (Run run = new Run().Start())
 		{
-			using (Run run = new Run().Start())
-			{
-				EventManager.EventInfo last = FetchEvent(run, new DateTime(2026, 12, 14, 10, 59, 59, DateTimeKind.Utc))[0];
-				Assert.Equal(12280, last.eventId);
-				Assert.Equal(TimeSpan.FromSeconds(1), last.timeRemaining);
-			}
+			EventManager.EventInfo last = FetchEvent(run, new DateTime(2026, 12, 14, 10, 59, 59, DateTimeKind.Utc))[0];
+			Assert.Equal(12280, last.eventId);
+			Assert.Equal(TimeSpan.FromSeconds(1), last.timeRemaining);
 		}
-		finally { UnbiasedTime.StandInNow = null; }
 	}
 
 	[Fact]
