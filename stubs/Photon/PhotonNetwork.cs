@@ -116,10 +116,10 @@ public static class PhotonNetwork
 		if (offline || (st != ClientState.PeerCreated && st != ClientState.Disconnected)) Drop(null);
 	}
 
-	// Host hook: the connection breaks (OnConnectionFail(DisconnectCause.DisconnectByServerTimeout), then OnDisconnectedFromPhoton).
 	/// <summary>A second human joins the room late (a test's hook): the game's OnPhotonPlayerConnected handlers run for it in a
 	/// later frame, and what is sent to it alone is kept in its StandInReceived ("viewID method(args)"), as its client would get it.</summary>
 	public static PhotonPlayer StandInLateJoiner() { var p = new PhotonPlayer { ID = 2 }; Notify("OnPhotonPlayerConnected", p); return p; }
+	// Host hook: the connection breaks (OnConnectionFail(DisconnectCause.DisconnectByServerTimeout), then OnDisconnectedFromPhoton).
 	public static void StandInDropConnection() { if (!offline && connected) Drop(DisconnectCause.DisconnectByServerTimeout); }
 
 	static void Drop(object cause)
