@@ -179,7 +179,7 @@ public class AIController : SimpleFSM {
 			// Flee only when below the rolled health fraction and the hitter has at least twice
 			// this bot's health. Example: maxHealth 100, threshold 0.5, health 40 flees from a
 			// hitter at 80 or more.
-			if (doesFlee && aiPlayer.health < fleeThreshold * aiPlayer.maxHealth && hitter.health >= aiPlayer.health * 2)
+			if (doesFlee && aiPlayer.health < fleeThreshold * aiPlayer.maxHealth && hitter != null && hitter.health >= aiPlayer.health * 2)
 			{
 				// Inside the flee cooldown, or already armed, the bot retreats instead of fleeing.
 				if (Time.time < nextFlee || !aiPlayer.NeedsGun()) {

@@ -427,9 +427,9 @@ public class AIPlayer : NetworkedPlayer
                 yield return new WaitForSeconds(5f);
                 continue;
             }
-            if (!matchHasStarted && MatchManager.Instance() != null)
+            if (!matchHasStarted)
             {
-                matchHasStarted = MatchManager.Instance().MatchStarted();
+                matchHasStarted = MatchManager.Instance() != null && MatchManager.Instance().MatchStarted();
                 yield return new WaitForSeconds(5f);
             }
             else if (matchHasStarted)

@@ -25,7 +25,9 @@ public class AmmoPickupTrigger : WorldPickupTrigger {
 	protected override void OnTriggerExit (Collider other) {
 		NetworkedPlayer networkedPlayer;
 		if (ColliderDictionaryManager.Instance.TryGet<NetworkedPlayer>(other, out networkedPlayer) && networkedPlayer != null && networkedPlayer.photonView.isMine) {
-			playerContacts.Remove(networkedPlayer);
+			if (playerContacts.ContainsKey(networkedPlayer) && --playerContacts[networkedPlayer] <= 0) {
+				playerContacts.Remove(networkedPlayer);
+			}
 		}
 	}
 

@@ -20,6 +20,7 @@ public partial class Arena : Photon.PunBehaviour
 		gunPickupColliderDictionary.Clear();
 		clothingPickupColliderDictionary.Clear();
 		ammoPickupColliderDictionary.Clear();
+		healthPickupColliderDictionary.Clear();
 		grenadePickupColliderDictionary.Clear();
 		cratePickupColliderDictionary.Clear();
 	}
@@ -583,9 +584,12 @@ public partial class Arena : Photon.PunBehaviour
 	}
 
 	[PunRPC]
-	protected void GiveBonusGun(string descriptorJson, int recipientId)
+	protected void GiveBonusGun(string descriptorJson, int recipientId, PhotonMessageInfo info)
 	{
 		if (!PhotonNetwork.isMasterClient) return;
+		// Only the recipient's own client may ask for its bonus gun.
+		var recipient = PhotonView.Find(recipientId);
+		if (recipient == null || recipient.ownerId != info.sender.ID) return;
 		var descriptor = JsonUtility.FromJson<Weapon.WeaponDescriptor>(descriptorJson);
 		if(descriptor != null)
 		{

@@ -338,6 +338,8 @@ public class Body : BodyPart
 	}
 
 	private bool isBlue;
+	// The running fade, stopped when the other one starts.
+	private Coroutine blueFade;
 
 	/// <summary>
 	/// isBlue is set on start, so a repeated call during the fade is ignored rather than restarting
@@ -345,7 +347,8 @@ public class Body : BodyPart
 	/// </summary>
 	public void Blueify(float overTime) {
 		if (!isBlue) {
-			StartCoroutine(BlueifyOverTime(overTime));
+			if (blueFade != null) StopCoroutine(blueFade);
+			blueFade = StartCoroutine(BlueifyOverTime(overTime));
 			isBlue = true;
 		}
 	}
@@ -401,7 +404,8 @@ public class Body : BodyPart
 
 	public void UnBlueify(float overTime) {
 		if (isBlue) {
-			StartCoroutine(UnBlueifyOverTime(overTime));
+			if (blueFade != null) StopCoroutine(blueFade);
+			blueFade = StartCoroutine(UnBlueifyOverTime(overTime));
 			isBlue = false;
 		}
 	}
@@ -516,6 +520,8 @@ public class Body : BodyPart
 		// Damage 0 to 20 maps to a factor 0.1 to 1, e.g. damage 10 gives 0.5 and an offset of 0.1
 		// along the hit.
 		Vector3 recoilOffset = direction.normalized * Mathf.Clamp( Mathf.InverseLerp( 0, 20, damage ), 0.1f, 1f ) * 0.2f;
+		if (bodyPivot != null) bodyPivot.localPosition = defaultBodyPosition + transform.InverseTransformDirection(recoilOffset);
+		if (legsPivot != null) legsPivot.localPosition = defaultLegsPosition + transform.InverseTransformDirection(recoilOffset);
 
 		if (headPivot_damage != null) {
 			// Resets to rest before rotating so repeated hits don't stack; the tilt is up to 15
@@ -553,7 +559,7 @@ public class Body : BodyPart
 
 	void LateUpdate( ) {
 		if (networkedPlayer != null && networkedPlayer.MovementLocked()) {
-			if (networkedPlayer._emoting) {
+			if (networkedPlayer._emoting && bodyPivot != null && legsPivot != null) {
 				// While emoting, pivot rotations are forced to identity after animation runs.
 				bodyPivot.localRotation = Quaternion.identity;
 				legsPivot.localRotation = Quaternion.identity;
@@ -620,6 +626,9 @@ public class Body : BodyPart
 				headPivot_damage.localRotation = Quaternion.identity; // reset to default rotation for proper headgear placement
 				clothing.Rig( headPivot, head.NormalTransform(), head.ShootingTransform(), bodyPivot, aimUpPivot != null ? aimUpPivot : rightArmPivot, leftArmPivot, rightLegPivot, leftLegPivot, male, purgeExistingItems, false );
 				headPivot_damage.localRotation = originalRotation; // restore animation rotation
+				Util.MaximizeBoundsForAR(gameObject);
+			} else {
+				clothing.Rig( headPivot, head.NormalTransform(), head.ShootingTransform(), bodyPivot, aimUpPivot != null ? aimUpPivot : rightArmPivot, leftArmPivot, rightLegPivot, leftLegPivot, male, purgeExistingItems, false );
 				Util.MaximizeBoundsForAR(gameObject);
 			}
 		}

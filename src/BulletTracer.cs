@@ -380,7 +380,7 @@ public class BulletTracer : MonoBehaviour {
                         if (!shooter.IsTeammate(hitPlayer)) {
                             hitPlayer.photonView.RPC("HitCheck", PhotonTargets.All, damage, transform.position,
                                 transform.forward, shooter.photonView.viewID, shooter.AiPhotonViewId(),
-                                gunDescriptor.effect);
+                                gunDescriptor != null ? gunDescriptor.effect : Weapon.Effect.NORMAL);
                         }
                         // Flushes the RPC right away rather than waiting for the next network send
                         // tick.

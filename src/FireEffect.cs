@@ -532,7 +532,7 @@ public class FireEffect : MonoBehaviour
                                         // The hit point is sent in the target's local space, so it
                                         // stays valid wherever the target is on each receiving
                                         // client.
-                                        meleeHit.photonView.RPC("MeleeHitCheck", PhotonTargets.All, ((dino != null) ? dino.attackDamage : descriptor._actualDamage), meleeHit.transform.InverseTransformPoint(sortedMeleeHits[i].point), transform.forward, shooter.photonView.viewID, (shooter.AiPhotonViewId()), (int)((dino != null) ? dino.attackImpactEffect : gunDescriptor.meleeImpactEffect),
+                                        meleeHit.photonView.RPC("MeleeHitCheck", PhotonTargets.All, ((dino != null) ? dino.attackDamage : descriptor._actualDamage), meleeHit.transform.InverseTransformPoint(sortedMeleeHits[i].point), transform.forward, shooter.photonView.viewID, (shooter.AiPhotonViewId()), (int)((dino != null) ? dino.attackImpactEffect : descriptor.meleeImpactEffect),
                                             ((dino != null) ? Weapon.Effect.NORMAL : descriptor.effect));
                                     }
                                     break;
@@ -568,7 +568,7 @@ public class FireEffect : MonoBehaviour
                 }
             }
             // Always show melee obstacle, regardless of AR culling, since there is no way to tell how far away the initial fire is from the impact
-            EffectsManager.Instance.CreateEffect((dino != null) ? dino.attackImpactEffect : gunDescriptor.meleeImpactEffect, closestPt, Quaternion.identity);
+            EffectsManager.Instance.CreateEffect((dino != null) ? dino.attackImpactEffect : descriptor.meleeImpactEffect, closestPt, Quaternion.identity);
         }
         if (isAuthority && (meleeHits.Count > 0))
         {
@@ -719,9 +719,9 @@ public class FireEffect : MonoBehaviour
         totalCastTime = Time.time - castStartTime;
 
         // Waits for whatever is left of the gun's period after the animation and bursts before
-        // showing the consumable again; this is never negative. It reads the current
-        // gunDescriptor, which may differ from descriptor if the gun was switched mid-cast.
-        yield return new WaitForSeconds(Mathf.Max(0.0f, gunDescriptor._actualPeriod - totalCastTime));
+        // showing the consumable again; this is never negative. It reads the descriptor the shot
+        // was cast with, even if the gun was switched mid-cast.
+        yield return new WaitForSeconds(Mathf.Max(0.0f, descriptor._actualPeriod - totalCastTime));
         if ((shooter != null) && shooter.IsAlive() && shooter.CheckAmmo(descriptor.type))
         {
             shooter.ShowConsumableWeapon();

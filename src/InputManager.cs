@@ -59,9 +59,6 @@ public class InputManager : MonoBehaviour
 		EasyTouch.On_TouchStart += OnTouchStart;
 		EasyTouch.On_Swipe += OnTouchMove;
 		EasyTouch.On_TouchUp += OnTouchEnd;
-
-		leftDefaultPos = leftThumb.transform.localPosition;
-		rightDefaultPos = rightThumb.transform.localPosition;
 	}
 
 
@@ -72,6 +69,9 @@ public class InputManager : MonoBehaviour
 		EasyTouch.On_TouchUp -= OnTouchEnd;
 
 		curAttack = attackStart = moveStart = curMove = Vector2.zero;
+		moveStart_screen = curMove_screen = attackStart_screen = curAttack_screen = Vector3.zero;
+		moveIndex = attackIndex = -1;
+		holdingAttack = attackDragged = false;
 	}
 
 	void OnDestroy()
@@ -84,6 +84,9 @@ public class InputManager : MonoBehaviour
 	void Awake()
 	{
 		inputManager = this;
+
+		leftDefaultPos = leftThumb.transform.localPosition;
+		rightDefaultPos = rightThumb.transform.localPosition;
 	}
 
 	void Start()

@@ -708,9 +708,10 @@ public class PlayAreaWall : Photon.MonoBehaviour
 		}
 		
 		// The squared radius is pushed to shaders only after it changes by at least minRadialDiff,
-		// which saves global updates during a slow shrink. lastSetSqrRadius starts at -1 so the
+		// which saves global updates during a slow shrink; below minRadialDiff every change goes out,
+		// so the last stages and the final 0 are shown. lastSetSqrRadius starts at -1 so the
 		// first value always goes out.
-		if( Mathf.Abs( sqrRadius - lastSetSqrRadius ) >= minRadialDiff )
+		if( Mathf.Abs( sqrRadius - lastSetSqrRadius ) >= minRadialDiff || ( sqrRadius < minRadialDiff && sqrRadius != lastSetSqrRadius ) )
 		{
 			Shader.SetGlobalFloat( "_GlobalSqrRadius", sqrRadius );
 			lastSetSqrRadius = sqrRadius;

@@ -334,8 +334,8 @@ public class Projectile : MonoBehaviour
         }
         if (isAuthority)
         {
-            // Results are limited to the 10-slot buffer, so extra colliders in range are skipped.
-            int numHits = Physics.OverlapSphereNonAlloc(transform.position, areaOfEffectRadius, areaOfEffectResults);
+            // Only players' colliders are gathered; results are limited to the 10-slot buffer, so extra colliders in range are skipped.
+            int numHits = Physics.OverlapSphereNonAlloc(transform.position, areaOfEffectRadius, areaOfEffectResults, playerMask);
             if (numHits > areaOfEffectResults.Length)
             {
                 numHits = areaOfEffectResults.Length;

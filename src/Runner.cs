@@ -16,7 +16,7 @@ public class Runner : MonoBehaviour
         runDirection = Quaternion.Euler(0, Random.Range(0.0f, 360f), 0) * Vector3.forward;
     }
 
-	void Update ()
+	void FixedUpdate ()
     {
         runDirection = Quaternion.Euler(0, Mathf.PerlinNoise(0, Time.time) * 30 * Time.deltaTime, 0) * runDirection;
         rigidbody.AddForce(runDirection * 5);

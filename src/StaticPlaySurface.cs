@@ -24,8 +24,8 @@ public class StaticPlaySurface : MonoBehaviour {
     /// </summary>
     void Start() {
         this.debugOrigin = this.origin.position;
-        this.debugForward = this.origin.forward;
-        this.debugRight = this.origin.right;
+        this.debugForward = this.forward.position;
+        this.debugRight = this.right.position;
     }
 
     // Convert all of the points in the arena from the origins provided as "plane" objects

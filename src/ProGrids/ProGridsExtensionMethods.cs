@@ -68,7 +68,7 @@ namespace ProGrids
 				case SnapUnit.Foot:
 					return .30479997492218f;
 				case SnapUnit.Yard:
-					return 1.09361004829407f;
+					return .914399981498718f;
 				case SnapUnit.Parsec:
 					return 5f;
 			}
