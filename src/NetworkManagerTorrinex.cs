@@ -993,7 +993,7 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 		MenusManager.Instance().OpenMenu(MenuType.START);
 		if(codeAndMsg != null) {
 			if(codeAndMsg.Length > 0) {
-				ConnectionOverlay.Instance().ShowJoinFailPrompt((int)codeAndMsg[0]);
+				ConnectionOverlay.Instance().ShowJoinFailPrompt((short)codeAndMsg[0]);
 			}
 			else {
 				ConnectionOverlay.Instance().ShowJoinFailPrompt(-1);

@@ -136,6 +136,10 @@ public class OnlineJobs
 			run.Type(Ready);
 			run.Type("click FriendsButton", "click Key4", "click Key2", "click JoinRoomButton", "wait 1");
 			Assert.Contains("JoinFailText \"That game is no longer open\"", run.Type("show"));
+			// The cloud refuses a room whose name is taken: its short error code reaches the prompt.
+			PhotonNetwork.StandInAddRoom("taken", null);
+			PhotonNetwork.CreateRoom("taken", null, null);
+			Assert.Contains("JoinFailText \"Could not join the game (32766)\"", run.Type("click JoinFailOkButton", "wait 0.5", "show"));
 			PlayerPrefs.SetInt("hasPlayedFirstGame", 1);
 			run.Type("click JoinFailOkButton", "click BattleButton", "wait 0.5");
 			Assert.True(PhotonNetwork.inRoom);
