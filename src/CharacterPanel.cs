@@ -36,8 +36,8 @@ public class CharacterPanel : MonoBehaviour {
     }
 
     /// <summary>
-    /// OnDisable depopulates only after a population has finished, so a panel closed mid-build may
-    /// keep its partial entries and restart the build on the next enable.
+    /// OnDisable also stops a build that is still running and removes its partial entries, so the
+    /// next enable builds the list anew.
     /// </summary>
     private void OnEnable() {
         if (!populated) {
@@ -106,7 +106,7 @@ public class CharacterPanel : MonoBehaviour {
     }
 
     public void Depopulate() {
-        if (populated) {
+        if (populated || populateJob != null) {
             if (populateJob != null) {
                 populateJob.Kill();
             }

@@ -115,7 +115,7 @@ public class HeadPanel : MonoBehaviour
 
     public void Depopulate()
     {
-        if (populated)
+        if (populated || populateJob != null)
         {
             if (populateJob != null)
             {

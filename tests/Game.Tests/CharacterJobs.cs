@@ -92,7 +92,9 @@ public class CharacterJobs
 	{
 		using (Run run = Started())
 		{
-			string shown = run.Type("click PlayButton", "wait 1", "click HeadsButton", "wait 1", "show");
+			// Left while its entries are still being built and opened again, the panel lists each head once.
+			string shown = run.Type("click PlayButton", "wait 1", "click HeadsButton", "wait 0.04", "click BackButton", "click PlayButton", "wait 1", "show");
+			Assert.Single(shown.Split('\n'), l => l.EndsWith("Heads_head1 \"head1\""));
 			Assert.Contains("HeadsPanel/Entries/Heads_head0/Selected \"Selected\"", shown);
 			Assert.DoesNotContain("Heads_head1/Lock", shown);
 			Assert.Contains("HeadsPanel/Entries/Heads_cowgirl/Lock \"Locked\"", shown);
