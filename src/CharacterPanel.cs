@@ -70,9 +70,8 @@ public class CharacterPanel : MonoBehaviour {
             if (string.Equals(Head.SelectedHeadId(), headEntries[i].id)) {
                 selectedIndex = i;
             }
-            // With a single head this divides by zero; the fill amount becomes NaN, or infinity on
-            // the first pass.
-            loadingBar.fillAmount = (float) i / (headEntries.Length-1);
+            // A single head fills the bar at once rather than dividing by zero.
+            loadingBar.fillAmount = headEntries.Length > 1 ? (float) i / (headEntries.Length-1) : 1;
             // Yields after every second entry so a long list doesn't stall a single frame.
             if (i % 2 == 0) {
                 yield return new WaitForEndOfFrame();

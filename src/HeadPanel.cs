@@ -74,8 +74,9 @@ public class HeadPanel : MonoBehaviour
                 selectedIndex = i;
             }
 
-            // Progress from 0 to 1 over the entries, e.g. 5 heads give 0, .25, .5, .75, 1.
-            loadingBar.fillAmount = (float)(i) / (float)(headEntries.Length - 1);
+            // Progress from 0 to 1 over the entries, e.g. 5 heads give 0, .25, .5, .75, 1; a single
+            // head gives 1.
+            loadingBar.fillAmount = headEntries.Length > 1 ? (float)(i) / (float)(headEntries.Length - 1) : 1f;
 
             // Yields every second entry to spread the instantiation cost across frames.
             if (i % 2 == 0)
