@@ -72,8 +72,8 @@ public class MenusManager : MonoBehaviour {
   /// Returning to the app, for example after a terms link opened the browser, shows the dialog
   /// again until it is accepted.
   /// </summary>
-  void OnApplicationFocus(bool paused) {
-    if (!paused && !PlayerPrefs.HasKey ("agreedToTOS"))
+  void OnApplicationFocus(bool hasFocus) {
+    if (hasFocus && !PlayerPrefs.HasKey ("agreedToTOS"))
       StartCoroutine(ShowTOS(0.5f));
   }
 
