@@ -154,10 +154,11 @@ public class SoundManager : MonoBehaviour {
     public static void PlayLoop2D(GameSound sound, float vol = 1) {
         foreach(GameSoundEntry entry in soundManager.soundDict) {
             if (entry.gameSound == sound) {
-                // PlayOneShot does not loop, so this loop flag only affects a clip assigned to the
-                // source itself.
+                // PlayOneShot does not loop, so the clip is assigned to the source itself and
+                // played there at the source's volume.
                 soundManager.audioSource2D.loop = true;
-                soundManager.audioSource2D.PlayOneShot(entry.soundClip, vol);
+                soundManager.audioSource2D.clip = entry.soundClip;
+                soundManager.audioSource2D.Play();
                 return;
             }
         }
@@ -179,6 +180,8 @@ public class SoundManager : MonoBehaviour {
     }
 
     public static void PlayMenuMusic() {
+        // Cancels any fade in progress, so the music asked for is not faded out and stopped.
+        soundManager.fading = false;
         soundManager.menuMusic.clip = soundManager.music;
         if (!soundManager.menuMusic.isPlaying) {
             soundManager.menuMusic.Play();

@@ -148,7 +148,10 @@ public class ShopJobs : IDisposable
 		{
 			Menu(run);
 			GameController.numCoins = 150;
-			run.Type("click PlayButton", "click OpenBoxButton", "wait 3");
+			run.Type("click PlayButton", "click OpenBoxButton", "wait 1.2");
+			// The ratchet loops while the box spins, past the end of its one-second clip.
+			Assert.Contains(GameObject.Find("Sounds").GetComponents<AudioSource>(), s => s.isPlaying && s.clip != null && s.clip.name == "PerkSelect_Ratchet");
+			run.Type("wait 1.8");
 			Assert.Equal(50, PlayerPrefs.GetInt("numCoins"));
 			LootBox box = UnityEngine.Object.FindObjectOfType<LootBox>();
 			Assert.Equal(1, PlayerPrefs.GetInt(box.lastPrize));
