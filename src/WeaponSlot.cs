@@ -328,8 +328,8 @@ public class WeaponSlot : MonoBehaviour
             Vector3 diff = comparisonCenterTransform.position - encapsulatedBounds.center;
             comparisonGunParentTransform.position = comparisonGunParentTransform.position + diff;
 
-            float boundaryRectWidth = rightLimit.position.x - leftLimit.position.x;
-            float boundaryRectHeight = topLimit.position.y - bottomLimit.position.y;
+            float boundaryRectWidth = comparisonRightLimit.position.x - comparisonLeftLimit.position.x;
+            float boundaryRectHeight = comparisonTopLimit.position.y - comparisonBottomLimit.position.y;
             float scaleFromBounds = 1;
 
             if (encapsulatedBounds.size.x > boundaryRectWidth)
