@@ -237,7 +237,7 @@ public class Util
 		while (num > 1)
 		{
 			num--;
-			int index = Random.Range(0, list.Count);
+			int index = Random.Range(0, num + 1);
 			T value = list[index];
 			list[index] = list[num];
 			list[num] = value;

@@ -90,6 +90,16 @@ public class OnlineJobs
 				Assert.Equal(12301, got[0].eventId);
 				Assert.Equal(75, got[0].maxCoins);
 				Assert.Same(got[0], EventManager.Instance.currentEventInfo);
+				// The shuffle that orders the events' pools leaves each order alike: each of three items comes first a third of the time.
+				UnityEngine.Random.InitState(1);
+				var firsts = new int[3];
+				for (int i = 0; i < 900; i++)
+				{
+					var pool = new List<int> { 0, 1, 2 };
+					Util.Shuffle(pool);
+					firsts[pool[0]]++;
+				}
+				Assert.All(firsts, n => Assert.InRange(n, 250, 350));
 			}
 		}
 		finally { UnbiasedTime.StandInNow = null; }
