@@ -96,8 +96,8 @@ public class PromoButton : MonoBehaviour
 
     IEnumerator FetchInfo()
     {
-        // The Android link address is always used here. The iOS field is not read.
-        string destUrl = destinationQueryUrl_and;
+        // The iOS link address on iOS, the Android one elsewhere.
+        string destUrl = Application.platform == RuntimePlatform.IPhonePlayer ? destinationQueryUrl_ios : destinationQueryUrl_and;
 
         WWW wwwTexture = new WWW(textureQueryUrl);
         yield return wwwTexture;
