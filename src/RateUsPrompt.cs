@@ -24,7 +24,7 @@ public class RateUsPrompt : MonoBehaviour
         PlayerPrefs.SetInt("gameLaunchesRateUs", gameLaunchesRateUs);
 
         //set to the correct platform app store link
-        link = appStoreLinkAnd;
+        link = Application.platform == RuntimePlatform.IPhonePlayer ? appStoreLinkIos : appStoreLinkAnd;
 
         //shows the prompt at a certain number of launches based on an interger
         if (gameLaunchesRateUs > 2 && (gameLaunchesRateUs + 1) % 5 == 0 && !PlayerPrefs.HasKey("DidRateUs"))
