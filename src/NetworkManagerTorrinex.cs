@@ -186,7 +186,7 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 		PhotonNetwork.playerName = PlayerPrefs.GetString("playerName");
 		splitPlayGameVersion = gameVersion;
 		if(!ServerSideSettings.CurrentSettings().crossPlay) {
-			splitPlayGameVersion = String.Format("{0}and", gameVersion);
+			splitPlayGameVersion = String.Format("{0}_AND", gameVersion);
 		}
 
 		networkManager = this;
