@@ -536,10 +536,10 @@ public class ServerSideSettings : MonoBehaviour
         if (string.IsNullOrEmpty(up.version) || up.title == null || up.body == null) return false;
         float curV;
         float upV;
-        // Versions compare as floats after trimming any leading 'd' or 'r' characters. For
-        // example, "r1.10" becomes 1.1, which is less than 1.9. A version that does not parse
-        // shows no prompt.
-        if (!float.TryParse(NetworkManagerTorrinex.Instance().GameVersion().TrimStart('d', 'r'), out curV)) return false;
+        // Versions compare as floats after trimming any leading 'd' or 'r' characters (and the
+        // game's split-play suffix, "_AND"). For example, "r1.10" becomes 1.1, which is less than
+        // 1.9. A version that does not parse shows no prompt.
+        if (!float.TryParse(NetworkManagerTorrinex.Instance().GameVersion().Split('_')[0].TrimStart('d', 'r'), out curV)) return false;
         if (!float.TryParse(up.version.TrimStart('d', 'r'), out upV)) return false;
 
         if (upV > curV)

@@ -215,6 +215,10 @@ public class OnlineJobs
 			}
 			ServerSideSettings.social.updatePrompt.version = "r0.11";
 			Assert.True(ServerSideSettings.Instance().DoUpdatePrompts());
+			// With crossPlay off the version carries the split-play suffix, which the comparison leaves out.
+			ServerSideSettings.settings.crossPlay = false;
+			NetworkManagerTorrinex.Instance().SplitPlay(true);
+			Assert.True(ServerSideSettings.Instance().DoUpdatePrompts());
 		}
 	}
 }
