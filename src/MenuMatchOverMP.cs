@@ -193,8 +193,8 @@ public class MenuMatchOverMP : Menu {
     }
     else {
       killCountValueText.text = string.Format("{0}", num1.ToString());
-      // With no slots num3 is 0 and the division is not guarded.
-      gearValueText.text = string.Format("{0}%", Mathf.CeilToInt((float)num2 / (float)num3 * 100f));
+      // With no slots num3 is 0: no gear, shown as 0%.
+      gearValueText.text = string.Format("{0}%", num3 > 0 ? Mathf.CeilToInt((float)num2 / (float)num3 * 100f) : 0);
     }
 
     donePopulate = true;
