@@ -103,6 +103,9 @@ public class ClothingSlot : MonoBehaviour {
 				// whether or not the instance was created.
 				ObjectPoolManager.DestroyPooled(prefab.gameObject);
 				break;
+			} else if (prefab != null) {
+				// Without a world model the prefab goes back to the pool too.
+				ObjectPoolManager.DestroyPooled(prefab.gameObject);
 			}
 		}
 
@@ -232,6 +235,8 @@ public class ClothingSlot : MonoBehaviour {
 
 					ObjectPoolManager.DestroyPooled(prefab.gameObject);
 					break;
+				} else if (prefab != null) {
+					ObjectPoolManager.DestroyPooled(prefab.gameObject);
 				}
 			}
 
