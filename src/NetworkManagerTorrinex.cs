@@ -186,7 +186,7 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 		PhotonNetwork.playerName = PlayerPrefs.GetString("playerName");
 		splitPlayGameVersion = gameVersion;
 		if(!ServerSideSettings.CurrentSettings().crossPlay) {
-			splitPlayGameVersion = String.Format("{0}and", gameVersion);
+			splitPlayGameVersion = String.Format("{0}_AND", gameVersion);
 		}
 
 		networkManager = this;
@@ -993,7 +993,7 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 		MenusManager.Instance().OpenMenu(MenuType.START);
 		if(codeAndMsg != null) {
 			if(codeAndMsg.Length > 0) {
-				ConnectionOverlay.Instance().ShowJoinFailPrompt((int)codeAndMsg[0]);
+				ConnectionOverlay.Instance().ShowJoinFailPrompt((short)codeAndMsg[0]);
 			}
 			else {
 				ConnectionOverlay.Instance().ShowJoinFailPrompt(-1);

@@ -90,6 +90,16 @@ public class OnlineJobs
 				Assert.Equal(12301, got[0].eventId);
 				Assert.Equal(75, got[0].maxCoins);
 				Assert.Same(got[0], EventManager.Instance.currentEventInfo);
+				// The shuffle that orders the events' pools leaves each order alike: each of three items comes first a third of the time.
+				UnityEngine.Random.InitState(1);
+				var firsts = new int[3];
+				for (int i = 0; i < 900; i++)
+				{
+					var pool = new List<int> { 0, 1, 2 };
+					Util.Shuffle(pool);
+					firsts[pool[0]]++;
+				}
+				Assert.All(firsts, n => Assert.InRange(n, 250, 350));
 			}
 		}
 		finally { UnbiasedTime.StandInNow = null; }
@@ -136,6 +146,10 @@ public class OnlineJobs
 			run.Type(Ready);
 			run.Type("click FriendsButton", "click Key4", "click Key2", "click JoinRoomButton", "wait 1");
 			Assert.Contains("JoinFailText \"That game is no longer open\"", run.Type("show"));
+			// The cloud refuses a room whose name is taken: its short error code reaches the prompt.
+			PhotonNetwork.StandInAddRoom("taken", null);
+			PhotonNetwork.CreateRoom("taken", null, null);
+			Assert.Contains("JoinFailText \"Could not join the game (32766)\"", run.Type("click JoinFailOkButton", "wait 0.5", "show"));
 			PlayerPrefs.SetInt("hasPlayedFirstGame", 1);
 			run.Type("click JoinFailOkButton", "click BattleButton", "wait 0.5");
 			Assert.True(PhotonNetwork.inRoom);
@@ -200,6 +214,10 @@ public class OnlineJobs
 				Assert.False(ServerSideSettings.Instance().DoUpdatePrompts(), v);
 			}
 			ServerSideSettings.social.updatePrompt.version = "r0.11";
+			Assert.True(ServerSideSettings.Instance().DoUpdatePrompts());
+			// With crossPlay off the version carries the split-play suffix, which the comparison leaves out.
+			ServerSideSettings.settings.crossPlay = false;
+			NetworkManagerTorrinex.Instance().SplitPlay(true);
 			Assert.True(ServerSideSettings.Instance().DoUpdatePrompts());
 		}
 	}
