@@ -59,7 +59,7 @@ public static partial class Scenes
 		var images = new Image[2];
 		var texts = new Text[2];
 		GameObject[] gems = new GameObject[2], videos = new GameObject[2];
-		for (int i = 0; i < 2; i++)
+		for (int i = 0; i < buttons.Length; i++)
 		{
 			int k = i;
 			Button b = Btn("UnlockButton" + i, select.transform, "", () => select.ButtonPressed(k));

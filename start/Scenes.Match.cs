@@ -186,7 +186,7 @@ public static partial class Scenes
 		header.SetActive(false);
 		ui.Set("gameplayUI", play).Set("gameplayGroup", play.AddComponent<CanvasGroup>()).Set("battleHeader", header);
 		string[] guns = { "Pistol", "Smg", "Shotgun", "Rifle" };
-		int[] gunTypes = { 0, 1, 3, 2 };
+		int[] gunTypes = { (int)Weapon.Type.MELEE, (int)Weapon.Type.LIGHT, (int)Weapon.Type.MEDIUM, (int)Weapon.Type.HEAVY };
 		for (int i = 0; i < guns.Length; i++)
 		{
 			WeaponSlot slot = Obj(guns[i] + "Slot", play.transform).AddComponent<WeaponSlot>();
@@ -258,7 +258,7 @@ public static partial class Scenes
 
 		// The thumbsticks: left half moves, right half aims.
 		InputManager input = Obj("InputManager", hud).AddComponent<InputManager>();
-		input.Set("canvasOrigin", Obj("Origin", input.transform).transform).Set("canvasRight", Rect("Right", input.transform, 1280, 0)).Set("canvasTop", Rect("Top", input.transform, 0, 720)).Wire();
+		input.Set("canvasOrigin", Obj("Origin", input.transform).transform).Set("canvasRight", Rect("Right", input.transform, Screen.width, 0)).Set("canvasTop", Rect("Top", input.transform, 0, Screen.height)).Wire();
 		// The scores list, shown in place of the thumbsticks.
 		GameObject scores = Obj("ScoresList", play.transform, false);
 		Label("Title", scores.transform, "SCORES");

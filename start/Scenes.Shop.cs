@@ -54,7 +54,7 @@ public static partial class Scenes
 
 		// Offers 1 and 2 are the one-time offers (each with its countdown); 3 is never picked; the santa offer is Christmas's.
 		string[] offers = { "offer1", "offer2", "offer3", "santaOffer" }, chars4 = { "character1", "character2", "character3", "santaCharacter" };
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < offers.Length; i++)
 		{
 			Transform offer = Obj(offers[i], o, false).transform;
 			store.Set(offers[i], offer.gameObject).Set(chars4[i], Img(chars4[i], o, false));
@@ -124,7 +124,7 @@ public static partial class Scenes
 		string[] kinds = { "speed", "armor", "ammo", "coins" };
 		UnityAction[] open = { bar.OpenSpeedPanel, bar.OpenArmorPanel, bar.OpenAmmoPanel, bar.OpenCoinsPanel };
 		UnityAction[] buy = { bar.UpgradeSpeedPressed, bar.UpgradeArmorPressed, bar.UpgradeAmmoPressed, bar.UpgradeCoinPressed };
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < kinds.Length; i++)
 		{
 			string k = kinds[i], K = char.ToUpper(k[0]) + k.Substring(1);
 			Transform row = Obj(K + "Row", bar.transform).transform;
@@ -142,7 +142,7 @@ public static partial class Scenes
 	static Image[] Stars(Transform parent)
 	{
 		Image[] s = new Image[5];
-		for (int i = 0; i < 5; i++)
+		for (int i = 0; i < s.Length; i++)
 			s[i] = Img("Star" + (i + 1), parent).GetComponent<Image>();
 		return s;
 	}
@@ -155,7 +155,7 @@ public static partial class Scenes
 		Transform m = main.transform;
 		settings.Set("settingsBG", bg).Set("mainFrame", main).Set("info", info).Set("help", help);
 		string[] anims = { "soundToggleAnim", "aimAssistToggleAnim", "inviteToggleAnim" }, names = { "SoundToggle", "AimAssistToggle", "InvitesToggle" };
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < names.Length; i++)
 		{
 			SettingsToggle t = Btn(names[i], m, "", null).gameObject.AddComponent<SettingsToggle>();
 			t.GetComponent<Button>().onClick.AddListener(t.Toggle);
@@ -188,7 +188,7 @@ public static partial class Scenes
 		social.Set("idFacebook", "dinosroyale").Set("urlTwitter", "https://social.example/twitter/dinosroyale").Set("urlYoutube", "https://social.example/video/dinosroyale")
 			.Set("urlDiscord", "https://social.example/chat/dinosroyale").Set("urlReddit", "https://social.example/forum/dinosroyale").Set("urlInstagram", "https://social.example/photos/dinosroyale");
 		string[] prizes = { "Facebook", "Twitter", "Youtube", "RateUs" };
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < prizes.Length; i++)
 		{
 			ClothingPanelEntry e = Obj("Hat" + prizes[i], s).AddComponent<ClothingPanelEntry>();
 			e.Set("clothingId", "hat_" + prizes[i].ToLower()).Set("lockObject", Label("Locked", e.transform, "LOCKED").gameObject);
