@@ -187,29 +187,29 @@ public static partial class Scenes
 		var headEntries = new List<PrefabFactory.PrefabEntry>();
 		foreach (string line in heads)
 		{
-			string[] w = line.Split(' ');
-			GameObject h = NewPrefab("Heads/" + w[0]);
+			string[] fields = line.Split(' ');
+			GameObject h = NewPrefab("Heads/" + fields[0]);
 			var unlocks = new List<Head.UnlockDefinition>();
-			for (int i = 2; i < w.Length; i++)
+			for (int i = 2; i < fields.Length; i++)
 			{
-				string[] u = w[i].Split(':');
+				string[] unlock = fields[i].Split(':');
 				int count;
-				unlocks.Add(new Head.UnlockDefinition { unlockType = (Head.UnlockType)Enum.Parse(typeof(Head.UnlockType), u[0]), count = int.TryParse(u[1], out count) ? count : 0, identifier = u[1] });
+				unlocks.Add(new Head.UnlockDefinition { unlockType = (Head.UnlockType)Enum.Parse(typeof(Head.UnlockType), unlock[0]), count = int.TryParse(unlock[1], out count) ? count : 0, identifier = unlock[1] });
 			}
-			h.AddComponent<Head>().Set("id", w[0]).Set("male", w[1] == "m").Set("unlockDefinitions", unlocks.ToArray()).Set("sortOrder", (float)headEntries.Count).Wire();
-			headEntries.Add(new PrefabFactory.PrefabEntry { id = w[0], prefab = h });
+			h.AddComponent<Head>().Set("id", fields[0]).Set("male", fields[1] == "m").Set("unlockDefinitions", unlocks.ToArray()).Set("sortOrder", (float)headEntries.Count).Wire();
+			headEntries.Add(new PrefabFactory.PrefabEntry { id = fields[0], prefab = h });
 		}
 
 		var weaponEntries = new List<PrefabFactory.PrefabEntry>();
 		foreach (string line in new[] { "1911 MELEE 0.1 0.5 0 1 1 5 3" }.Concat(weapons))
 			for (int r = 0; r < (line.StartsWith("1911") ? 1 : 3); r++)
 			{
-				string[] w = line.Split(' ');
+				string[] fields = line.Split(' ');
 				Weapon.WeaponDescriptor d = line.StartsWith("1911") ? Weapon.defaultDescriptor.Clone() : new Weapon.WeaponDescriptor
 				{
-					baseId = w[0] + (Rarity)r, type = (Weapon.Type)Enum.Parse(typeof(Weapon.Type), w[1]), rarity = (Rarity)r, _actualDamage = F(w[2]), _actualPeriod = F(w[3]),
-					capacity = int.Parse(w[4]), spreadShots = int.Parse(w[5]), bursts = int.Parse(w[6]), _actualAngle = F(w[7]), _actualMeleeReach = F(w[8]),
-					shotSound = GameSound.Gameplay_Fire_1911, projectileType = (E_EFFECTTYPE)Enum.Parse(typeof(E_EFFECTTYPE), w[9]),
+					baseId = fields[0] + (Rarity)r, type = (Weapon.Type)Enum.Parse(typeof(Weapon.Type), fields[1]), rarity = (Rarity)r, _actualDamage = F(fields[2]), _actualPeriod = F(fields[3]),
+					capacity = int.Parse(fields[4]), spreadShots = int.Parse(fields[5]), bursts = int.Parse(fields[6]), _actualAngle = F(fields[7]), _actualMeleeReach = F(fields[8]),
+					shotSound = GameSound.Gameplay_Fire_1911, projectileType = (E_EFFECTTYPE)Enum.Parse(typeof(E_EFFECTTYPE), fields[9]),
 				};
 				GameObject g = NewPrefab("Weapons/" + d.baseId, 11);
 				Obj("muzzle", g.transform).AddComponent<ParticleSystem>();
@@ -220,13 +220,13 @@ public static partial class Scenes
 		var clothingEntries = new List<PrefabFactory.PrefabEntry>();
 		foreach (string line in clothing)
 		{
-			string[] w = line.Split(' ');
-			GameObject c = NewPrefab("Clothing/" + w[0], 11);
+			string[] fields = line.Split(' ');
+			GameObject c = NewPrefab("Clothing/" + fields[0], 11);
 			Clothing cl = c.AddComponent<Clothing>();
-			cl.type = (Clothing.Type)Enum.Parse(typeof(Clothing.Type), w[1]);
+			cl.type = (Clothing.Type)Enum.Parse(typeof(Clothing.Type), fields[1]);
 			cl.worldModel = Obj("Model", c.transform);
 			Obj("Part", c.transform).AddComponent<ClothingPart>().bone = cl.type <= Clothing.Type.MASK ? 0 : cl.type == Clothing.Type.SHOES || cl.type == Clothing.Type.LEG_ARMOR ? 6 : 3;
-			clothingEntries.Add(new PrefabFactory.PrefabEntry { id = w[0], prefab = c });
+			clothingEntries.Add(new PrefabFactory.PrefabEntry { id = fields[0], prefab = c });
 		}
 
 		GameObject ui = NewPrefab("PickupUI");

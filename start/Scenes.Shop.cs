@@ -53,11 +53,11 @@ public static partial class Scenes
 		store.Set("christmasOfferButton", Xmas(r, Btn("ChristmasOfferButton", r, "CHRISTMAS OFFER", store.ShowChristmasOffer).gameObject));
 
 		// Offers 1 and 2 are the one-time offers (each with its countdown); 3 is never picked; the santa offer is Christmas's.
-		string[] offers = { "offer1", "offer2", "offer3", "santaOffer" }, chars4 = { "character1", "character2", "character3", "santaCharacter" };
+		string[] offers = { "offer1", "offer2", "offer3", "santaOffer" }, offerCharacters = { "character1", "character2", "character3", "santaCharacter" };
 		for (int i = 0; i < offers.Length; i++)
 		{
 			Transform offer = Obj(offers[i], o, false).transform;
-			store.Set(offers[i], offer.gameObject).Set(chars4[i], Img(chars4[i], o, false));
+			store.Set(offers[i], offer.gameObject).Set(offerCharacters[i], Img(offerCharacters[i], o, false));
 			if (i < 3)
 			{
 				Label("Timer", offer, "").gameObject.AddComponent<SpecialOfferTimer>();

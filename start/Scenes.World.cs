@@ -71,11 +71,11 @@ public static partial class Scenes
 			emoteEffects = new EmoteEffect[emotes.Length];
 			for (int i = 0; i < emotes.Length; i++)
 			{
-				string[] w = emotes[i].Split(' ');
-				GameObject e = EngineLoop.NewPrefab("Emote" + w[0]);
+				string[] fields = emotes[i].Split(' ');
+				GameObject e = EngineLoop.NewPrefab("Emote" + fields[0]);
 				Obj("Particles", e.transform).AddComponent<ParticleSystem>();
 				emoteEffects[i] = e.AddComponent<EmoteEffect>();
-				emoteEffects[i].duration = F(w[1]);
+				emoteEffects[i].duration = F(fields[1]);
 			}
 		}
 		foreach (string p in new[] { "Prefabs/NetworkedPlayer", "Prefabs/AIPlayer" })
