@@ -13,12 +13,12 @@ public static class PhotonNetwork
 	// Host hook: while true, connects (and chat connects) fail with OnFailedToConnectToPhoton(DisconnectCause).
 	public static bool StandInFailConnect;
 
-	static ClientState st = ClientState.PeerCreated;
-	static bool offline, offLobby;
+	static ClientState state = ClientState.PeerCreated;
+	static bool offline, offlineLobby;
 	static int session;
-	static float nextSer;
-	static Room cur;
-	static PhotonPlayer me = new PhotonPlayer();
+	static float nextSerialize;
+	static Room currentRoom;
+	static PhotonPlayer localPlayer = new PhotonPlayer();
 	static readonly List<Room> rooms = new List<Room>();
 	static readonly List<Action> queue = new List<Action>();
 	static readonly List<GameObject> spawned = new List<GameObject>();
@@ -36,31 +36,31 @@ public static class PhotonNetwork
 	public static int sendRateOnSerialize { get; set; } = 10;
 	public static PhotonLogLevel logLevel { get; set; }
 
-	public static PhotonPlayer player { get { return me; } }
-	public static string playerName { get { return me.NickName; } set { me.NickName = value; } }
-	public static Room room { get { return cur; } }
-	public static bool inRoom { get { return cur != null; } }
-	public static bool isMasterClient { get { return offline || cur != null; } }
-	public static PhotonPlayer masterClient { get { return isMasterClient ? me : null; } }
-	public static PhotonPlayer[] playerList { get { return cur != null ? new[] { me } : new PhotonPlayer[0]; } }
+	public static PhotonPlayer player { get { return localPlayer; } }
+	public static string playerName { get { return localPlayer.NickName; } set { localPlayer.NickName = value; } }
+	public static Room room { get { return currentRoom; } }
+	public static bool inRoom { get { return currentRoom != null; } }
+	public static bool isMasterClient { get { return offline || currentRoom != null; } }
+	public static PhotonPlayer masterClient { get { return isMasterClient ? localPlayer : null; } }
+	public static PhotonPlayer[] playerList { get { return currentRoom != null ? new[] { localPlayer } : new PhotonPlayer[0]; } }
 	public static PhotonPlayer[] otherPlayers { get { return new PhotonPlayer[0]; } }
 
-	public static bool connected { get { return offline || (st != ClientState.PeerCreated && st != ClientState.Disconnected && st != ClientState.ConnectingToMasterserver); } }
-	public static bool connecting { get { return st == ClientState.ConnectingToMasterserver; } }
-	public static bool connectedAndReady { get { return offline || st == ClientState.ConnectedToMaster || st == ClientState.JoinedLobby || st == ClientState.Joined; } }
-	public static bool insideLobby { get { return offline ? offLobby : st == ClientState.JoinedLobby; } }
-	public static ClientState connectionStateDetailed { get { return !offline ? st : cur != null ? ClientState.Joined : offLobby ? ClientState.JoinedLobby : ClientState.ConnectedToMaster; } }
+	public static bool connected { get { return offline || (state != ClientState.PeerCreated && state != ClientState.Disconnected && state != ClientState.ConnectingToMasterserver); } }
+	public static bool connecting { get { return state == ClientState.ConnectingToMasterserver; } }
+	public static bool connectedAndReady { get { return offline || state == ClientState.ConnectedToMaster || state == ClientState.JoinedLobby || state == ClientState.Joined; } }
+	public static bool insideLobby { get { return offline ? offlineLobby : state == ClientState.JoinedLobby; } }
+	public static ClientState connectionStateDetailed { get { return !offline ? state : currentRoom != null ? ClientState.Joined : offlineLobby ? ClientState.JoinedLobby : ClientState.ConnectedToMaster; } }
 	public static ConnectionState connectionState
 	{
 		get
 		{
 			if (offline) return ConnectionState.Connected;
-			return st == ClientState.PeerCreated || st == ClientState.Disconnected ? ConnectionState.Disconnected : connecting ? ConnectionState.Connecting : ConnectionState.Connected;
+			return state == ClientState.PeerCreated || state == ClientState.Disconnected ? ConnectionState.Disconnected : connecting ? ConnectionState.Connecting : ConnectionState.Connected;
 		}
 	}
 
 	public static int countOfPlayersInRooms { get { return rooms.Sum(r => r.PlayerCount); } }
-	public static int countOfPlayersOnMaster { get { return !offline && connected && cur == null ? 1 : 0; } }
+	public static int countOfPlayersOnMaster { get { return !offline && connected && currentRoom == null ? 1 : 0; } }
 	public static int countOfPlayers { get { return countOfPlayersInRooms + countOfPlayersOnMaster; } }
 	public static int countOfRooms { get { return rooms.Count; } }
 	public static RoomInfo[] GetRoomList() { return rooms.Where(r => r.IsVisible).ToArray<RoomInfo>(); }
@@ -79,10 +79,10 @@ public static class PhotonNetwork
 		set
 		{
 			if (value == offline) return;
-			if (value && st != ClientState.PeerCreated && st != ClientState.Disconnected) { Debug.LogError("Can't start OFFLINE mode while connected!"); return; }
+			if (value && state != ClientState.PeerCreated && state != ClientState.Disconnected) { Debug.LogError("Can't start OFFLINE mode while connected!"); return; }
 			LeaveCurrent();
-			offline = value; offLobby = false; session++; st = ClientState.PeerCreated;
-			if (value) Later(() => B("OnConnectedToMaster"));
+			offline = value; offlineLobby = false; session++; state = ClientState.PeerCreated;
+			if (value) Later(() => Broadcast("OnConnectedToMaster"));
 		}
 	}
 
@@ -92,28 +92,28 @@ public static class PhotonNetwork
 	static bool Connect(string version)
 	{
 		if (offline) { Debug.LogWarning("ConnectUsingSettings() disabled the offline mode. No longer offline."); offlineMode = false; }
-		if (st != ClientState.PeerCreated && st != ClientState.Disconnected) { Debug.LogWarning("Connect failed: can only connect while disconnected. Current state: " + st); return false; }
-		gameVersion = version; st = ClientState.ConnectingToMasterserver; session++;
+		if (state != ClientState.PeerCreated && state != ClientState.Disconnected) { Debug.LogWarning("Connect failed: can only connect while disconnected. Current state: " + state); return false; }
+		gameVersion = version; state = ClientState.ConnectingToMasterserver; session++;
 		Later(() => {
-			if (StandInFailConnect) { st = ClientState.Disconnected; B("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect); B("OnDisconnectedFromPhoton"); return; }
-			st = ClientState.Authenticating;
-			me.UserId = AuthValues != null && !string.IsNullOrEmpty(AuthValues.UserId) ? AuthValues.UserId : Guid.NewGuid().ToString();
+			if (StandInFailConnect) { state = ClientState.Disconnected; Broadcast("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect); Broadcast("OnDisconnectedFromPhoton"); return; }
+			state = ClientState.Authenticating;
+			localPlayer.UserId = AuthValues != null && !string.IsNullOrEmpty(AuthValues.UserId) ? AuthValues.UserId : Guid.NewGuid().ToString();
 			Later(ToMaster);
-			B("OnConnectedToPhoton");
+			Broadcast("OnConnectedToPhoton");
 		});
 		return true;
 	}
 
 	static void ToMaster()
 	{
-		if (st != ClientState.Authenticating) return;
-		if (autoJoinLobby) { st = ClientState.JoinedLobby; B("OnJoinedLobby"); B("OnReceivedRoomListUpdate"); }
-		else { st = ClientState.ConnectedToMaster; B("OnConnectedToMaster"); }
+		if (state != ClientState.Authenticating) return;
+		if (autoJoinLobby) { state = ClientState.JoinedLobby; Broadcast("OnJoinedLobby"); Broadcast("OnReceivedRoomListUpdate"); }
+		else { state = ClientState.ConnectedToMaster; Broadcast("OnConnectedToMaster"); }
 	}
 
 	public static void Disconnect()
 	{
-		if (offline || (st != ClientState.PeerCreated && st != ClientState.Disconnected)) Drop(null);
+		if (offline || (state != ClientState.PeerCreated && state != ClientState.Disconnected)) Drop(null);
 	}
 
 	/// <summary>A second human joins the room late (a test's hook): the game's OnPhotonPlayerConnected handlers run for it in a
@@ -124,26 +124,26 @@ public static class PhotonNetwork
 
 	static void Drop(object cause)
 	{
-		bool was = cur != null;
+		bool was = currentRoom != null;
 		LeaveCurrent();
-		offline = offLobby = false; session++; st = ClientState.Disconnected;
-		Enqueue(() => { if (was) B("OnLeftRoom"); if (cause != null) B("OnConnectionFail", cause); B("OnDisconnectedFromPhoton"); });
+		offline = offlineLobby = false; session++; state = ClientState.Disconnected;
+		Enqueue(() => { if (was) Broadcast("OnLeftRoom"); if (cause != null) Broadcast("OnConnectionFail", cause); Broadcast("OnDisconnectedFromPhoton"); });
 	}
 
 	public static bool JoinLobby(TypedLobby typedLobby = null)
 	{
-		if (offline) { if (cur != null) return false; offLobby = true; Later(() => B("OnJoinedLobby")); return true; }
-		if (st != ClientState.ConnectedToMaster && st != ClientState.JoinedLobby) { Debug.LogWarning("JoinLobby() failed: not on the master server. State: " + st); return false; }
+		if (offline) { if (currentRoom != null) return false; offlineLobby = true; Later(() => Broadcast("OnJoinedLobby")); return true; }
+		if (state != ClientState.ConnectedToMaster && state != ClientState.JoinedLobby) { Debug.LogWarning("JoinLobby() failed: not on the master server. State: " + state); return false; }
 		Later(() => {
-			if (st != ClientState.ConnectedToMaster && st != ClientState.JoinedLobby) return;
-			st = ClientState.JoinedLobby; B("OnJoinedLobby"); B("OnReceivedRoomListUpdate");
+			if (state != ClientState.ConnectedToMaster && state != ClientState.JoinedLobby) return;
+			state = ClientState.JoinedLobby; Broadcast("OnJoinedLobby"); Broadcast("OnReceivedRoomListUpdate");
 		});
 		return true;
 	}
 
 	static bool Ready(string op)
 	{
-		if (cur == null && connectedAndReady) return true;
+		if (currentRoom == null && connectedAndReady) return true;
 		Debug.LogError(op + " failed. Client is not on Master Server or not yet ready to call operations. Wait for callback: OnJoinedLobby or OnConnectedToMaster.");
 		return false;
 	}
@@ -196,58 +196,58 @@ public static class PhotonNetwork
 		else Enter(r, false);
 	}
 
-	static void Fail(string callback, int code, string msg) { Later(() => B(callback, (object)new object[] { (short)code, msg })); }
+	static void Fail(string callback, int code, string msg) { Later(() => Broadcast(callback, (object)new object[] { (short)code, msg })); }
 
 	static void Enter(Room r, bool created)
 	{
-		if (!offline) st = ClientState.Joining;
+		if (!offline) state = ClientState.Joining;
 		Later(() => {
-			if (!offline) { st = ClientState.Joined; if (!rooms.Contains(r)) rooms.Add(r); }
-			offLobby = false; cur = r; me.ID = ++r.actors; r.players.Add(me);
-			if (created) B("OnCreatedRoom");
-			B("OnJoinedRoom");
+			if (!offline) { state = ClientState.Joined; if (!rooms.Contains(r)) rooms.Add(r); }
+			offlineLobby = false; currentRoom = r; localPlayer.ID = ++r.actors; r.players.Add(localPlayer);
+			if (created) Broadcast("OnCreatedRoom");
+			Broadcast("OnJoinedRoom");
 		});
 	}
 
 	// Destroys everything instantiated over the network (as leaving does), OnLeftRoom then (online) OnConnectedToMaster in later frames.
 	public static bool LeaveRoom(bool becomeInactive = true)
 	{
-		if (cur == null) { Debug.LogWarning("PhotonNetwork.room is null. You don't have to call LeaveRoom() when you're not in one. State: " + connectionStateDetailed); return false; }
+		if (currentRoom == null) { Debug.LogWarning("PhotonNetwork.room is null. You don't have to call LeaveRoom() when you're not in one. State: " + connectionStateDetailed); return false; }
 		LeaveCurrent();
-		if (offline) { Later(() => B("OnLeftRoom")); return true; }
-		st = ClientState.Leaving;
-		Later(() => { st = ClientState.Authenticating; Later(ToMaster); B("OnLeftRoom"); });
+		if (offline) { Later(() => Broadcast("OnLeftRoom")); return true; }
+		state = ClientState.Leaving;
+		Later(() => { state = ClientState.Authenticating; Later(ToMaster); Broadcast("OnLeftRoom"); });
 		return true;
 	}
 
 	static void LeaveCurrent()
 	{
-		if (cur == null) return;
+		if (currentRoom == null) return;
 		foreach (var go in spawned)
 			if (go != null) { foreach (var v in go.GetComponentsInChildren<PhotonView>(true)) v.Unreg(); UnityEngine.Object.Destroy(go); }
 		spawned.Clear();
-		cur.players.Remove(me);
-		if (cur.PlayerCount == 0 && !cur.keep) rooms.Remove(cur);
-		cur = null; me.ID = -1;
+		currentRoom.players.Remove(localPlayer);
+		if (currentRoom.PlayerCount == 0 && !currentRoom.keep) rooms.Remove(currentRoom);
+		currentRoom = null; localPlayer.ID = -1;
 	}
 
 	public static bool SetPlayerCustomProperties(Hashtable customProperties)
 	{
-		if (customProperties == null) { customProperties = new Hashtable(); foreach (var k in me.CustomProperties.Keys) customProperties[k] = null; }
-		me.SetCustomProperties(customProperties);
+		if (customProperties == null) { customProperties = new Hashtable(); foreach (var k in localPlayer.CustomProperties.Keys) customProperties[k] = null; }
+		localPlayer.SetCustomProperties(customProperties);
 		return true;
 	}
 
 	// Clones Resources.Load(prefabName); its PhotonViews get fresh ids (1000 * owner + n) before Awake, then OnPhotonInstantiate(PhotonMessageInfo).
 	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data = null)
 	{
-		if (cur == null) { Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current connectionStateDetailed: " + connectionStateDetailed); return null; }
-		return Spawn(prefabName, position, rotation, group, data, me.ID);
+		if (currentRoom == null) { Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current connectionStateDetailed: " + connectionStateDetailed); return null; }
+		return Spawn(prefabName, position, rotation, group, data, localPlayer.ID);
 	}
 
 	public static GameObject InstantiateSceneObject(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data)
 	{
-		if (cur == null || !isMasterClient) { Debug.LogError("Failed to InstantiateSceneObject prefab: " + prefabName + ". Client should be in a room and be the master client."); return null; }
+		if (currentRoom == null || !isMasterClient) { Debug.LogError("Failed to InstantiateSceneObject prefab: " + prefabName + ". Client should be in a room and be the master client."); return null; }
 		return Spawn(prefabName, position, rotation, group, data, 0);
 	}
 
@@ -266,7 +266,7 @@ public static class PhotonNetwork
 		var cvs = go.GetComponentsInChildren<PhotonView>(true);
 		for (int i = 0; i < cvs.Length && i < ids.Count; i++) { cvs[i].Set(ids[i], owner, group, data); cvs[i].Reg(); }
 		spawned.Add(go);
-		var info = new PhotonMessageInfo(me, time, go.GetComponent<PhotonView>());
+		var info = new PhotonMessageInfo(localPlayer, time, go.GetComponent<PhotonView>());
 		foreach (var c in go.GetComponents<MonoBehaviour>())
 			foreach (var m in Methods(c.GetType(), "OnPhotonInstantiate"))
 				if (m.GetParameters().Length == 1) Call(m, c, new object[] { info });
@@ -299,18 +299,18 @@ public static class PhotonNetwork
 	// All/AllBuffered/MasterClient/the local player: executed at once; ...ViaServer: next frame; Others reach nobody.
 	internal static void Rpc(PhotonView v, string name, PhotonTargets target, PhotonPlayer p, object[] args)
 	{
-		if (cur == null) { Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + name + "\" gets executed locally only, if at all."); return; }
+		if (currentRoom == null) { Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + name + "\" gets executed locally only, if at all."); return; }
 		if (v.viewID == 0) { Debug.LogError("Illegal view ID:0 method: " + name + " GO:" + v.gameObject.name); return; }
-		if (p != null) { if (p == me) Exec(v, name, args); else p.StandInReceived.Add(v.viewID + " " + name + "(" + string.Join(", ", args ?? new object[0]) + ")"); return; }
+		if (p != null) { if (p == localPlayer) Exec(v, name, args); else p.StandInReceived.Add(v.viewID + " " + name + "(" + string.Join(", ", args ?? new object[0]) + ")"); return; }
 		if (target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered) return;
-		if (target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer) Enqueue(() => { if (v != null && cur != null) Exec(v, name, args); });
+		if (target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer) Enqueue(() => { if (v != null && currentRoom != null) Exec(v, name, args); });
 		else Exec(v, name, args);
 	}
 
 	static void Exec(PhotonView v, string name, object[] args)
 	{
 		args = args ?? new object[0];
-		var info = new PhotonMessageInfo(me, time, v);
+		var info = new PhotonMessageInfo(localPlayer, time, v);
 		int found = 0;
 		foreach (var c in v.GetComponents<MonoBehaviour>())
 			foreach (var m in Methods(c.GetType(), name))
@@ -371,9 +371,9 @@ public static class PhotonNetwork
 		if (props != null) foreach (var kv in props) { if (kv.Value == null) into.Remove(kv.Key); else into[kv.Key] = kv.Value; }
 	}
 
-	internal static void Notify(string callback, object arg) { Enqueue(() => B(callback, arg)); }
+	internal static void Notify(string callback, object arg) { Enqueue(() => Broadcast(callback, arg)); }
 
-	static void B(string callback, params object[] args) { EngineLoop.Broadcast(callback, args); }
+	static void Broadcast(string callback, params object[] args) { EngineLoop.Broadcast(callback, args); }
 
 	static void Enqueue(Action a) { queue.Add(a); EngineLoop.FrameStarted -= Tick; EngineLoop.FrameStarted += Tick; }
 
@@ -388,8 +388,8 @@ public static class PhotonNetwork
 			queue.RemoveAt(0);
 			Safe(a);
 		}
-		if (cur == null || !isMessageQueueRunning || (Time.time < nextSer && nextSer - Time.time < 1f)) return;
-		nextSer = Time.time + 1f / sendRateOnSerialize;
+		if (currentRoom == null || !isMessageQueueRunning || (Time.time < nextSerialize && nextSerialize - Time.time < 1f)) return;
+		nextSerialize = Time.time + 1f / sendRateOnSerialize;
 		foreach (var v in views.Values.ToList())
 			if (v != null && v.isMine && v.gameObject.activeInHierarchy) Safe(v.Serialize);
 	}
@@ -409,8 +409,8 @@ public static class PhotonNetwork
 	public static void StandInReset()
 	{
 		queue.Clear(); views.Clear(); spawned.Clear(); rooms.Clear(); lastId.Clear();
-		cur = null; offline = offLobby = false; st = ClientState.PeerCreated; session++; nextSer = 0f;
-		me = new PhotonPlayer();
+		currentRoom = null; offline = offlineLobby = false; state = ClientState.PeerCreated; session++; nextSerialize = 0f;
+		localPlayer = new PhotonPlayer();
 		StandInFailConnect = false; StandInPing = 30; isMessageQueueRunning = true; autoJoinLobby = false; gameVersion = null; AuthValues = null;
 		ExitGames.Client.Photon.Chat.ChatClient.ResetAll();
 	}
