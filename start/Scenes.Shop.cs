@@ -192,7 +192,7 @@ public static partial class Scenes
 		{
 			ClothingPanelEntry e = Obj("Hat" + prizes[i], s).AddComponent<ClothingPanelEntry>();
 			e.Set("clothingId", "hat_" + prizes[i].ToLower()).Set("lockObject", Label("Locked", e.transform, "LOCKED").gameObject);
-			UnityAction<ClothingPanelEntry> open = i == 0 ? social.OpenFacebook : i == 1 ? social.OpenTwitter : i == 2 ? (UnityAction<ClothingPanelEntry>)social.OpenYoutube : social.OpenRateUs;
+			UnityAction<ClothingPanelEntry> open = i == 0 ? social.OpenFacebook : i == 1 ? social.OpenTwitter : i == 2 ? social.OpenYoutube : social.OpenRateUs;
 			Btn((i < 3 ? "Follow" : "") + prizes[i] + "Button", e.transform, prizes[i].ToUpper(), () => open(e));
 		}
 		Btn("DiscordButton", s, "DISCORD", social.OpenDiscord);
