@@ -55,19 +55,19 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		static string S(object m) { return m == null ? "Null" : m.ToString(); }
-		static string F(string f, object[] a) { return string.Format(CultureInfo.InvariantCulture, f, a); }
+		static string AsText(object m) { return m == null ? "Null" : m.ToString(); }
+		static string Format(string f, object[] a) { return string.Format(CultureInfo.InvariantCulture, f, a); }
 
 		public static bool isDebugBuild { get { return false; } }
-		public static void Log(object message) { EngineLoop.Out.WriteLine(S(message)); }
+		public static void Log(object message) { EngineLoop.Out.WriteLine(AsText(message)); }
 		public static void Log(object message, Object context) { Log(message); }
-		public static void LogFormat(string format, params object[] args) { Log(F(format, args)); }
-		public static void LogWarning(object message) { Log("Warning: " + S(message)); }
+		public static void LogFormat(string format, params object[] args) { Log(Format(format, args)); }
+		public static void LogWarning(object message) { Log("Warning: " + AsText(message)); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(F(format, args)); }
-		public static void LogError(object message) { Log("Error: " + S(message)); }
+		public static void LogWarningFormat(string format, params object[] args) { LogWarning(Format(format, args)); }
+		public static void LogError(object message) { Log("Error: " + AsText(message)); }
 		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(F(format, args)); }
+		public static void LogErrorFormat(string format, params object[] args) { LogError(Format(format, args)); }
 		public static void LogException(Exception exception) { EngineLoop.Report(exception); }
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
@@ -80,36 +80,36 @@ namespace UnityEngine
 	/// <summary>Key/value store kept in PlayerPrefs.txt under Application.persistentDataPath (read when first used, written on every change).</summary>
 	public static class PlayerPrefs
 	{
-		static Dictionary<string, object> d;
-		static string from;
+		static Dictionary<string, object> entries;
+		static string loadedFrom;
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
 
-		static Dictionary<string, object> D
+		static Dictionary<string, object> Entries
 		{
 			get
 			{
 				string p = FilePath;
-				if (d != null && from == p) return d;
-				d = new Dictionary<string, object>();
-				from = p;
+				if (entries != null && loadedFrom == p) return entries;
+				entries = new Dictionary<string, object>();
+				loadedFrom = p;
 				if (File.Exists(p))
 					foreach (string line in File.ReadAllLines(p))
 					{
 						string[] f = line.Split('\t');
 						if (f.Length != 3) continue;
-						string k = Un(f[1]), v = Un(f[2]);
-						if (f[0] == "i") d[k] = int.Parse(v, CultureInfo.InvariantCulture);
-						else if (f[0] == "f") d[k] = float.Parse(v, CultureInfo.InvariantCulture);
-						else d[k] = v;
+						string k = Unescape(f[1]), v = Unescape(f[2]);
+						if (f[0] == "i") entries[k] = int.Parse(v, CultureInfo.InvariantCulture);
+						else if (f[0] == "f") entries[k] = float.Parse(v, CultureInfo.InvariantCulture);
+						else entries[k] = v;
 					}
-				return d;
+				return entries;
 			}
 		}
 
-		static string Esc(string s) { return s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"); }
+		static string Escape(string s) { return s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"); }
 
-		static string Un(string s)
+		static string Unescape(string s)
 		{
 			var b = new StringBuilder();
 			for (int i = 0; i < s.Length; i++)
@@ -128,10 +128,10 @@ namespace UnityEngine
 		static T Get<T>(string key, T def)
 		{
 			object v;
-			return D.TryGetValue(key, out v) && v is T ? (T)v : def;
+			return Entries.TryGetValue(key, out v) && v is T ? (T)v : def;
 		}
 
-		static void Set(string key, object v) { D[key] = v; Save(); }
+		static void Set(string key, object v) { Entries[key] = v; Save(); }
 
 		public static int GetInt(string key) { return Get(key, 0); }
 		public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
@@ -142,22 +142,22 @@ namespace UnityEngine
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
-		public static bool HasKey(string key) { return D.ContainsKey(key); }
-		public static void DeleteKey(string key) { if (D.Remove(key)) Save(); }
-		public static void DeleteAll() { D.Clear(); Save(); }
+		public static bool HasKey(string key) { return Entries.ContainsKey(key); }
+		public static void DeleteKey(string key) { if (Entries.Remove(key)) Save(); }
+		public static void DeleteAll() { Entries.Clear(); Save(); }
 
 		public static void Save()
 		{
-			if (d == null) return;
+			if (entries == null) return;
 			var b = new StringBuilder();
-			foreach (var p in d)
-				b.Append(p.Value is int ? "i" : p.Value is float ? "f" : "s").Append('\t').Append(Esc(p.Key)).Append('\t')
-					.Append(Esc(Convert.ToString(p.Value is float ? ((float)p.Value).ToString("R", CultureInfo.InvariantCulture) : p.Value, CultureInfo.InvariantCulture))).Append('\n');
-			Directory.CreateDirectory(Path.GetDirectoryName(from));
-			File.WriteAllText(from, b.ToString());
+			foreach (var p in entries)
+				b.Append(p.Value is int ? "i" : p.Value is float ? "f" : "s").Append('\t').Append(Escape(p.Key)).Append('\t')
+					.Append(Escape(Convert.ToString(p.Value is float ? ((float)p.Value).ToString("R", CultureInfo.InvariantCulture) : p.Value, CultureInfo.InvariantCulture))).Append('\n');
+			Directory.CreateDirectory(Path.GetDirectoryName(loadedFrom));
+			File.WriteAllText(loadedFrom, b.ToString());
 		}
 
-		internal static void Clear() { d = null; from = null; }
+		internal static void Clear() { entries = null; loadedFrom = null; }
 	}
 
 	// ---- script attributes (inspector hints; no effect here except RequireComponent) ----
