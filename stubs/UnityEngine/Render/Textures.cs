@@ -70,7 +70,7 @@ namespace UnityEngine
                 for (int x = 0; x < w; x++)
                 {
                     Color c = p[(h - 1 - y) * w + x];
-                    raw[o++] = B(c.r); raw[o++] = B(c.g); raw[o++] = B(c.b); raw[o++] = B(c.a);
+                    raw[o++] = ToByte(c.r); raw[o++] = ToByte(c.g); raw[o++] = ToByte(c.b); raw[o++] = ToByte(c.a);
                 }
             }
             MemoryStream z = new MemoryStream();
@@ -78,17 +78,17 @@ namespace UnityEngine
             MemoryStream png = new MemoryStream();
             png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
             byte[] ihdr = new byte[13];
-            Be(ihdr, 0, (uint)w); Be(ihdr, 4, (uint)h); ihdr[8] = 8; ihdr[9] = 6;
+            PutBigEndian(ihdr, 0, (uint)w); PutBigEndian(ihdr, 4, (uint)h); ihdr[8] = 8; ihdr[9] = 6;
             Chunk(png, "IHDR", ihdr); Chunk(png, "IDAT", z.ToArray()); Chunk(png, "IEND", new byte[0]);
             return png.ToArray();
         }
 
-        static byte B(float f) { return (byte)Mathf.RoundToInt(Mathf.Clamp01(f) * 255); }
-        static void Be(byte[] b, int o, uint v) { b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v; }
+        static byte ToByte(float f) { return (byte)Mathf.RoundToInt(Mathf.Clamp01(f) * 255); }
+        static void PutBigEndian(byte[] b, int o, uint v) { b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v; }
         static void Chunk(Stream s, string type, byte[] data)
         {
             byte[] b = new byte[data.Length + 12];
-            Be(b, 0, (uint)data.Length);
+            PutBigEndian(b, 0, (uint)data.Length);
             for (int i = 0; i < 4; i++) b[4 + i] = (byte)type[i];
             Array.Copy(data, 0, b, 8, data.Length);
             uint crc = 0xFFFFFFFF;
@@ -97,7 +97,7 @@ namespace UnityEngine
                 crc ^= b[i];
                 for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
             }
-            Be(b, b.Length - 4, ~crc);
+            PutBigEndian(b, b.Length - 4, ~crc);
             s.Write(b, 0, b.Length);
         }
     }
