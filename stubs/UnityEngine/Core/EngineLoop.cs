@@ -107,7 +107,7 @@ namespace UnityEngine
 		{
 			if (args == null) args = new object[0];
 			foreach (Component c in comps.ToArray())
-				if (c is MonoBehaviour && !c.dead && c.go.activeInHierarchy && !c.go.Tpl)
+				if (c is MonoBehaviour && !c.dead && c.go.activeInHierarchy && !c.go.InPrefab)
 					Send(c, method, args);
 		}
 
@@ -192,7 +192,7 @@ namespace UnityEngine
 		{
 			if (building > 0 || c.dead) return;
 			GameObject g = c.go;
-			if (g.Tpl) return;
+			if (g.InPrefab) return;
 			bool act = g.activeInHierarchy;
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (!act && mb != null && mb.running > 0) StopAll(mb);

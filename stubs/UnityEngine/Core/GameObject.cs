@@ -10,7 +10,7 @@ namespace UnityEngine
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> comps = new List<Component>();
-		internal bool act = true, prefab, ddol;
+		internal bool act = true, prefab, dontDestroyOnLoad;
 		string tg = "Untagged";
 
 		public GameObject() : this("New Game Object") { }
@@ -58,7 +58,7 @@ namespace UnityEngine
 			return t;
 		}
 
-		internal bool Tpl
+		internal bool InPrefab
 		{
 			get
 			{
@@ -231,7 +231,7 @@ namespace UnityEngine
 		static IEnumerable<GameObject> Live()
 		{
 			foreach (GameObject g in EngineLoop.objects.ToArray())
-				if (!g.dead && g.activeInHierarchy && !g.Tpl) yield return g;
+				if (!g.dead && g.activeInHierarchy && !g.InPrefab) yield return g;
 		}
 
 		public static GameObject Find(string name)
@@ -334,7 +334,7 @@ namespace UnityEngine
 		Coroutine Begin(IEnumerator e, string method)
 		{
 			if (e == null) return null;
-			if (dead || !go.activeInHierarchy || go.Tpl)
+			if (dead || !go.activeInHierarchy || go.InPrefab)
 			{
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;

@@ -101,7 +101,7 @@ namespace UnityEngine
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject g = target as GameObject ?? (target is Component ? ((Component)target).go : null);
-			if (g != null) g.ddol = true;
+			if (g != null) g.dontDestroyOnLoad = true;
 		}
 
 		// ---- Find ----
@@ -118,7 +118,7 @@ namespace UnityEngine
 			var r = new List<Object>();
 			foreach (GameObject g in EngineLoop.objects)
 			{
-				if (g.dead || !g.activeInHierarchy || g.Tpl) continue;
+				if (g.dead || !g.activeInHierarchy || g.InPrefab) continue;
 				if (type.IsInstanceOfType(g)) r.Add(g);
 				foreach (Component c in g.comps)
 					if (type.IsInstanceOfType(c)) r.Add(c);

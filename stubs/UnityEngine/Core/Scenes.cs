@@ -22,7 +22,7 @@ namespace UnityEngine.SceneManagement
 		{
 			var l = new List<GameObject>();
 			foreach (GameObject g in EngineLoop.objects)
-				if (!g.dead && g.transform.par == null && !g.prefab && !g.ddol) l.Add(g);
+				if (!g.dead && g.transform.par == null && !g.prefab && !g.dontDestroyOnLoad) l.Add(g);
 			return l.ToArray();
 		}
 	}
@@ -97,7 +97,7 @@ namespace UnityEngine.SceneManagement
 			try
 			{
 				foreach (GameObject g in EngineLoop.objects.ToArray())
-					if (!g.dead && g.transform.par == null && !g.prefab && !g.ddol) Object.Kill(g);
+					if (!g.dead && g.transform.par == null && !g.prefab && !g.dontDestroyOnLoad) Object.Kill(g);
 				EngineLoop.objects.RemoveAll(g => g.dead);
 				var s = scenes[i];
 				active = new Scene { idx = i, nm = s.Key };

@@ -74,7 +74,7 @@ namespace UnityEngine
 			var l = new List<Collider>();
 			Collider.all.RemoveAll(c => c == null);
 			foreach (var c in Collider.all)
-				if (c.InScene && !c.gameObject.Tpl && (mask & (1 << c.gameObject.layer)) != 0 && (trig || !c.isTrigger)) l.Add(c);
+				if (c.InScene && !c.gameObject.InPrefab && (mask & (1 << c.gameObject.layer)) != 0 && (trig || !c.isTrigger)) l.Add(c);
 			return l;
 		}
 
