@@ -17,7 +17,7 @@ public static partial class Scenes
 	static readonly string[] clothing = { "cap HAT", "helmet HEAD_ARMOR", "mask MASK", "vest BODY_ARMOR", "pants LEG_ARMOR", "boots SHOES", "backpack BACKPACK" };
 	static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 
-	static float F(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
+	static float ParseFloat(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
 
 	/// <summary>Fills each empty serialized slot of an engine type (GameObject, Transform, Text, Image, Animator...) with a child named like the field, as a prefab's own parts.</summary>
 	static T Wire<T>(this T c) where T : Component
@@ -207,8 +207,8 @@ public static partial class Scenes
 				string[] fields = line.Split(' ');
 				Weapon.WeaponDescriptor d = line.StartsWith("1911") ? Weapon.defaultDescriptor.Clone() : new Weapon.WeaponDescriptor
 				{
-					baseId = fields[0] + (Rarity)r, type = (Weapon.Type)Enum.Parse(typeof(Weapon.Type), fields[1]), rarity = (Rarity)r, _actualDamage = F(fields[2]), _actualPeriod = F(fields[3]),
-					capacity = int.Parse(fields[4]), spreadShots = int.Parse(fields[5]), bursts = int.Parse(fields[6]), _actualAngle = F(fields[7]), _actualMeleeReach = F(fields[8]),
+					baseId = fields[0] + (Rarity)r, type = (Weapon.Type)Enum.Parse(typeof(Weapon.Type), fields[1]), rarity = (Rarity)r, _actualDamage = ParseFloat(fields[2]), _actualPeriod = ParseFloat(fields[3]),
+					capacity = int.Parse(fields[4]), spreadShots = int.Parse(fields[5]), bursts = int.Parse(fields[6]), _actualAngle = ParseFloat(fields[7]), _actualMeleeReach = ParseFloat(fields[8]),
 					shotSound = GameSound.Gameplay_Fire_1911, projectileType = (E_EFFECTTYPE)Enum.Parse(typeof(E_EFFECTTYPE), fields[9]),
 				};
 				GameObject g = NewPrefab("Weapons/" + d.baseId, 11);

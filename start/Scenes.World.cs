@@ -75,7 +75,7 @@ public static partial class Scenes
 				GameObject e = EngineLoop.NewPrefab("Emote" + fields[0]);
 				Obj("Particles", e.transform).AddComponent<ParticleSystem>();
 				emoteEffects[i] = e.AddComponent<EmoteEffect>();
-				emoteEffects[i].duration = F(fields[1]);
+				emoteEffects[i].duration = ParseFloat(fields[1]);
 			}
 		}
 		foreach (string p in new[] { "Prefabs/NetworkedPlayer", "Prefabs/AIPlayer" })
