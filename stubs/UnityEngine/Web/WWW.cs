@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	public static class WebStandIn
 	{
-		// When set, every request goes to BaseUrl + the original URL's path and query.
+		// When set, every request goes to BaseUrl + the requested URL's path and query.
 		public static string BaseUrl = Environment.GetEnvironmentVariable("WEB_STANDIN");
 		internal static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
