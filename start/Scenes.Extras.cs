@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-// The extras: AR, missions and trophies, and the developer test scenes (built by name: --scene NAME).
+// The extras: AR and the developer test scenes (built by name: --scene NAME).
 public static partial class Scenes
 {
 	static GameObject arTable;
@@ -32,7 +32,7 @@ public static partial class Scenes
 		board.SetActive(true);
 	}
 
-	static partial void RegisterTestScenes()
+	static partial void RegisterExtras()
 	{
 		arTable = EngineLoop.NewPrefab("ArTable");
 		arTable.AddComponent<GoogleARCore.HelloAR.TrackedPlaneVisualizer>();

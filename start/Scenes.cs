@@ -14,13 +14,13 @@ public static partial class Scenes
 		SceneManager.Register(0, "Boot", BuildBoot);
 		RegisterPrefabs();
 		RegisterLevels();
-		RegisterTestScenes();
+		RegisterExtras();
 	}
 
 	// Prefab templates (Resources) and the other scenes, each in its own file.
 	static partial void RegisterPrefabs();
 	static partial void RegisterLevels();
-	static partial void RegisterTestScenes();
+	static partial void RegisterExtras();
 	// The match world's own parts (dinosaurs, zone, loot...), called by the match level's builder.
 	static partial void BuildWorld(GameObject level);
 
