@@ -224,7 +224,7 @@ public static class PhotonNetwork
 	{
 		if (currentRoom == null) return;
 		foreach (var go in spawned)
-			if (go != null) { foreach (var v in go.GetComponentsInChildren<PhotonView>(true)) v.Unreg(); UnityEngine.Object.Destroy(go); }
+			if (go != null) { foreach (var v in go.GetComponentsInChildren<PhotonView>(true)) v.Unregister(); UnityEngine.Object.Destroy(go); }
 		spawned.Clear();
 		currentRoom.players.Remove(localPlayer);
 		if (currentRoom.PlayerCount == 0 && !currentRoom.keep) rooms.Remove(currentRoom);
@@ -264,7 +264,7 @@ public static class PhotonNetwork
 		try { go = UnityEngine.Object.Instantiate(prefab, position, rotation); }
 		finally { foreach (var v in pvs) v.Set(0, 0, 0, null); }
 		var cvs = go.GetComponentsInChildren<PhotonView>(true);
-		for (int i = 0; i < cvs.Length && i < ids.Count; i++) { cvs[i].Set(ids[i], owner, group, data); cvs[i].Reg(); }
+		for (int i = 0; i < cvs.Length && i < ids.Count; i++) { cvs[i].Set(ids[i], owner, group, data); cvs[i].Register(); }
 		spawned.Add(go);
 		var info = new PhotonMessageInfo(localPlayer, time, go.GetComponent<PhotonView>());
 		foreach (var c in go.GetComponents<MonoBehaviour>())
@@ -292,7 +292,7 @@ public static class PhotonNetwork
 	{
 		if (targetGo == null) return;
 		if (!spawned.Remove(targetGo)) { Debug.LogError("Failed to 'network-remove' GameObject " + targetGo.name + ": it was not instantiated via PhotonNetwork.Instantiate."); return; }
-		foreach (var v in targetGo.GetComponentsInChildren<PhotonView>(true)) v.Unreg();
+		foreach (var v in targetGo.GetComponentsInChildren<PhotonView>(true)) v.Unregister();
 		UnityEngine.Object.Destroy(targetGo);
 	}
 

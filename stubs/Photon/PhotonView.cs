@@ -29,7 +29,7 @@ public class PhotonView : Photon.MonoBehaviour
 	public byte group;
 	public object[] instantiationData;
 
-	public int viewID { get { return id; } set { Unreg(); id = value; Reg(); } }
+	public int viewID { get { return id; } set { Unregister(); id = value; Register(); } }
 	public int CreatorActorNr { get { return id / 1000; } }
 	public bool isSceneView { get { return CreatorActorNr == 0; } }
 	public PhotonPlayer owner { get { return PhotonPlayer.Find(ownerId); } }
@@ -42,10 +42,10 @@ public class PhotonView : Photon.MonoBehaviour
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters) { PhotonNetwork.Rpc(this, methodName, target, null, parameters); }
 	public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters) { PhotonNetwork.Rpc(this, methodName, PhotonTargets.All, targetPlayer, parameters); }
 
-	void Awake() { Reg(); }
-	void OnDestroy() { Unreg(); }
-	internal void Reg() { if (id != 0) PhotonNetwork.views[id] = this; }
-	internal void Unreg() { PhotonView v; if (PhotonNetwork.views.TryGetValue(id, out v) && ReferenceEquals(v, this)) PhotonNetwork.views.Remove(id); }
+	void Awake() { Register(); }
+	void OnDestroy() { Unregister(); }
+	internal void Register() { if (id != 0) PhotonNetwork.views[id] = this; }
+	internal void Unregister() { PhotonView v; if (PhotonNetwork.views.TryGetValue(id, out v) && ReferenceEquals(v, this)) PhotonNetwork.views.Remove(id); }
 	internal void Set(int viewId, int owner, byte grp, object[] data) { id = viewId; ownerId = owner; group = grp; instantiationData = data; }
 
 	// One writing stream for every component of this object that declares OnPhotonSerializeView(PhotonStream, PhotonMessageInfo).
