@@ -23,7 +23,7 @@ public class EasyTouch : MonoBehaviour
 	public static event SwipeHandler On_Swipe;
 	public static event TouchUpHandler On_TouchUp;
 
-	class Finger { public int index; public Vector2 from, to, pos; public int steps, n; public bool down, lift; }
+	class Finger { public int index; public Vector2 from, to, pos; public int steps, stepsDone; public bool down, lift; }
 	static readonly List<Finger> fingers = new List<Finger>();
 
 	// A new finger goes down at the next frame; a drag then moves it linearly to `to` over `seconds` (one On_Swipe a frame);
@@ -59,9 +59,9 @@ public class EasyTouch : MonoBehaviour
 				f.down = true;
 				Raise(On_TouchStart, f);
 			}
-			else if (f.n < f.steps)
+			else if (f.stepsDone < f.steps)
 			{
-				f.pos = Vector2.Lerp(f.from, f.to, (float)++f.n / f.steps);
+				f.pos = Vector2.Lerp(f.from, f.to, (float)++f.stepsDone / f.steps);
 				Raise(On_Swipe, f);
 			}
 			else if (f.lift)
