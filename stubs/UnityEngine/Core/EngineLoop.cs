@@ -23,12 +23,12 @@ namespace UnityEngine
 		internal static readonly List<Component> comps = new List<Component>();
 		static readonly List<Component> starts = new List<Component>();
 		static readonly List<Coroutine> routines = new List<Coroutine>();
-		static readonly List<Inv> invokes = new List<Inv>();
+		static readonly List<PendingInvoke> invokes = new List<PendingInvoke>();
 		static readonly List<KeyValuePair<Object, double>> doomed = new List<KeyValuePair<Object, double>>();
 		internal static int building;
 		internal static bool inFrame;
 
-		class Inv { public MonoBehaviour mb; public string name; public double due; public float rate; }
+		class PendingInvoke { public MonoBehaviour mb; public string name; public double due; public float rate; }
 
 		public static GameObject NewPrefab(string name)
 		{
@@ -318,7 +318,7 @@ namespace UnityEngine
 		// ---- Invoke ----
 		internal static void AddInvoke(MonoBehaviour mb, string name, float time, float rate)
 		{
-			invokes.Add(new Inv { mb = mb, name = name, due = Time.t + time, rate = rate });
+			invokes.Add(new PendingInvoke { mb = mb, name = name, due = Time.t + time, rate = rate });
 		}
 
 		internal static void CancelInvoke(MonoBehaviour mb, string name)
@@ -333,7 +333,7 @@ namespace UnityEngine
 
 		static void RunInvokes()
 		{
-			foreach (Inv i in invokes.ToArray())
+			foreach (PendingInvoke i in invokes.ToArray())
 			{
 				if (i.mb.dead) { invokes.Remove(i); continue; }
 				if (Time.t + 1e-6 < i.due) continue;
