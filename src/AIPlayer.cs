@@ -68,7 +68,6 @@ public class AIPlayer : NetworkedPlayer
     }
     protected override void SetNavGroup(E_NAV_GROUP grp)
     {
-        var oldNav = navGroup;
         base.SetNavGroup(grp);
 
         if (navAgent != null)
@@ -114,11 +113,11 @@ public class AIPlayer : NetworkedPlayer
             position = hit.position;
         }
 
-        var obj = PhotonNetwork.InstantiateSceneObject(prefabPath, position, Quaternion.identity, 0, new object[0]);
-        var aiPlayer = obj.GetComponent<AIPlayer>();
+        var botObject = PhotonNetwork.InstantiateSceneObject(prefabPath, position, Quaternion.identity, 0, new object[0]);
+        var aiPlayer = botObject.GetComponent<AIPlayer>();
         aiPlayer.hasSpawned = false;
         aiPlayer.fireEffect.isAuthority = true;
-        aiPlayer.navAgent = obj.GetComponent<NavMeshAgent>();
+        aiPlayer.navAgent = botObject.GetComponent<NavMeshAgent>();
         if (aiPlayer.navAgent != null)
         {
             aiPlayer.navAgent.enabled = true;
@@ -128,7 +127,7 @@ public class AIPlayer : NetworkedPlayer
         }
         aiPlayer.aiController.enabled = true;
 
-        var netPlayer = obj.GetComponent<NetworkedPlayer>();
+        var netPlayer = botObject.GetComponent<NetworkedPlayer>();
         if (netPlayer.photonView.isMine)
         {
             Vector2 normalizedPosition = new Vector2(Random.Range(0f, 1f), Random.Range(0f, 1f));
@@ -731,17 +730,17 @@ public class AIPlayer : NetworkedPlayer
         }
 
         Vector3 targetPos = navAgent.nextPosition;
-        Vector3 PositionDelta = targetPos - transform.position;
-        PositionDelta.y = 0;
+        Vector3 positionDelta = targetPos - transform.position;
+        positionDelta.y = 0;
 
 
-        if (firstNavOp && PositionDelta == Vector3.zero)
+        if (firstNavOp && positionDelta == Vector3.zero)
         {
             Debug.LogFormat("First nav op PositionDelta is zero");
         }
         // This is a running average that halves its distance to the latest step each frame.
         // HavingTroublePathing reads it to spot a bot that has stopped moving.
-        avgTravel = Mathf.Lerp(avgTravel, PositionDelta.magnitude, .5f);
+        avgTravel = Mathf.Lerp(avgTravel, positionDelta.magnitude, .5f);
         float currentSpeed = 240f;
         switch (GameController.difficulty)
         {
@@ -753,7 +752,7 @@ public class AIPlayer : NetworkedPlayer
                 break;
         }
 
-        var lookAtQuat = PositionDelta == Vector3.zero ? bodyRotation : Quaternion.LookRotation(PositionDelta.normalized, Vector3.up);
+        var lookAtQuat = positionDelta == Vector3.zero ? bodyRotation : Quaternion.LookRotation(positionDelta.normalized, Vector3.up);
 
         noAimRotation = lookAtQuat;
         bool aiming = false;
@@ -790,7 +789,7 @@ public class AIPlayer : NetworkedPlayer
             // bot can therefore have the target in view and still miss.
             Vector3 realDir = (aiController.target.transform.position - transform.position);
             Vector3 dir = (smoothedTarget - transform.position);
-            var realComp = realDir.magnitude;
+            var realDistance = realDir.magnitude;
             realDir.y = 0f;
 
 
@@ -807,11 +806,11 @@ public class AIPlayer : NetworkedPlayer
                 actualRange *= 3;
             }
 
-            if (realComp < actualRange)
+            if (realDistance < actualRange)
             {
                 // Line of sight is blocked only by layer 10. The ray starts half a unit above the
                 // feet.
-                if (!Physics.Raycast(transform.position + (Vector3.up * .5f), realDir.normalized, realComp, 1 << 10))
+                if (!Physics.Raycast(transform.position + (Vector3.up * .5f), realDir.normalized, realDistance, 1 << 10))
                 {
                     lookAtQuat = dir == Vector3.zero ? bodyRotation : Quaternion.LookRotation(dir.normalized, Vector3.up);
                     noAimRotation = lookAtQuat;
@@ -896,7 +895,7 @@ public class AIPlayer : NetworkedPlayer
         {
             // With no live target, the aim point moves along with the body so it keeps the same
             // offset.
-            smoothedTarget += PositionDelta;
+            smoothedTarget += positionDelta;
         }
 
         // A short PauseFiring window stops ranged fire only. Melee attacks carry on through it.
@@ -964,16 +963,16 @@ public class AIPlayer : NetworkedPlayer
 
     protected override void PosePlayer()
     {
-        Vector3 position = transform.position - lastPos;
-        position.y = 0;
+        Vector3 displacement = transform.position - lastPos;
+        displacement.y = 0;
         // Movement under .01 per frame counts as standing still, so the idle animations play
         // instead of jitter.
-        if (position.magnitude < .01f)
+        if (displacement.magnitude < .01f)
         {
-            position = Vector3.zero;
+            displacement = Vector3.zero;
         }
 
-        moveDirection = Vector3.Lerp(moveDirection, position, .2f);
+        moveDirection = Vector3.Lerp(moveDirection, displacement, .2f);
 
         // While mounting, only the idle animation and position tracking run. Posing is skipped.
         if (_mounting)
@@ -991,7 +990,7 @@ public class AIPlayer : NetworkedPlayer
         {
             body.headPivot.localRotation = Quaternion.identity;
         }
-        if (position != Vector3.zero)
+        if (displacement != Vector3.zero)
         {
             if (body != null && body.bodyPivot != null)
             {
