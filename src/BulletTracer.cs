@@ -281,8 +281,6 @@ public class BulletTracer : MonoBehaviour {
 
     bool doesHit = false;
 
-    static System.Comparison<RaycastHit> acw;
-
     /// <summary>
     /// Hit detection happens here, once, at firing time. Update only animates the tracer toward the
     /// plane this sets up. When doesHit is false, the endpoint is still found but nobody takes
@@ -298,10 +296,10 @@ public class BulletTracer : MonoBehaviour {
 
         // Starts half a unit behind the muzzle and reaches 2 units past range, so colliders
         // touching the barrel and surfaces just beyond range still produce an end point.
-        var num = Physics.RaycastNonAlloc(transform.position-transform.forward*0.5f, transform.forward, hitResultsList, range+2, layerMask);
+        var hitCount = Physics.RaycastNonAlloc(transform.position-transform.forward*0.5f, transform.forward, hitResultsList, range+2, layerMask);
         
         hitResultsSortList.Clear();
-        for (int i = 0; i < num; i++) {
+        for (int i = 0; i < hitCount; i++) {
             hitResultsSortList.Add(hitResultsList[i]);
         }
         
@@ -318,11 +316,11 @@ public class BulletTracer : MonoBehaviour {
         });
 
         for (int i = 0; i < hitResultsSortList.Count; i++) {
-            var tar = hitResultsSortList[i];
+            var hit = hitResultsSortList[i];
             bool skip = false;
             if (ignore != null && ignore.Length > 0) {
                 for (int j = 0; j < ignore.Length; j++) {
-                    if (ignore[j] == tar.collider) {
+                    if (ignore[j] == hit.collider) {
                         skip = true;
                         break;
                     }
@@ -333,7 +331,7 @@ public class BulletTracer : MonoBehaviour {
                 continue;
             }
 
-            if (!ColliderDictionaryManager.Instance.TryGet(tar.collider, out NetworkedPlayer hitPlayer)) {
+            if (!ColliderDictionaryManager.Instance.TryGet(hit.collider, out NetworkedPlayer hitPlayer)) {
                 hitPlayer = null;
             }
 
@@ -348,7 +346,7 @@ public class BulletTracer : MonoBehaviour {
                     shooter != null && shooter.photonView != null) {
                     this.hitPlayer = true;
                     // Hits in the extra 2 units past range stop the tracer but deal no damage.
-                    if (tar.distance < range) {
+                    if (hit.distance < range) {
                         MissionGoal mGoal = MissionGoal.PISTOL_KILLS;
 
                         if (gunDescriptor != null) {
@@ -387,15 +385,15 @@ public class BulletTracer : MonoBehaviour {
                         PhotonNetwork.SendOutgoingCommands();
                     }
                 } else {
-                    HologramEnemy holo = tar.collider.gameObject.GetComponentInParent<HologramEnemy>();
-                    if (holo != null && tar.distance < range) {
+                    HologramEnemy holo = hit.collider.gameObject.GetComponentInParent<HologramEnemy>();
+                    if (holo != null && hit.distance < range) {
                         holo.Hit();
                     }
                 }
             }
 
-            explosionPoint = tar.point;
-            endPlane = new Plane(transform.forward, tar.point);
+            explosionPoint = hit.point;
+            endPlane = new Plane(transform.forward, hit.point);
             return;
         }
 
