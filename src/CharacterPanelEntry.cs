@@ -39,26 +39,26 @@ public class CharacterPanelEntry : MonoBehaviour {
     /// </summary>
     public void Populate(string headId, int index) {
         this.index = index;
-        Head localPlayerHead = Head.Create(headId);
+        Head previewHead = Head.Create(headId);
 
-        if (localPlayerHead == null) {
+        if (previewHead == null) {
             Destroy(gameObject);
             return;
         }
 
-        Body localPlayerBody = localPlayerHead.CreateBody();
+        Body previewBody = previewHead.CreateBody();
 
-        if (localPlayerBody == null) {
-            Destroy(localPlayerHead.gameObject);
+        if (previewBody == null) {
+            Destroy(previewHead.gameObject);
             Destroy(gameObject);
             return;
         }
 
-        localPlayerBody.RigHead(localPlayerHead);
-        localPlayerBody.transform.SetParent(bodyModelParent);
-        localPlayerBody.transform.localPosition = Vector3.zero;
-        localPlayerBody.transform.localRotation = Quaternion.Euler(0, -15, 0);
-        localPlayerBody.transform.localScale = Vector3.one;
+        previewBody.RigHead(previewHead);
+        previewBody.transform.SetParent(bodyModelParent);
+        previewBody.transform.localPosition = Vector3.zero;
+        previewBody.transform.localRotation = Quaternion.Euler(0, -15, 0);
+        previewBody.transform.localScale = Vector3.one;
 
         MeshRenderer[] renderers = GetComponentsInChildren<MeshRenderer>();
 
@@ -67,15 +67,15 @@ public class CharacterPanelEntry : MonoBehaviour {
             r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         }
 
-        Util.SetLayerRecursively(localPlayerBody.gameObject, LayerMask.NameToLayer("UI"));
+        Util.SetLayerRecursively(previewBody.gameObject, LayerMask.NameToLayer("UI"));
 
-        Animator[] anims = localPlayerBody.GetComponentsInChildren<Animator>();
+        Animator[] anims = previewBody.GetComponentsInChildren<Animator>();
         // Animators are turned off so the preview stays in its static pose.
         foreach (var an in anims) {
             an.enabled = false;
         }
 
-        if (localPlayerHead.IsUnlocked()) {
+        if (previewHead.IsUnlocked()) {
             lockObject.SetActive(false);
             locked = false;
         } else {
@@ -89,7 +89,7 @@ public class CharacterPanelEntry : MonoBehaviour {
             Select();
             // Repeated a frame later, after the newly created head has initialised, so the
             // shooting look sticks.
-            StartCoroutine(switchHead(true));
+            StartCoroutine(SwitchHeadNextFrame(true));
         } else {
             Deselect();
         }
@@ -138,7 +138,7 @@ public class CharacterPanelEntry : MonoBehaviour {
         }
     }
 
-    private IEnumerator switchHead(bool shooting) {
+    private IEnumerator SwitchHeadNextFrame(bool shooting) {
         yield return new WaitForEndOfFrame();
         Head h = GetComponentInChildren<Head>();
 

@@ -95,7 +95,7 @@ public class HeadPanelEntry : MonoBehaviour
             Select();
             // The next-frame pose repeats the shooting pose after Head.Start, which would
             // otherwise reset it to normal.
-            StartCoroutine(switchHead(true));
+            StartCoroutine(SwitchHeadNextFrame(true));
         }
         else
         {
@@ -159,7 +159,7 @@ public class HeadPanelEntry : MonoBehaviour
         }
     }
 
-    IEnumerator switchHead(bool shooting)
+    IEnumerator SwitchHeadNextFrame(bool shooting)
     {
         yield return new WaitForEndOfFrame();
         Head head = GetComponentInChildren<Head>();
