@@ -99,7 +99,7 @@ public class CharacterPanelEntry : MonoBehaviour {
         // An empty id means Populate never finished, so the entry can't be chosen.
         if (!locked && !string.IsNullOrEmpty(id)) {
             // The selection is stored in PlayerPrefs under "selectedHead"; Head.SelectedHeadId
-            // presumably reads it back.
+            // reads it back.
             PlayerPrefs.SetString("selectedHead", id);
             SoldierStand.Instance().Repopulate();
             SoundManager.PlaySound2D(GameSound.Menu_Switch);
