@@ -450,11 +450,11 @@ public class CharacterWheel : MonoBehaviour
 
         bool isHidden;
 
-        public void ShowHide(float angle, float maxAngle)
+        public void ShowHide(float angle, float margin)
         {
-            // Shown only strictly inside the range widened by maxAngle on each side; the edges
+            // Shown only strictly inside the range widened by margin on each side; the edges
             // themselves hide.
-            bool hide = !(angle > this.minAngle - maxAngle && angle < this.maxAngle + maxAngle);
+            bool hide = !(angle > minAngle - margin && angle < maxAngle + margin);
 
             // Renderers are touched only when the hidden state changes.
             if (isHidden != hide)
