@@ -195,7 +195,7 @@ public class EventManager : MonoBehaviour {
                     // Fallback to event art when the custom image does not exist
                     if (info.GetImage() == null)
                     {
-                        GetEventImage(info);   
+                        SetEventImage(info);   
                     }
 
                     info.timeRemaining = remainingTime;
@@ -211,8 +211,8 @@ public class EventManager : MonoBehaviour {
     {
         // Generate the current time relative to the reference time
         DateTime relativeTimeStamp = startReferenceUTC + new TimeSpan(hoursPerEvent * forEventId + hoursPerEvent/2, 0, 0);
-        DayOfWeek nowDayOfWeek = relativeTimeStamp.DayOfWeek;
-        bool isWeekend = (nowDayOfWeek == DayOfWeek.Saturday || nowDayOfWeek == DayOfWeek.Sunday);
+        DayOfWeek eventDayOfWeek = relativeTimeStamp.DayOfWeek;
+        bool isWeekend = (eventDayOfWeek == DayOfWeek.Saturday || eventDayOfWeek == DayOfWeek.Sunday);
 
         Level thisMap;
         GameType thisGameType;
@@ -270,7 +270,7 @@ public class EventManager : MonoBehaviour {
         }
 
         // Convert the event map+gametype pair into an image
-        GetEventImage(evt);
+        SetEventImage(evt);
 
         return evt;
     }
@@ -325,7 +325,7 @@ public class EventManager : MonoBehaviour {
     /// <summary>
     /// Generates a map+gametype image for this event.
     /// </summary>
-    private void GetEventImage(EventInfo forInfo)
+    private void SetEventImage(EventInfo forInfo)
     {
         Texture2D[] images = null;
 
@@ -380,10 +380,10 @@ public class EventManager : MonoBehaviour {
             eventId = -eventId;
         }
 
-        var nextEventUTC = new TimeSpan((eventId + 1) * hoursPerEvent, 0, 0);
+        var nextEventSinceReference = new TimeSpan((eventId + 1) * hoursPerEvent, 0, 0);
 
         // Difference between the next start time and now gives us the current event's display time
-        var displayTime = (nextEventUTC - sinceReference);
+        var displayTime = (nextEventSinceReference - sinceReference);
         
         return displayTime;
     }
