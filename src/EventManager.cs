@@ -383,8 +383,6 @@ public class EventManager : MonoBehaviour {
         var nextEventSinceReference = new TimeSpan((eventId + 1) * hoursPerEvent, 0, 0);
 
         // Difference between the next start time and now gives us the current event's display time
-        var displayTime = (nextEventSinceReference - sinceReference);
-        
-        return displayTime;
+        return nextEventSinceReference - sinceReference;
     }
 }
