@@ -76,7 +76,7 @@ public class HeadPanel : MonoBehaviour
 
             // Progress from 0 to 1 over the entries, e.g. 5 heads give 0, .25, .5, .75, 1; a single
             // head gives 1.
-            loadingBar.fillAmount = headEntries.Length > 1 ? (float)(i) / (float)(headEntries.Length - 1) : 1f;
+            loadingBar.fillAmount = headEntries.Length > 1 ? (float)i / (headEntries.Length - 1) : 1f;
 
             // Yields every second entry to spread the instantiation cost across frames.
             if (i % 2 == 0)
@@ -108,7 +108,7 @@ public class HeadPanel : MonoBehaviour
         }
         else
         {
-            scrollRect.horizontalNormalizedPosition = Mathf.Lerp(0f, 1f, Mathf.InverseLerp(2f, (float)totalIndices - 3f, (float)index));
+            scrollRect.horizontalNormalizedPosition = Mathf.Lerp(0f, 1f, Mathf.InverseLerp(2f, totalIndices - 3f, index));
         }
         // Stops leftover scroll inertia from drifting away from the chosen position.
         scrollRect.velocity = Vector2.zero;
