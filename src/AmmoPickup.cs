@@ -100,9 +100,9 @@ public class AmmoPickup : WorldPickup {
 	public void Crate(int crateId, Vector3 position) {
 		if (!PhotonNetwork.isMasterClient) return;
 
-		PhotonView pickerView = PhotonView.Find(crateId);
-		if (pickerView != null) {
-			CratePickup cratePickup = pickerView.GetComponent<CratePickup>();
+		PhotonView crateView = PhotonView.Find(crateId);
+		if (crateView != null) {
+			CratePickup cratePickup = crateView.GetComponent<CratePickup>();
 			if (cratePickup != null) {
 				// Scatters within ±0.25 on x and z so several pickups dropped at one crate don't
 				// overlap.
