@@ -38,10 +38,10 @@ public class ClothingSlot : MonoBehaviour {
 	private GameObject contents_comparison;
 	private Clothing.ClothingComboDescriptor currentDescriptor;
 	[HideInInspector] public ClothingPickup currentComparisonPickup;
-	private Animator[] animator;
+	private Animator[] animators;
 	
 	private void Awake() {
-		animator = GetComponentsInChildren<Animator>();
+		animators = GetComponentsInChildren<Animator>();
 	}
 
 	/// <summary>
@@ -189,7 +189,7 @@ public class ClothingSlot : MonoBehaviour {
 		// changes between none and some pickup.
 		if (forPickup == null) {
 			if (currentComparisonPickup != null) {
-				foreach (Animator a in animator) {
+				foreach (Animator a in animators) {
 					a.SetBool("Active", false);
 				}
 			}
@@ -198,7 +198,7 @@ public class ClothingSlot : MonoBehaviour {
 			if (forPickup.descriptor == null || forPickup.descriptor.clothingParts.Length == 0) { return; }
 
 			if (currentComparisonPickup == null) {
-				foreach (Animator a in animator) {
+				foreach (Animator a in animators) {
 					a.SetBool("Active", true);
 				}
 			}

@@ -16,14 +16,14 @@ public class GrenadeSlot : MonoBehaviour
 
     [HideInInspector]
     public GrenadePickup currentComparisonPickup;
-    Animator[] animator;
+    Animator[] animators;
     int lastCount;
 
     private void Awake()
     {
         // Collects every Animator under this object, including radialAnimator and cooldownAnimator
         // if they are children, so SetComparison drives them all together.
-        animator = GetComponentsInChildren<Animator>();
+        animators = GetComponentsInChildren<Animator>();
     }
 
     public void Populate(int count)
@@ -56,7 +56,7 @@ public class GrenadeSlot : MonoBehaviour
             // touch the animators.
             if (currentComparisonPickup != null)
             {
-                foreach (var anim in animator)
+                foreach (var anim in animators)
                 {
                     anim.SetBool("Active", false);
                 }
@@ -64,7 +64,7 @@ public class GrenadeSlot : MonoBehaviour
         }
         else
         {
-            foreach (var anim in animator)
+            foreach (var anim in animators)
             {
                 // Skipping animators already active avoids rewriting the parameter on every call.
                 if (!anim.GetBool("Active"))
