@@ -330,7 +330,7 @@ public class FireEffect : MonoBehaviour
     {
         // Blocks the next attack until the whole burst sequence has played out.
         nextAttack = Time.time + AttackPeriod() * numBursts;
-        StartCoroutine(_doOneOffAttack(numBursts));
+        StartCoroutine(DoOneOffAttackBursts(numBursts));
     }
 
     const float oneOffDelay = 0.12f;
@@ -350,7 +350,7 @@ public class FireEffect : MonoBehaviour
 
     const float meleeBackStep = 0.5f;
 
-    private System.Collections.IEnumerator _doOneOffAttack(int numBursts)
+    private System.Collections.IEnumerator DoOneOffAttackBursts(int numBursts)
     {
         for (int i = 0; i < numBursts; ++i)
         {
