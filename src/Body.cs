@@ -55,10 +55,10 @@ public class Body : BodyPart
 		head = h;
 
 		if (head != null) {
-			Transform spine = Util.FindDeepChild(transform, "head_pivot_anim");
-			if (spine != null) {
-				GameObject spineAnim = new GameObject("head_pivot_damage");
-				headPivot_damage = spineAnim.transform;
+			Transform headPivotAnim = Util.FindDeepChild(transform, "head_pivot_anim");
+			if (headPivotAnim != null) {
+				GameObject damagePivot = new GameObject("head_pivot_damage");
+				headPivot_damage = damagePivot.transform;
 				headPivot_damage.SetParent(headPivot);
 				headPivot_damage.localPosition = Vector3.zero;
 				headPivot_damage.localRotation = Quaternion.identity;
@@ -88,18 +88,18 @@ public class Body : BodyPart
 	public void RigAimUpPivot() {
 		aimUpPivot = Util.FindDeepChild(transform, "arm_right_pivot");
 		armRightFemale = Util.FindDeepChild(transform, "arm_right_female");
-		MeshRenderer[] mes = GetComponentsInChildren<MeshRenderer>(true);
-		for (int i = 0; i < mes.Length; i++) {
-			mes[i].receiveShadows = false;
+		MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>(true);
+		for (int i = 0; i < meshRenderers.Length; i++) {
+			meshRenderers[i].receiveShadows = false;
 		}
 	}
 
 	private Weapon weapon;
 	public void RigWeapon(Weapon g) {
 		// Recycles any weapon already under the aim pivot so only one stays rigged.
-		Weapon[] w = aimUpPivot.GetComponentsInChildren<Weapon>();
-		foreach(Weapon wep in w) {
-			wep.Recycle();
+		Weapon[] riggedWeapons = aimUpPivot.GetComponentsInChildren<Weapon>();
+		foreach(Weapon riggedWeapon in riggedWeapons) {
+			riggedWeapon.Recycle();
 		}
 		g.HideIcon();
 		// Parents to the arm first to zero the local transform in arm space, then reparents to
@@ -153,10 +153,10 @@ public class Body : BodyPart
 		this.head = head;
 
 		if (this.head != null) {
-			Transform spine = Util.FindDeepChild(transform, "head_pivot_anim");
-			if (spine != null) {
-				GameObject spineAnim = new GameObject("head_pivot_damage");
-				headPivot_damage = spineAnim.transform;
+			Transform headPivotAnim = Util.FindDeepChild(transform, "head_pivot_anim");
+			if (headPivotAnim != null) {
+				GameObject damagePivot = new GameObject("head_pivot_damage");
+				headPivot_damage = damagePivot.transform;
 				headPivot_damage.SetParent(headPivot);
 				headPivot_damage.localPosition = Vector3.zero;
 				headPivot_damage.localRotation = Quaternion.identity;

@@ -25,10 +25,10 @@ public class BodyPart : MonoBehaviour {
         // Always builds a random head, with shadows off and on the UI layer.
         bodyPart = Head.Create(PrefabFactory.Instance.RandomHeadPrefabId());
         
-        MeshRenderer[] mrs = bodyPart.GetComponentsInChildren<MeshRenderer>();
-        for (int i = 0; i < mrs.Length; i++) {
-            mrs[i].receiveShadows = false;
-            mrs[i].shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+        MeshRenderer[] meshRenderers = bodyPart.GetComponentsInChildren<MeshRenderer>();
+        for (int i = 0; i < meshRenderers.Length; i++) {
+            meshRenderers[i].receiveShadows = false;
+            meshRenderers[i].shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         }
         Util.SetLayerRecursively(bodyPart.gameObject, LayerMask.NameToLayer("UI"));
         bodyPart.name = "RandomBodyPart";

@@ -6,20 +6,20 @@ public class BraTech : MonoBehaviour {
 	/// serves all; returns null when there are no renderers.
 	/// </summary>
 	public Material Colorize( Color color ) {
-		Material m = null;
+		Material material = null;
 
-		MeshRenderer[] mes = GetComponentsInChildren<MeshRenderer>(true);
-		for (int i = 0; i < mes.Length; i++) {
-			if (m != null) {                
-				mes[i].sharedMaterial = m;
+		MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>(true);
+		for (int i = 0; i < meshRenderers.Length; i++) {
+			if (material != null) {                
+				meshRenderers[i].sharedMaterial = material;
 			}
 			else {
-				mes[i].material.color = color;
-				m = mes[i].material;
+				meshRenderers[i].material.color = color;
+				material = meshRenderers[i].material;
 			}
 		}
 
-		return m;
+		return material;
 	}
 
 	void OnDestroy() {
