@@ -5,7 +5,7 @@ using UnityEngine;
 /// scene loads.
 /// </summary>
 public class CaptureManager : MonoBehaviour {
-    private static CaptureManager cm;
+    private static CaptureManager instance;
     private static bool hasCapture;
     private static bool hasGoodCapture;
 
@@ -14,7 +14,7 @@ public class CaptureManager : MonoBehaviour {
     
     private void Awake() {
         DontDestroyOnLoad(gameObject);
-        cm = this;
+        instance = this;
         Reset();
     }
 
@@ -43,19 +43,19 @@ public class CaptureManager : MonoBehaviour {
     /// only one capture is kept in memory.
     /// </summary>
     public static void SaveCapture(RenderTexture target) {
-        if (cm == null || target == null) {
+        if (instance == null || target == null) {
             return;
         }
-        if (cm.lastCapture != null) {
-            Destroy(cm.lastCapture);
+        if (instance.lastCapture != null) {
+            Destroy(instance.lastCapture);
         }
-        cm.lastCapture = new Texture2D(target.width, target.height, TextureFormat.ARGB32, true);
+        instance.lastCapture = new Texture2D(target.width, target.height, TextureFormat.ARGB32, true);
         Rect rect = new Rect(0, 0, target.width, target.height);
         // ReadPixels reads from the active RenderTexture, so the target is made active for the
         // copy and then cleared.
         RenderTexture.active = target;
-        cm.lastCapture.ReadPixels(rect, 0, 0, true);
-        cm.lastCapture.Apply();
+        instance.lastCapture.ReadPixels(rect, 0, 0, true);
+        instance.lastCapture.Apply();
         RenderTexture.active = null;
     }
 }
