@@ -840,7 +840,7 @@ public class AIController : SimpleFSM {
 		} else {
 			yield break;
 		}
-		//While close, move towards
+		//While far, move towards
 		while (this != null && Vector3.SqrMagnitude(transform.position - targetPickup.GetPosition()) > 1f) {
 			if (aiPlayer != null && aiPlayer.IsOnDino()) {
 				targetPickup = null;
@@ -1239,11 +1239,11 @@ public class AIController : SimpleFSM {
 
 		// Each wander picks a random direction along the loop.
 		bool direction = UnityEngine.Random.Range(0, 2) == 0;
-		AIWanderLoop wl = Arena.Current().AiWanderLoop();
-		if (wl == null) {
+		AIWanderLoop wanderLoop = Arena.Current().AiWanderLoop();
+		if (wanderLoop == null) {
 			yield break;
 		}
-		Transform wanderTarget = wl.NearestNode(transform.position, conservativeZonePlayer);
+		Transform wanderTarget = wanderLoop.NearestNode(transform.position, conservativeZonePlayer);
 		if (wanderTarget == null) {
 			yield break;
 		}
@@ -1255,9 +1255,9 @@ public class AIController : SimpleFSM {
 			// Advances to the next node once within 10 units, but not while on an off mesh link.
 			if (wanderTarget != null && Vector3.SqrMagnitude(wanderTarget.position - transform.position) <= 10 * 10 && aiPlayer.navAgent != null && !aiPlayer.navAgent.isOnOffMeshLink) {
 				if (direction) {
-					wanderTarget = wl.NextNode(wanderTarget, conservativeZonePlayer);
+					wanderTarget = wanderLoop.NextNode(wanderTarget, conservativeZonePlayer);
 				} else {
-					wanderTarget = wl.PreviousNode(wanderTarget, conservativeZonePlayer);
+					wanderTarget = wanderLoop.PreviousNode(wanderTarget, conservativeZonePlayer);
 				}
 				if (wanderTarget != null) {
 					aiPlayer.SetDestination(wanderTarget.position);

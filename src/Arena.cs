@@ -219,7 +219,7 @@ public partial class Arena : Photon.PunBehaviour
 				});
 				switch(consumable_roll) {
 				case 0:
-					var type = Util.WeightedChoice<Weapon.Type>(
+					var ammoType = Util.WeightedChoice<Weapon.Type>(
 						new float[] {
 							ServerSideSettings.CurrentSettings().smgDropRate,
 							ServerSideSettings.CurrentSettings().shotgunDropRate,
@@ -229,7 +229,7 @@ public partial class Arena : Photon.PunBehaviour
 							Weapon.Type.MEDIUM,
 							Weapon.Type.HEAVY
 						});
-					var ammo = AmmoPickup.Create(type);
+					var ammo = AmmoPickup.Create(ammoType);
 					if(ammo != null)
 						ammo.Drop(NormalizedPositionToWalkablePosition(new Vector2(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f)), out result, E_NAV_GROUP.SMALL) + Vector3.up * 0.5f,
 								Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0, 360)));
@@ -281,7 +281,7 @@ public partial class Arena : Photon.PunBehaviour
 				});
 				switch(consumable_roll) {
 				case 0:
-					var ammo_type = Util.WeightedChoice<Weapon.Type>(
+					var ammoType = Util.WeightedChoice<Weapon.Type>(
 						new float[] {
 							ServerSideSettings.CurrentSettings().smgDropRate,
 							ServerSideSettings.CurrentSettings().shotgunDropRate,
@@ -291,7 +291,7 @@ public partial class Arena : Photon.PunBehaviour
 							Weapon.Type.MEDIUM,
 							Weapon.Type.HEAVY
 						});
-					var ammo = AmmoPickup.Create(ammo_type);
+					var ammo = AmmoPickup.Create(ammoType);
 					if(ammo != null)
 						ammo.Drop(pos + Vector3.up * 0.5f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0, 360)));
 					break;

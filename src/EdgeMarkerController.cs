@@ -29,9 +29,9 @@ public class EdgeMarkerController : MonoBehaviour {
 			NetworkedPlayer p = players[i];
 			bool show = false;
 			if (cam != null && p != null && p != NetworkedPlayer.myPlayer && p.IsAlive()) {
-				Vector3 s = cam.WorldToScreenPoint(p.transform.position);
-				show = s.z < 0 || s.x < 0 || s.y < 0 || s.x > Screen.width || s.y > Screen.height;
-				markers[i].rectTransform.position = new Vector3(Mathf.Clamp(s.x, margin, Screen.width - margin), Mathf.Clamp(s.y, margin, Screen.height - margin), 0);
+				Vector3 screenPoint = cam.WorldToScreenPoint(p.transform.position);
+				show = screenPoint.z < 0 || screenPoint.x < 0 || screenPoint.y < 0 || screenPoint.x > Screen.width || screenPoint.y > Screen.height;
+				markers[i].rectTransform.position = new Vector3(Mathf.Clamp(screenPoint.x, margin, Screen.width - margin), Mathf.Clamp(screenPoint.y, margin, Screen.height - margin), 0);
 			}
 			markers[i].gameObject.SetActive(show);
 		}
