@@ -22,9 +22,6 @@ public class GroupableObstacle : MonoBehaviour
                 grouping.Add(collider);
             }
 
-            // oldPosition is not used further; only the rotation is swapped and restored.
-            Vector3 oldPosition = collider.transform.position;
-
             Quaternion oldRotation = collider.transform.rotation;
             // Reading bounds with the rotation zeroed gives the unrotated extents, because a
             // rotated object's axis-aligned bounds grow to enclose it.

@@ -179,7 +179,6 @@ public class InputManager : MonoBehaviour
 
 	public void OnTouchEnd(Gesture g)
 	{
-		var touchPos = g.NormalizedPosition();
 		if (g.fingerIndex == moveIndex)
 		{
 			moveIndex = -1;
