@@ -485,10 +485,10 @@ public class AIPlayer : NetworkedPlayer
         if (Time.time >= nextCheckForRealPeople)
         {
             nearRealPeople = false;
-            foreach (var po in MatchManager.Instance().NetworkedPlayers())
+            foreach (var player in MatchManager.Instance().NetworkedPlayers())
             {
                 // Only living players with a negative AiPhotonViewId count as nearby real people.
-                if (po != null && po.AiPhotonViewId() < 0 && po.IsAlive() && Vector3.SqrMagnitude(po.transform.position - transform.position) < realPeopleSqrDist)
+                if (player != null && player.AiPhotonViewId() < 0 && player.IsAlive() && Vector3.SqrMagnitude(player.transform.position - transform.position) < realPeopleSqrDist)
                 {
                     nearRealPeople = true;
                     break;

@@ -388,9 +388,9 @@ public class Body : BodyPart
 	}
 
 	public void ResumeAnimations() {
-		NetworkedPlayer nplay = networkedPlayer;
-		if (nplay != null)
-			nplay.ResumeAnimations();
+		NetworkedPlayer player = networkedPlayer;
+		if (player != null)
+			player.ResumeAnimations();
 	}
 
 	public void ResetPickup() {
@@ -442,18 +442,18 @@ public class Body : BodyPart
 
 	public static Body Create( bool male ) {
 
-		Body b = null;
+		Body body = null;
 
 		GameObject bodyPrefab = PrefabFactory.Instance.CreateBodyPrefab(male);
 
 		if( bodyPrefab != null ) {
-			b = bodyPrefab.GetComponent<Body>();
-			if (b != null) {
-				return b;
+			body = bodyPrefab.GetComponent<Body>();
+			if (body != null) {
+				return body;
 			}
 		}
 
-		return b;
+		return body;
 	}
 
 	private bool stepTick;

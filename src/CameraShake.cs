@@ -31,10 +31,10 @@ public class CameraShake : MonoBehaviour {
         if (GameController.arMode) {
             return;
         }
-        StartCoroutine(shake(strength, duration));
+        StartCoroutine(ShakeOverTime(strength, duration));
     }
     
-    private IEnumerator shake(float strength, float duration) {
+    private IEnumerator ShakeOverTime(float strength, float duration) {
         if (GameController.arMode) {
             yield break;
         }

@@ -140,13 +140,13 @@ public class CharacterPanelEntry : MonoBehaviour {
 
     private IEnumerator SwitchHeadNextFrame(bool shooting) {
         yield return new WaitForEndOfFrame();
-        Head h = GetComponentInChildren<Head>();
+        Head head = GetComponentInChildren<Head>();
 
-        if (h != null) {
+        if (head != null) {
             if (shooting) {
-                h.ShowShootingHead();
+                head.ShowShootingHead();
             } else {
-                h.ShowNormalHead();
+                head.ShowNormalHead();
             }
         }
     }

@@ -81,10 +81,10 @@ public class ColliderDictionaryManager : MonoBehaviour {
             return false;
         }
 
-        UnityEngine.Object compare = subDict[col];
+        UnityEngine.Object registered = subDict[col];
 
-        if (compare is T && compare != null) {
-            obj = compare as T;
+        if (registered is T && registered != null) {
+            obj = registered as T;
             return true;
         }
 		
