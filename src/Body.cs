@@ -97,8 +97,7 @@ public class Body : BodyPart
 	private Weapon weapon;
 	public void RigWeapon(Weapon g) {
 		// Recycles any weapon already under the aim pivot so only one stays rigged.
-		Weapon[] riggedWeapons = aimUpPivot.GetComponentsInChildren<Weapon>();
-		foreach(Weapon riggedWeapon in riggedWeapons) {
+		foreach(Weapon riggedWeapon in aimUpPivot.GetComponentsInChildren<Weapon>()) {
 			riggedWeapon.Recycle();
 		}
 		g.HideIcon();
@@ -112,8 +111,7 @@ public class Body : BodyPart
 
 		g.RigClothing(bodyPivot, male);
 
-		LaserPointer[] pointers = g.GetComponentsInChildren<LaserPointer>();
-		foreach(LaserPointer pointer in pointers) {
+		foreach(LaserPointer pointer in g.GetComponentsInChildren<LaserPointer>()) {
 			pointer.Show();
 		}
 
@@ -487,8 +485,7 @@ public class Body : BodyPart
 		int choosenPriority = -1;
 
 		// Find the highest priority attack transform on the body
-		AttackTransform[] transforms = GetComponentsInChildren<AttackTransform>(true);
-		foreach(AttackTransform at in transforms) {
+		foreach(AttackTransform at in GetComponentsInChildren<AttackTransform>(true)) {
 			if(at.priority > choosenPriority) {
 				attackTransform = at.transform;
 				choosenPriority = at.priority;

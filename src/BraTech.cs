@@ -24,8 +24,7 @@ public class BraTech : MonoBehaviour {
 
 	void OnDestroy() {
 		// Destroy Materials Manually on Cleanup because The Resources.UnloadUnused(true) call is too infrequent and we'll run out of memory.
-		MeshRenderer[] rends = GetComponentsInChildren<MeshRenderer>(true);
-		foreach (MeshRenderer mr in rends) {
+		foreach (MeshRenderer mr in GetComponentsInChildren<MeshRenderer>(true)) {
 			// Accessing material here also creates an instance for renderers that still use a
 			// shared one, and destroys that too.
 			Destroy(mr.material);

@@ -67,8 +67,7 @@ public class HeadPanelEntry : MonoBehaviour
         head.transform.localRotation = Quaternion.Euler(0f, 15f, 0f);
         head.transform.localScale = Vector3.one;
 
-        MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>();
-        foreach (MeshRenderer meshRenderer in meshRenderers)
+        foreach (MeshRenderer meshRenderer in GetComponentsInChildren<MeshRenderer>())
         {
             meshRenderer.receiveShadows = false;
             meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
@@ -115,8 +114,7 @@ public class HeadPanelEntry : MonoBehaviour
 
             // Runs after the panel is hidden; GetComponentsInChildren without includeInactive may
             // then return no entries.
-            HeadPanelEntry[] entries = headPanel.GetComponentsInChildren<HeadPanelEntry>();
-            foreach (HeadPanelEntry entry in entries)
+            foreach (HeadPanelEntry entry in headPanel.GetComponentsInChildren<HeadPanelEntry>())
             {
                 entry.Deselect();
             }
