@@ -55,10 +55,10 @@ public class Body : BodyPart
 		head = h;
 
 		if (head != null) {
-			Transform spine = Util.FindDeepChild(transform, "head_pivot_anim");
-			if (spine != null) {
-				GameObject spineAnim = new GameObject("head_pivot_damage");
-				headPivot_damage = spineAnim.transform;
+			Transform headPivotAnim = Util.FindDeepChild(transform, "head_pivot_anim");
+			if (headPivotAnim != null) {
+				GameObject damagePivot = new GameObject("head_pivot_damage");
+				headPivot_damage = damagePivot.transform;
 				headPivot_damage.SetParent(headPivot);
 				headPivot_damage.localPosition = Vector3.zero;
 				headPivot_damage.localRotation = Quaternion.identity;
@@ -88,18 +88,17 @@ public class Body : BodyPart
 	public void RigAimUpPivot() {
 		aimUpPivot = Util.FindDeepChild(transform, "arm_right_pivot");
 		armRightFemale = Util.FindDeepChild(transform, "arm_right_female");
-		MeshRenderer[] mes = GetComponentsInChildren<MeshRenderer>(true);
-		for (int i = 0; i < mes.Length; i++) {
-			mes[i].receiveShadows = false;
+		MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>(true);
+		for (int i = 0; i < meshRenderers.Length; i++) {
+			meshRenderers[i].receiveShadows = false;
 		}
 	}
 
 	private Weapon weapon;
 	public void RigWeapon(Weapon g) {
 		// Recycles any weapon already under the aim pivot so only one stays rigged.
-		Weapon[] w = aimUpPivot.GetComponentsInChildren<Weapon>();
-		foreach(Weapon wep in w) {
-			wep.Recycle();
+		foreach(Weapon riggedWeapon in aimUpPivot.GetComponentsInChildren<Weapon>()) {
+			riggedWeapon.Recycle();
 		}
 		g.HideIcon();
 		// Parents to the arm first to zero the local transform in arm space, then reparents to
@@ -112,8 +111,7 @@ public class Body : BodyPart
 
 		g.RigClothing(bodyPivot, male);
 
-		LaserPointer[] pointers = g.GetComponentsInChildren<LaserPointer>();
-		foreach(LaserPointer pointer in pointers) {
+		foreach(LaserPointer pointer in g.GetComponentsInChildren<LaserPointer>()) {
 			pointer.Show();
 		}
 
@@ -153,10 +151,10 @@ public class Body : BodyPart
 		this.head = head;
 
 		if (this.head != null) {
-			Transform spine = Util.FindDeepChild(transform, "head_pivot_anim");
-			if (spine != null) {
-				GameObject spineAnim = new GameObject("head_pivot_damage");
-				headPivot_damage = spineAnim.transform;
+			Transform headPivotAnim = Util.FindDeepChild(transform, "head_pivot_anim");
+			if (headPivotAnim != null) {
+				GameObject damagePivot = new GameObject("head_pivot_damage");
+				headPivot_damage = damagePivot.transform;
 				headPivot_damage.SetParent(headPivot);
 				headPivot_damage.localPosition = Vector3.zero;
 				headPivot_damage.localRotation = Quaternion.identity;
@@ -388,9 +386,9 @@ public class Body : BodyPart
 	}
 
 	public void ResumeAnimations() {
-		NetworkedPlayer nplay = networkedPlayer;
-		if (nplay != null)
-			nplay.ResumeAnimations();
+		NetworkedPlayer player = networkedPlayer;
+		if (player != null)
+			player.ResumeAnimations();
 	}
 
 	public void ResetPickup() {
@@ -442,18 +440,18 @@ public class Body : BodyPart
 
 	public static Body Create( bool male ) {
 
-		Body b = null;
+		Body body = null;
 
 		GameObject bodyPrefab = PrefabFactory.Instance.CreateBodyPrefab(male);
 
 		if( bodyPrefab != null ) {
-			b = bodyPrefab.GetComponent<Body>();
-			if (b != null) {
-				return b;
+			body = bodyPrefab.GetComponent<Body>();
+			if (body != null) {
+				return body;
 			}
 		}
 
-		return b;
+		return body;
 	}
 
 	private bool stepTick;
@@ -487,8 +485,7 @@ public class Body : BodyPart
 		int choosenPriority = -1;
 
 		// Find the highest priority attack transform on the body
-		AttackTransform[] transforms = GetComponentsInChildren<AttackTransform>(true);
-		foreach(AttackTransform at in transforms) {
+		foreach(AttackTransform at in GetComponentsInChildren<AttackTransform>(true)) {
 			if(at.priority > choosenPriority) {
 				attackTransform = at.transform;
 				choosenPriority = at.priority;

@@ -67,8 +67,7 @@ public class HeadPanelEntry : MonoBehaviour
         head.transform.localRotation = Quaternion.Euler(0f, 15f, 0f);
         head.transform.localScale = Vector3.one;
 
-        MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>();
-        foreach (MeshRenderer meshRenderer in meshRenderers)
+        foreach (MeshRenderer meshRenderer in GetComponentsInChildren<MeshRenderer>())
         {
             meshRenderer.receiveShadows = false;
             meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
@@ -95,7 +94,7 @@ public class HeadPanelEntry : MonoBehaviour
             Select();
             // The next-frame pose repeats the shooting pose after Head.Start, which would
             // otherwise reset it to normal.
-            StartCoroutine(switchHead(true));
+            StartCoroutine(SwitchHeadNextFrame(true));
         }
         else
         {
@@ -115,8 +114,7 @@ public class HeadPanelEntry : MonoBehaviour
 
             // Runs after the panel is hidden; GetComponentsInChildren without includeInactive may
             // then return no entries.
-            HeadPanelEntry[] entries = headPanel.GetComponentsInChildren<HeadPanelEntry>();
-            foreach (HeadPanelEntry entry in entries)
+            foreach (HeadPanelEntry entry in headPanel.GetComponentsInChildren<HeadPanelEntry>())
             {
                 entry.Deselect();
             }
@@ -159,7 +157,7 @@ public class HeadPanelEntry : MonoBehaviour
         }
     }
 
-    IEnumerator switchHead(bool shooting)
+    IEnumerator SwitchHeadNextFrame(bool shooting)
     {
         yield return new WaitForEndOfFrame();
         Head head = GetComponentInChildren<Head>();
