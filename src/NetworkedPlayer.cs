@@ -784,9 +784,9 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                 name = photonView.owner.NickName;
             }
         }
-        Head head_obj = Head.Create(headId);
-        body = head_obj.CreateBody();
-        body.RigHead(head_obj);
+        Head newHead = Head.Create(headId);
+        body = newHead.CreateBody();
+        body.RigHead(newHead);
         body.transform.position = transform.position;
         body.transform.parent = transform;
         fireEffect.transform.parent = body.bodyPivot;
@@ -797,7 +797,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             emoteEffect = body.RigEmoteEffect(emoteEffects[setup.emoteType]);
         }
 
-        StartCoroutine(LockHealthBar(head_obj.transform));
+        StartCoroutine(LockHealthBar(newHead.transform));
         body.RigAimUpPivot();
         equipGunWithDescriptor(meleeDescriptor, true);
 
@@ -1992,12 +1992,12 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         Vector3 aimLook = aimVec;
         Vector3 aimLeft = Vector3.Cross(Vector3.up, aimLook);
         Vector3 moveLook = moveVec;
-        float dot = Vector3.Angle(moveLook, aimLook);
+        float angle = Vector3.Angle(moveLook, aimLook);
         float sign = Mathf.Sign(Vector3.Dot(moveLook, aimLeft));
-        float result = sign * dot;
+        float signedAngle = sign * angle;
 
         // Lateral movement check:
-        if (result >= -45 && result < 45) {
+        if (signedAngle >= -45 && signedAngle < 45) {
             if (ShouldBeAiming() && !aimingUp) {
                 AnimTransition(AnimationState.WALK_FORWARD);
             } else {
@@ -2006,13 +2006,13 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return moveVec;
         } else {
             if (ShouldBeAiming() && !aimingUp) {
-                if (result >= 45 && result <= 135) {
+                if (signedAngle >= 45 && signedAngle <= 135) {
                     AnimTransition(AnimationState.WALK_RIGHT);
                     return Quaternion.Euler(new Vector3(0,-90,0)) * moveVec;
-                } else if (result > 135 || result < -135) {
+                } else if (signedAngle > 135 || signedAngle < -135) {
                     AnimTransition(AnimationState.WALK_BACKWARD);
                     return -moveVec;
-                } else if (result < -45 && result >= -135) {
+                } else if (signedAngle < -45 && signedAngle >= -135) {
                     AnimTransition(AnimationState.WALK_LEFT);
                     return Quaternion.Euler(new Vector3(0,90,0)) * moveVec;
                 }
@@ -2831,10 +2831,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
     [PunRPC]
     protected void EquipClothingWithDescriptor(string descriptorJson)
     {
-        var physicsClothesDescriptor = JsonUtility.FromJson<Clothing.ClothingComboDescriptor>(descriptorJson);
-        if (physicsClothesDescriptor != null)
+        var descriptor = JsonUtility.FromJson<Clothing.ClothingComboDescriptor>(descriptorJson);
+        if (descriptor != null)
         {
-            equipClothingWithDescriptor(physicsClothesDescriptor);
+            equipClothingWithDescriptor(descriptor);
         }
     }
 
@@ -2904,10 +2904,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
     [PunRPC]
     protected void EquipGunWithDescriptor(string descriptorJson, bool alreadyCarrying)
     {
-        Weapon.WeaponDescriptor physicsWeaponDescriptor = JsonUtility.FromJson<Weapon.WeaponDescriptor>(descriptorJson);
-        if (physicsWeaponDescriptor != null)
+        Weapon.WeaponDescriptor descriptor = JsonUtility.FromJson<Weapon.WeaponDescriptor>(descriptorJson);
+        if (descriptor != null)
         {
-            equipGunWithDescriptor(physicsWeaponDescriptor, alreadyCarrying);
+            equipGunWithDescriptor(descriptor, alreadyCarrying);
         }
     }
 
@@ -2940,8 +2940,8 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (lightDescriptor != null || mediumDescriptor != null || heavyDescriptor != null) {
             onlyHadPistol = false;
         }
-        Weapon gunPhysicsSelf = Weapon.CreateFromDescriptor(descriptor);
-        if (gunPhysicsSelf != null)
+        Weapon newWeapon = Weapon.CreateFromDescriptor(descriptor);
+        if (newWeapon != null)
         {
             Weapon.WeaponDescriptor discarding = null;
             switch (descriptor.type) {
@@ -2966,16 +2966,16 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             }
             if (alreadyCarrying || currentWeaponDescriptor == null || currentWeaponDescriptor.type == descriptor.type) {
                 // swap in the newly picked-up weapon
-                body.RigWeapon(gunPhysicsSelf);
-                gunPhysicsSelf.ShowConsumableObject(CheckAmmo(gunPhysicsSelf.type));
-                weapon = gunPhysicsSelf;
+                body.RigWeapon(newWeapon);
+                newWeapon.ShowConsumableObject(CheckAmmo(newWeapon.type));
+                weapon = newWeapon;
                 if (weapon.needsAnimatorRebind && animator != null) {
                     animator.Rebind();
                 }
                 currentWeaponDescriptor = descriptor;
                 fireEffect.SetGunDescriptor(descriptor);
             } else {
-                gunPhysicsSelf.Recycle();
+                newWeapon.Recycle();
             }
             switch (descriptor.type) {
                 case Weapon.Type.MELEE:
