@@ -901,8 +901,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             transform.position = nextSpawnPosition;
         }
         if (body != null && body.legsPivot != null && body.bodyPivot != null && body.headPivot != null) {
-            var torsoSpawnRotation = spawnRotation;
-            body.legsPivot.rotation = body.bodyPivot.rotation = body.headPivot.rotation = torsoSpawnRotation;
+            body.legsPivot.rotation = body.bodyPivot.rotation = body.headPivot.rotation = spawnRotation;
         }
         if (body != null && body.legsPivot != null) {
             targetLegDirection = body.legsPivot.forward;
@@ -983,8 +982,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 
             if (body.legsPivot != null && body.bodyPivot != null && body.headPivot != null)
             {
-                var torsoRotation = rotation;
-                body.legsPivot.rotation = body.bodyPivot.rotation = body.headPivot.rotation = torsoRotation;
+                body.legsPivot.rotation = body.bodyPivot.rotation = body.headPivot.rotation = rotation;
             }
             if (body.legsPivot != null) {
                 targetLegDirection = body.legsPivot.forward;
@@ -1821,8 +1819,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             }
             if (realDamage > 0) {
                 isOutOfZone = true;
-                float realDamage_forDino = realDamage * 8f;
-                if (IsOnDino() && DoDinoDamage(realDamage_forDino) == 0) {
+                if (IsOnDino() && DoDinoDamage(realDamage * 8f) == 0) {
                     realDamage = 0;
                 }
                 health -= realDamage;
@@ -3688,8 +3685,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (iPickup == null) {
             return false;
         }
-        WorldDinosaur wDino = iPickup.GetWorldDinosaur();
-        if (wDino != null) {
+        if (iPickup.GetWorldDinosaur() != null) {
             return true;
         }
         WorldPickup wPickup = iPickup.GetWorldPickup();
@@ -3700,9 +3696,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         Rarity compareRarity;
         WeaponPickup weaponPickup;
         ClothingPickup clothingPickup;
-        GrenadePickup grenadePickup;
         AmmoPickup ammoPickup;
-        HealthPickup healthPickup;
         CratePickup cratePickup;
         if (wPickup is WeaponPickup) {
             weaponPickup = (WeaponPickup)wPickup;
@@ -3792,7 +3786,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             }
         } else if (wPickup is AmmoPickup) {
             ammoPickup = (AmmoPickup)wPickup;
-            switch (((AmmoPickup)wPickup).ammoType) {
+            switch (ammoPickup.ammoType) {
                 case Weapon.Type.LIGHT:
                     return lightAmmo < smgCapacity + smgBonusCapacity;
                 case Weapon.Type.MEDIUM:
@@ -3801,10 +3795,8 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     return heavyAmmo < rifleCapacity + rifleBonusCapacity;
             }
         } else if (wPickup is HealthPickup) {
-            healthPickup = (HealthPickup)wPickup;
             return healthPacks < Mathf.RoundToInt(desperation * healthPackCapacity);
         } else if (wPickup is GrenadePickup) {
-            grenadePickup = (GrenadePickup)wPickup;
             return grenades < Mathf.RoundToInt(desperation * grenadeCapacity);
         } else if (wPickup is CratePickup) {
             cratePickup = (CratePickup)wPickup;
