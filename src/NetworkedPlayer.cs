@@ -1838,7 +1838,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     }
                 }
                 if (photonView.isMine && AiPhotonViewId() < 0) {
-                    zoneDamageVolumeTarget = Mathf.Lerp(shootAimWidth, 1, Mathf.InverseLerp(0, 0.4f, realDamage));
+                    zoneDamageVolumeTarget = Mathf.Lerp(0.2f, 1, Mathf.InverseLerp(0, 0.4f, realDamage));
                 }
             } else {
                 isOutOfZone = false;
@@ -2494,7 +2494,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         }
         lastSyncedMovementPosition = transform.position;
         syncDisparity = Vector3.Distance(transform.position, syncedPosition);
-        if (syncDisparity < shootAimWidth) {
+        if (syncDisparity < 0.2f) {
             syncMovementSpeed = runSpeed;
         }
         if (syncDisparity > 20f) {
