@@ -116,52 +116,52 @@ public class MenuMatchOverMP : Menu {
       }
     }
 
-    int num1 = 0;
+    int kills = 0;
     ScoreboardEntry score;
     if (MatchManager.Instance().MyScore(out score)) {
-      num1 = score.kills;
+      kills = score.kills;
     }
 
-    // num2 is the gear points earned and num3 the maximum possible, 30 per slot, including null
+    // gearPoints is the gear points earned and maxGearPoints the maximum possible, 30 per slot, including null
     // slots. Example: one common shirt and one rare gun give 10+30 out of 60, shown as 67%.
-    int num2 = 0;
-    int num3 = 0;
+    int gearPoints = 0;
+    int maxGearPoints = 0;
     foreach (ClothingComboDescriptor comboDescriptor in clothing) {
       if (comboDescriptor != null) {
         switch (comboDescriptor.rarity) {
           case Rarity.COMMON:
-            num2 += 10;
+            gearPoints += 10;
             break;
           case Rarity.UNCOMMON:
-            num2 += 20;
+            gearPoints += 20;
             break;
           case Rarity.RARE:
-            num2 += 30;
+            gearPoints += 30;
             break;
         }
       }
       // Null slots still add to the maximum, so empty slots lower the gear percentage.
-      num3 += 30;
+      maxGearPoints += 30;
     }
     foreach (Weapon.WeaponDescriptor weaponDescriptor in gun) {
       if (weaponDescriptor != null) {
         switch (weaponDescriptor.rarity) {
           case Rarity.COMMON:
-            num2 += 10;
+            gearPoints += 10;
             break;
           case Rarity.UNCOMMON:
-            num2 += 20;
+            gearPoints += 20;
             break;
           case Rarity.RARE:
-            num2 += 30;
+            gearPoints += 30;
             break;
         }
         // A shotgun scores 10 less than its rarity, so a common shotgun adds 0.
         if (weaponDescriptor.type == Weapon.Type.MEDIUM) {
-          num2 -= 10;
+          gearPoints -= 10;
         }
       }
-      num3 += 30;
+      maxGearPoints += 30;
     }
 
     rankValueText.text = string.Format("{0}/{1}", rank.ToString(), outOf.ToString());
@@ -192,56 +192,56 @@ public class MenuMatchOverMP : Menu {
       gearValueText.text = "--";
     }
     else {
-      killCountValueText.text = string.Format("{0}", num1.ToString());
-      // With no slots num3 is 0: no gear, shown as 0%.
-      gearValueText.text = string.Format("{0}%", num3 > 0 ? Mathf.CeilToInt((float)num2 / (float)num3 * 100f) : 0);
+      killCountValueText.text = string.Format("{0}", kills.ToString());
+      // With no slots maxGearPoints is 0: no gear, shown as 0%.
+      gearValueText.text = string.Format("{0}%", maxGearPoints > 0 ? Mathf.CeilToInt((float)gearPoints / (float)maxGearPoints * 100f) : 0);
     }
 
     donePopulate = true;
     
     // Weight of the kills term in the score: 100 online, scaled by difficulty offline, 0 in
     // training.
-    float num4 = 100f;
+    float killWeight = 100f;
     if ( NetworkManagerTorrinex.IsInOfflineMode() ) {
       switch ( GameController.difficulty ) {
         case Difficulty.EASY:
-          num4 = 50f;
+          killWeight = 50f;
           break;
         case Difficulty.HARD:
-          num4 = 150f;
+          killWeight = 150f;
           break;
         case Difficulty.PRO:
-          num4 = 200f;
+          killWeight = 200f;
           break;
         default:
-          num4 = 100f;
+          killWeight = 100f;
           break;
       }
     }
     if ( inTraining ) {
-      num4 = 0f;
+      killWeight = 0f;
     }
 
     // Rank term is 100 at first place and 0 at last; kill term reaches full weight at outOf-1
     // kills; gear term is up to 50. Example: online, rank 1 of 5, 2 kills, 67% gear gives
     // 100+50+33.5, rounded to 184.
-    int num5 = Mathf
-        .RoundToInt(100f * Mathf.InverseLerp((float)outOf, 1f, (float)rank) + num4 * Mathf.InverseLerp(0f, outOf - 1f, (float)num1) + 50f * Mathf.InverseLerp(0f, (float)num3, (float)num2));
+    int matchScore = Mathf
+        .RoundToInt(100f * Mathf.InverseLerp((float)outOf, 1f, (float)rank) + killWeight * Mathf.InverseLerp(0f, outOf - 1f, (float)kills) + 50f * Mathf.InverseLerp(0f, (float)maxGearPoints, (float)gearPoints));
 
     // Offline scores are halved before clamping, so the 5 floor still applies to them.
     if ( NetworkManagerTorrinex.IsInOfflineMode() ) {
-      num5 /= 2;
+      matchScore /= 2;
     }
 
     // Keeps the score in 5..250 for a played match; training overrides it to 0 afterwards.
-    if ( num5 < 5 ) {
-      num5 = 5;
+    if ( matchScore < 5 ) {
+      matchScore = 5;
     }
-    else if ( num5 > 250 ) {
-      num5 = 250;
+    else if ( matchScore > 250 ) {
+      matchScore = 250;
     }
     if ( inTraining ) {
-      num5 = 0;
+      matchScore = 0;
     }
 
     if ( inTraining ) {
@@ -252,10 +252,10 @@ public class MenuMatchOverMP : Menu {
     else {
       // One coin per (10 - coinMultLevel) points, capped by the remaining earnable coins. Example:
       // 184 points at level 2 gives 184/8 = 23 coins.
-      coinsCollected = Mathf.Min(num5 / (pointsPerKill - GameController.coinMultLevel), GameController.earnableCoins);
+      coinsCollected = Mathf.Min(matchScore / (pointsPerKill - GameController.coinMultLevel), GameController.earnableCoins);
       // Removing the paid coins from the earnable pool caps later matches.
       GameController.AddEarnableCoins(-coinsCollected);
-      scoreValueText.text = $"{Localizer.String("gr_179", true, new string[0])}: {num5.ToString()}";
+      scoreValueText.text = $"{Localizer.String("gr_179", true, new string[0])}: {matchScore.ToString()}";
       coinsValueText.text = coinsCollected.ToString();
 
       if (NetworkManagerTorrinex.IsInOfflineMode()) {
@@ -276,7 +276,7 @@ public class MenuMatchOverMP : Menu {
               break;
           }
         }
-        GameController.playerStats.offlineKills += num1;
+        GameController.playerStats.offlineKills += kills;
         ++GameController.playerStats.offlineMatches;
       }
       else {
@@ -294,7 +294,7 @@ public class MenuMatchOverMP : Menu {
               break;
           }
         }
-        GameController.playerStats.onlineKills += num1;
+        GameController.playerStats.onlineKills += kills;
         ++GameController.playerStats.onlineMatches;
       }
 
@@ -329,14 +329,14 @@ public class MenuMatchOverMP : Menu {
       }
     }
     // Missions progress even in training, where the score is 0.
-    MissionsManager.Instance().ProgressMissions(MissionGoal.GEAR_SCORE, num2);
-    MissionsManager.Instance().ProgressMissions(MissionGoal.XP, num5);
+    MissionsManager.Instance().ProgressMissions(MissionGoal.GEAR_SCORE, gearPoints);
+    MissionsManager.Instance().ProgressMissions(MissionGoal.XP, matchScore);
 
     // "highScore" is a running total of all match scores, not a best, and the total is what goes
     // to the leaderboard.
-    int max = PlayerPrefs.GetInt("highScore", 0) + num5;
-    PlayerPrefs.SetInt("highScore", max);
-    TalroDor.social.LeaderboardManager.ReportScore(max);
+    int totalScore = PlayerPrefs.GetInt("highScore", 0) + matchScore;
+    PlayerPrefs.SetInt("highScore", totalScore);
+    TalroDor.social.LeaderboardManager.ReportScore(totalScore);
 
     // Snapshot info is saved only when the rank matches or beats the stored best, or no best
     // exists yet.
@@ -353,7 +353,7 @@ public class MenuMatchOverMP : Menu {
     trophyKills.text = TrophiesManager.Instance().GetCurrentTargetXP().ToString();
     // On an unlock the counter shows the target of the unlocked trophy. The trophy, title and band
     // arrays are indexed together and need equal lengths.
-    if (TrophiesManager.Instance().SubmitXP(num5)) {
+    if (TrophiesManager.Instance().SubmitXP(matchScore)) {
       trophyKills.text = TrophiesManager.Instance().GetTargetXP(TrophiesManager.trophyUnlocked).ToString();
       newTrophy = true;
       for (int index = 0; index < trophies.Length; ++index) {
