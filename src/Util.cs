@@ -29,17 +29,17 @@ public class Util
 	/// </summary>
 	public static T WeightedChoice<T>(float[] weights, params T[] choices)
 	{
-		float num = 0f;
-		foreach (float num2 in weights)
+		float total = 0f;
+		foreach (float weight in weights)
 		{
-			num += num2;
+			total += weight;
 		}
-		float num3 = Random.Range(0f, num);
-		num = 0f;
+		float roll = Random.Range(0f, total);
+		total = 0f;
 		for (int j = 0; j < weights.Length; j++)
 		{
-			num += weights[j];
-			if (num3 <= num)
+			total += weights[j];
+			if (roll <= total)
 			{
 				return choices[j];
 			}
@@ -49,14 +49,14 @@ public class Util
 		return choices[0];
 	}
 
-	public static void SetLayerRecursively(GameObject obj, int newLayer)
+	public static void SetLayerRecursively(GameObject gameObject, int newLayer)
 	{
-		if (null == obj)
+		if (null == gameObject)
 		{
 			return;
 		}
-		obj.layer = newLayer;
-		foreach (Transform item in obj.transform)
+		gameObject.layer = newLayer;
+		foreach (Transform item in gameObject.transform)
 		{
 			if (null == item)
 			{
@@ -79,24 +79,24 @@ public class Util
 		{
 			return transform;
 		}
-		Transform transform2 = null;
+		Transform found = null;
 		foreach (Transform item in transform)
 		{
 			if (item.name == name)
 			{
-				transform2 = item;
+				found = item;
 				break;
 			}
 			if (item.childCount > 0)
 			{
-				transform2 = FindChildRecursive(item, name);
-				if ((bool)transform2)
+				found = FindChildRecursive(item, name);
+				if ((bool)found)
 				{
 					break;
 				}
 			}
 		}
-		return transform2;
+		return found;
 	}
 
 	/// <summary>
@@ -124,16 +124,16 @@ public class Util
 		}
 		else if (!includeHour)
 		{
-			int num = Mathf.FloorToInt(time / 60f);
-			int num2 = Mathf.FloorToInt(time) % 60;
-			result = num + ":" + num2.ToString().PadLeft(2, '0');
+			int minutes = Mathf.FloorToInt(time / 60f);
+			int seconds = Mathf.FloorToInt(time) % 60;
+			result = minutes + ":" + seconds.ToString().PadLeft(2, '0');
 		}
 		else if (includeHour)
 		{
-			int num3 = Mathf.FloorToInt(time / 3600f);
-			int num4 = Mathf.FloorToInt(time) % 3600 / 60;
-			int num5 = Mathf.FloorToInt(time) % 60;
-			result = num3 + ":" + num4.ToString().PadLeft(2, '0') + ":" + num5.ToString().PadLeft(2, '0');
+			int hours = Mathf.FloorToInt(time / 3600f);
+			int minutes = Mathf.FloorToInt(time) % 3600 / 60;
+			int seconds = Mathf.FloorToInt(time) % 60;
+			result = hours + ":" + minutes.ToString().PadLeft(2, '0') + ":" + seconds.ToString().PadLeft(2, '0');
 		}
 		return result;
 	}
@@ -142,17 +142,17 @@ public class Util
     {
         // The teens are excluded, so 11, 12 and 13 get "th" while 21, 22 and 23 get "st", "nd" and
         // "rd".
-        int num = number % 10;
-        int num2 = number % 100;
-        if (num == 1 && num2 != 11)
+        int lastDigit = number % 10;
+        int lastTwoDigits = number % 100;
+        if (lastDigit == 1 && lastTwoDigits != 11)
         {
             return string.Format("{0}st", number);
         }
-        if (num == 2 && num2 != 12)
+        if (lastDigit == 2 && lastTwoDigits != 12)
         {
             return string.Format("{0}nd", number);
         }
-        if (num == 3 && num2 != 13)
+        if (lastDigit == 3 && lastTwoDigits != 13)
         {
             return string.Format("{0}rd", number);
         }
@@ -185,14 +185,14 @@ public class Util
 	{
 		int result = 0;
 		// Expects a status line such as "HTTP/1.1 200 OK", where the code is the second field.
-		string[] array = statusLine.Split(' ');
-		if (array.Length < 3)
+		string[] fields = statusLine.Split(' ');
+		if (fields.Length < 3)
 		{
 			Debug.LogError("invalid response status: " + statusLine);
 		}
-		else if (!int.TryParse(array[1], out result))
+		else if (!int.TryParse(fields[1], out result))
 		{
-			Debug.LogError("invalid response code: " + array[1]);
+			Debug.LogError("invalid response code: " + fields[1]);
 		}
 		return result;
 	}
@@ -212,19 +212,19 @@ public class Util
 
 	public static Transform FindDeepChild(Transform t, string tName)
 	{
-		Transform transform = t.Find(tName);
-		if (transform != null)
+		Transform found = t.Find(tName);
+		if (found != null)
 		{
-			return transform;
+			return found;
 		}
 		foreach (Transform item in t)
 		{
 			if (item != t)
 			{
-				transform = FindDeepChild(item, tName);
-				if (transform != null)
+				found = FindDeepChild(item, tName);
+				if (found != null)
 				{
-					return transform;
+					return found;
 				}
 			}
 		}
@@ -233,14 +233,14 @@ public class Util
 
 	public static void Shuffle<T>(IList<T> list)
 	{
-		int num = list.Count;
-		while (num > 1)
+		int last = list.Count;
+		while (last > 1)
 		{
-			num--;
-			int index = Random.Range(0, num + 1);
+			last--;
+			int index = Random.Range(0, last + 1);
 			T value = list[index];
-			list[index] = list[num];
-			list[num] = value;
+			list[index] = list[last];
+			list[last] = value;
 		}
 	}
 
@@ -256,19 +256,19 @@ public class Util
 	/// </summary>
 	public static string CreateShortId()
 	{
-		string text = string.Empty;
+		string id = string.Empty;
 		for (int i = 0; i < 7; i++)
 		{
 			if (i == 2 || i == 6)
 			{
-				text += "23456789"[Random.Range(0, "23456789".Length)];
+				id += "23456789"[Random.Range(0, "23456789".Length)];
 			}
 			else
 			{
-				text += "ABCDEFGHJKLMNPQRSTUVWXYZ"[Random.Range(0, "ABCDEFGHJKLMNPQRSTUVWXYZ".Length)];
+				id += "ABCDEFGHJKLMNPQRSTUVWXYZ"[Random.Range(0, "ABCDEFGHJKLMNPQRSTUVWXYZ".Length)];
 			}
 		}
-		return text;
+		return id;
 	}
 
 	/// <summary>
@@ -316,14 +316,13 @@ public class Util
 	/// Only takes effect in AR mode. It enlarges every mesh's bounds, including those on inactive
 	/// children.
 	/// </summary>
-	public static void MaximizeBoundsForAR(GameObject obj)
+	public static void MaximizeBoundsForAR(GameObject gameObject)
 	{
 		if (!ArMatchManager.inArMode)
 		{
 			return;
 		}
-		MeshFilter[] componentsInChildren = obj.GetComponentsInChildren<MeshFilter>(true);
-		foreach (MeshFilter meshFilter in componentsInChildren)
+		foreach (MeshFilter meshFilter in gameObject.GetComponentsInChildren<MeshFilter>(true))
 		{
 			meshFilter.mesh.bounds = maxBounds;
 		}
