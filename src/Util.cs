@@ -257,15 +257,15 @@ public class Util
 	public static string CreateShortId()
 	{
 		string id = string.Empty;
-		for (int i = 0; i < 7; i++)
+		for (int i = 0; i < idLength; i++)
 		{
 			if (i == 2 || i == 6)
 			{
-				id += "23456789"[Random.Range(0, "23456789".Length)];
+				id += idNumbers[Random.Range(0, idNumbers.Length)];
 			}
 			else
 			{
-				id += "ABCDEFGHJKLMNPQRSTUVWXYZ"[Random.Range(0, "ABCDEFGHJKLMNPQRSTUVWXYZ".Length)];
+				id += idLetters[Random.Range(0, idLetters.Length)];
 			}
 		}
 		return id;
@@ -276,11 +276,11 @@ public class Util
 	/// </summary>
 	public static char FilterShortIdInput(char inputChar)
 	{
-		if ("ABCDEFGHJKLMNPQRSTUVWXYZ".Contains(char.ToUpper(inputChar).ToString()))
+		if (idLetters.Contains(char.ToUpper(inputChar).ToString()))
 		{
 			return char.ToUpper(inputChar);
 		}
-		if ("23456789".Contains(inputChar.ToString()))
+		if (idNumbers.Contains(inputChar.ToString()))
 		{
 			return inputChar;
 		}
@@ -289,20 +289,20 @@ public class Util
 
 	public static bool IsValidShortId(string id)
 	{
-		if (string.IsNullOrEmpty(id) || id.Length != 7)
+		if (string.IsNullOrEmpty(id) || id.Length != idLength)
 		{
 			return false;
 		}
-		for (int i = 0; i < 7; i++)
+		for (int i = 0; i < idLength; i++)
 		{
 			if (i == 2 || i == 6)
 			{
-				if (!"23456789".Contains(id[i].ToString()))
+				if (!idNumbers.Contains(id[i].ToString()))
 				{
 					return false;
 				}
 			}
-			else if (!"ABCDEFGHJKLMNPQRSTUVWXYZ".Contains(id[i].ToString()))
+			else if (!idLetters.Contains(id[i].ToString()))
 			{
 				return false;
 			}
