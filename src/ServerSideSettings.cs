@@ -116,11 +116,10 @@ public class ServerSideSettings : MonoBehaviour
 
                 // Builds rich text: the title, a small age tag, then the body in a larger size.
                 // For example, "Patch <size=12>(2 days ago)</size>" followed by the body.
-                string res = string.Format("{0} <size=12>{1}</size>\n\n{2}\n",
+                return string.Format("{0} <size=12>{1}</size>\n\n{2}\n",
                     Localizer.Translate(title),
                     t,
                     "<size=20>" + Localizer.Translate(body) + "</size>");
-                return res;
             }
         }
 
@@ -154,9 +153,7 @@ public class ServerSideSettings : MonoBehaviour
                 if (n != null) n.date = n._date.ToFileTime();
             }
 
-            var json = JsonUtility.ToJson(this, true);
-
-            return json;
+            return JsonUtility.ToJson(this, true);
         }
 
         public static Social FromJson(string json)
@@ -394,9 +391,7 @@ public class ServerSideSettings : MonoBehaviour
 
         public int MaxAiPlayers(int forLevel)
         {
-            int maxAiPlayers = 20;
-
-            return maxAiPlayers;
+            return 20;
         }
 
         public bool ShouldShowXmasOffer()
@@ -625,8 +620,7 @@ public class ServerSideSettings : MonoBehaviour
         // Newest first. The comparison is reversed: n2 against n1.
         news.Sort(delegate (Social.News n1, Social.News n2)
         {
-            int compare = DateTime.Compare(n2._date, n1._date);
-            return compare;
+            return DateTime.Compare(n2._date, n1._date);
         });
 
         // The field starts from the saved value, so it never goes below what was already marked
