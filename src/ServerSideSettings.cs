@@ -332,12 +332,12 @@ public class ServerSideSettings : MonoBehaviour
             // A null or empty list returns false without looking up the game version.
             if (sms == null || sms.Length == 0) return false;
 
-            string gv = NetworkManagerTorrinex.Instance().GameVersion();
+            string gameVersion = NetworkManagerTorrinex.Instance().GameVersion();
 
             foreach (string v in sms)
             {
                 // Exact, case-sensitive match against the running game version string.
-                if (String.Equals(v, gv)) return true;
+                if (String.Equals(v, gameVersion)) return true;
             }
 
             return false;
@@ -424,8 +424,8 @@ public class ServerSideSettings : MonoBehaviour
     {
         // Reads plain JSON directly, without the string swaps in Settings.FromJson. Bad or empty
         // JSON falls back to the global settings.
-        Settings roomSettings_ = JsonUtility.FromJson<Settings>(settingsJson);
-        if (roomSettings_ != null) roomSettings = roomSettings_;
+        Settings parsedSettings = JsonUtility.FromJson<Settings>(settingsJson);
+        if (parsedSettings != null) roomSettings = parsedSettings;
         else
         {
             roomSettings = settings;
@@ -529,15 +529,15 @@ public class ServerSideSettings : MonoBehaviour
         if (social == null || social.updatePrompt == null) return false;
         Social.UpdatePrompt up = social.updatePrompt;
         if (string.IsNullOrEmpty(up.version) || up.title == null || up.body == null) return false;
-        float curV;
-        float upV;
+        float currentVersion;
+        float updateVersion;
         // Versions compare as floats after trimming any leading 'd' or 'r' characters (and the
         // game's split-play suffix, "_AND"). For example, "r1.10" becomes 1.1, which is less than
         // 1.9. A version that does not parse shows no prompt.
-        if (!float.TryParse(NetworkManagerTorrinex.Instance().GameVersion().Split('_')[0].TrimStart('d', 'r'), out curV)) return false;
-        if (!float.TryParse(up.version.TrimStart('d', 'r'), out upV)) return false;
+        if (!float.TryParse(NetworkManagerTorrinex.Instance().GameVersion().Split('_')[0].TrimStart('d', 'r'), out currentVersion)) return false;
+        if (!float.TryParse(up.version.TrimStart('d', 'r'), out updateVersion)) return false;
 
-        if (upV > curV)
+        if (updateVersion > currentVersion)
         {
             updateTitle.text = Localizer.Translate(up.title);
             updateBody.text = "\n" + Localizer.Translate(up.body);
