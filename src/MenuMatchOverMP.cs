@@ -226,7 +226,7 @@ public class MenuMatchOverMP : Menu {
     // kills; gear term is up to 50. Example: online, rank 1 of 5, 2 kills, 67% gear gives
     // 100+50+33.5, rounded to 184.
     int matchScore = Mathf
-        .RoundToInt(100f * Mathf.InverseLerp((float)outOf, 1f, (float)rank) + killWeight * Mathf.InverseLerp(0f, outOf - 1f, (float)kills) + 50f * Mathf.InverseLerp(0f, (float)maxGearPoints, (float)gearPoints));
+        .RoundToInt(100f * Mathf.InverseLerp(outOf, 1f, rank) + killWeight * Mathf.InverseLerp(0f, outOf - 1f, kills) + 50f * Mathf.InverseLerp(0f, maxGearPoints, gearPoints));
 
     // Offline scores are halved before clamping, so the 5 floor still applies to them.
     if ( NetworkManagerTorrinex.IsInOfflineMode() ) {

@@ -373,17 +373,17 @@ public class ServerSideSettings : MonoBehaviour
                 case Level.MAP4: maxPlayers = maxPlayers_map4; break;
             }
 
-            maxPlayers = (int)20;
+            maxPlayers = 20;
 
             // Rounds down to a whole number of teams. For example, with 18, duo gives 18 and squad
             // gives 16.
             if (andGameType == GameType.DUO)
             {
-                maxPlayers = (int)(Mathf.FloorToInt(maxPlayers / 2) * 2);
+                maxPlayers = Mathf.FloorToInt(maxPlayers / 2) * 2;
             }
             else if (andGameType == GameType.SQUAD)
             {
-                maxPlayers = (int)(Mathf.FloorToInt(maxPlayers / 4) * 4);
+                maxPlayers = Mathf.FloorToInt(maxPlayers / 4) * 4;
             }            
 
             return maxPlayers;

@@ -90,7 +90,7 @@ public class Util
 			if (item.childCount > 0)
 			{
 				found = FindChildRecursive(item, name);
-				if ((bool)found)
+				if (found)
 				{
 					break;
 				}
