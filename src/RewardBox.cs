@@ -20,7 +20,7 @@ public class RewardBox : MonoBehaviour
     [SerializeField]
     private Image fillTimer;
 
-    private int num = 0;
+    private int coinPrize = 0;
     private bool startMenu = false;
     private int prizeNum;
     private bool opening;
@@ -118,8 +118,8 @@ public class RewardBox : MonoBehaviour
         coinAmount.SetTrigger("Open");
         SoundManager.PlaySound2D(GameSound.Menu_DailyPrize);
 
-        num = UnityEngine.Random.Range(20, 33); //the number of coins to give
-        coinPrizeText.text = "+" + num.ToString();
+        coinPrize = UnityEngine.Random.Range(20, 33); //the number of coins to give
+        coinPrizeText.text = "+" + coinPrize.ToString();
 
         opening = true;
         StartCoroutine(GiveCoins());
@@ -129,7 +129,7 @@ public class RewardBox : MonoBehaviour
     private IEnumerator GiveCoins()
     {
         yield return new WaitForSeconds(1.75f);
-        GameController.GetCoins(num);
+        GameController.GetCoins(coinPrize);
         prizeNum += 1;
         PlayerPrefs.SetInt("prizeNum", prizeNum);
         GameController.Save();
