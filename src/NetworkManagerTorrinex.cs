@@ -56,8 +56,7 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 			if(String.IsNullOrEmpty(gameVersion)) {
 				return true;
 			}
-			bool versionMatch = String.Equals(gameVersion, NetworkManagerTorrinex.Instance().GameVersion());
-			return versionMatch;
+			return String.Equals(gameVersion, NetworkManagerTorrinex.Instance().GameVersion());
 		}
 	}
 	
