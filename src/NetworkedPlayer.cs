@@ -1069,9 +1069,9 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     }
                     while (lightAmmo >= AmmoPickup.AmmoAmount(Weapon.Type.LIGHT) && smgAmmoPickupIds.Count > 0) {
                         // drop light ammo:
-                        var smgReplaceId = smgAmmoPickupIds[0];
-                        Arena.Current().photonView.RPC("CrateAmmoPickup", PhotonTargets.MasterClient, smgReplaceId, crate.photonView.viewID, transform.position);
-                        smgAmmoPickupIds.Remove(smgReplaceId);
+                        var smgPickupId = smgAmmoPickupIds[0];
+                        Arena.Current().photonView.RPC("CrateAmmoPickup", PhotonTargets.MasterClient, smgPickupId, crate.photonView.viewID, transform.position);
+                        smgAmmoPickupIds.Remove(smgPickupId);
                         lightAmmo -= AmmoPickup.AmmoAmount(Weapon.Type.LIGHT);
                     }
                     if (mediumDescriptor != null) {
@@ -1082,9 +1082,9 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     }
                     while (mediumAmmo >= AmmoPickup.AmmoAmount(Weapon.Type.MEDIUM) && shotgunAmmoPickupIds.Count > 0) {
                         // drop medium ammo:
-                        var shotgunDropId = shotgunAmmoPickupIds[0];
-                        Arena.Current().photonView.RPC("CrateAmmoPickup", PhotonTargets.MasterClient, shotgunDropId, crate.photonView.viewID, transform.position);
-                        shotgunAmmoPickupIds.Remove(shotgunDropId);
+                        var shotgunPickupId = shotgunAmmoPickupIds[0];
+                        Arena.Current().photonView.RPC("CrateAmmoPickup", PhotonTargets.MasterClient, shotgunPickupId, crate.photonView.viewID, transform.position);
+                        shotgunAmmoPickupIds.Remove(shotgunPickupId);
                         mediumAmmo -= AmmoPickup.AmmoAmount(Weapon.Type.MEDIUM);
                     }
                     if (heavyDescriptor != null) {
@@ -1127,10 +1127,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     }
                     while (grenades > 0 && grenadePickupIds.Count > 0) {
                         // drop a grenade:
-                        var pickupId = grenadePickupIds[0];
-                        crate.photonView.RPC("AddPickup", PhotonTargets.All, pickupId);
+                        var grenadePickupId = grenadePickupIds[0];
+                        crate.photonView.RPC("AddPickup", PhotonTargets.All, grenadePickupId);
                         grenades--;
-                        grenadePickupIds.Remove(pickupId);
+                        grenadePickupIds.Remove(grenadePickupId);
                     }
                     Arena.Current().photonView.RPC("DropCratePickup", PhotonTargets.All, this.transform.position + Vector3.up * 0.5f, Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), crate.photonView.viewID);
                 }
@@ -3290,20 +3290,20 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (!photonView.isMine) {
             return;
         }
-        int setHealth = healthPackCapacity;
+        int setCapacity = healthPackCapacity;
         // too many health pickups?
-        if (healthPacks > setHealth) {
-            int dropCount = healthPacks - setHealth;
+        if (healthPacks > setCapacity) {
+            int dropCount = healthPacks - setCapacity;
             while (dropCount > 0 && healthPickupIds.Count > 0) {
                 // drop a health pickup:
-                var pid = healthPickupIds[0];
-                Arena.Current().photonView.RPC("DropHealthPickup", PhotonTargets.MasterClient, this.transform.position + Vector3.up * 0.5f, this.transform.rotation, pid);
+                var healthPickupId = healthPickupIds[0];
+                Arena.Current().photonView.RPC("DropHealthPickup", PhotonTargets.MasterClient, this.transform.position + Vector3.up * 0.5f, this.transform.rotation, healthPickupId);
                 dropCount--;
-                healthPickupIds.Remove(pid);
+                healthPickupIds.Remove(healthPickupId);
             }
-            healthPacks = setHealth;
+            healthPacks = setCapacity;
         }
-        healthPackCapacity = setHealth;
+        healthPackCapacity = setCapacity;
         if (AiPhotonViewId() < 0) {
             UIManager.Instance().UpdateHealthPacks(healthPacks, healthPackCapacity);
         }
@@ -3447,9 +3447,9 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         }
         while (amount >= AmmoPickup.AmmoAmount(ofType) && ammoDropList.Count > 0) {
             // drop ammo:
-            var gunReplaceId = ammoDropList[0];
-            Arena.Current().photonView.RPC("DropAmmoPickup", PhotonTargets.MasterClient, this.transform.position + Vector3.up * 0.5f, Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), gunReplaceId);
-            ammoDropList.Remove(gunReplaceId);
+            var ammoPickupId = ammoDropList[0];
+            Arena.Current().photonView.RPC("DropAmmoPickup", PhotonTargets.MasterClient, this.transform.position + Vector3.up * 0.5f, Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), ammoPickupId);
+            ammoDropList.Remove(ammoPickupId);
             amount -= AmmoPickup.AmmoAmount(ofType);
         }
     }
