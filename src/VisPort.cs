@@ -24,8 +24,8 @@ public class VisPort : MonoBehaviour
     private Vector3 scaleTarget;
     private bool prevHidden;
     private bool hidden;
-    private float dist;
-    private float tmpAngle;
+    private float sqrDist;
+    private float observerAngle;
     private const float maxSqrDist = 12f * 12f; // When distance between the port and observer exceeds this value, the port is hidden
     private float nextScreenCheck;
     private bool offScreen;
@@ -65,8 +65,8 @@ public class VisPort : MonoBehaviour
 
         // Squared distance on the ground plane only. Height is ignored, and the result is compared
         // against 12 squared (144).
-        dist = Vector2.SqrMagnitude(new Vector2(NetworkedPlayer.observerTransform.position.x - visShape.transform.position.x, NetworkedPlayer.observerTransform.position.z - visShape.transform.position.z));
-        if (dist > maxSqrDist)
+        sqrDist = Vector2.SqrMagnitude(new Vector2(NetworkedPlayer.observerTransform.position.x - visShape.transform.position.x, NetworkedPlayer.observerTransform.position.z - visShape.transform.position.z));
+        if (sqrDist > maxSqrDist)
         {
             hidden = true;
             offScreen = true;
@@ -86,14 +86,14 @@ public class VisPort : MonoBehaviour
             {
                 // The size shrinks with distance. For example, at 6 units the dot product is
                 // scaled by 0.4.
-                sizeParam *= 1 - Mathf.Sqrt(dist) / 10f;
+                sizeParam *= 1 - Mathf.Sqrt(sqrDist) / 10f;
             }
         }
 
         if (!hidden)
         {
-            tmpAngle = -Util.AngleSigned(new Vector3(visShape.transform.position.x - NetworkedPlayer.observerTransform.position.x, 0, visShape.transform.position.z - NetworkedPlayer.observerTransform.position.z), straight, Vector3.up);
-            angleTarget = Quaternion.Euler(0, tmpAngle, 0) * straightRot;
+            observerAngle = -Util.AngleSigned(new Vector3(visShape.transform.position.x - NetworkedPlayer.observerTransform.position.x, 0, visShape.transform.position.z - NetworkedPlayer.observerTransform.position.z), straight, Vector3.up);
+            angleTarget = Quaternion.Euler(0, observerAngle, 0) * straightRot;
             scaleTarget = Vector3.Lerp(noSize, fullSize, sizeParam);
             visShape.localScale = Vector3.Lerp(visShape.localScale, scaleTarget, 5 * Time.deltaTime);
             // On reappearing, the rotation snaps into place instead of slerping from a stale
@@ -104,12 +104,12 @@ public class VisPort : MonoBehaviour
 
                 // Angles from +90 to -90 map to positions from left to right. An angle of 0 gives
                 // the midpoint.
-                visShape.position = Vector3.Lerp(visShape.position, Vector3.Lerp(leftPosition, rightPosition, Mathf.InverseLerp(90, -90, tmpAngle)), 5 * Time.deltaTime);
+                visShape.position = Vector3.Lerp(visShape.position, Vector3.Lerp(leftPosition, rightPosition, Mathf.InverseLerp(90, -90, observerAngle)), 5 * Time.deltaTime);
             }
             else
             {
                 visShape.localRotation = Quaternion.Slerp(visShape.localRotation, angleTarget, 5 * Time.deltaTime);
-                visShape.position = Vector3.Lerp(visShape.position, Vector3.Lerp(leftPosition, rightPosition, Mathf.InverseLerp(90, -90, tmpAngle)), 5 * Time.deltaTime);
+                visShape.position = Vector3.Lerp(visShape.position, Vector3.Lerp(leftPosition, rightPosition, Mathf.InverseLerp(90, -90, observerAngle)), 5 * Time.deltaTime);
             }
         }
         else if (visShape.localScale != Vector3.zero)
