@@ -465,19 +465,19 @@ public class UIManager : PunBehaviour
 	/// </summary>
 	public void RefreshPlayerList( List<ScoreboardEntry> scores )
 	{
-		int cur = MatchManager.Instance().TotalPlayers();
-		int tot = MatchManager.Instance().Totalteams();
+		int totalPlayers = MatchManager.Instance().TotalPlayers();
+		int totalTeams = MatchManager.Instance().Totalteams();
 
 		int curPlayers = scores.Count;
 
-		if( curPlayers > cur )
+		if( curPlayers > totalPlayers )
 		{
-			curPlayers = cur;
+			curPlayers = totalPlayers;
 		}
 
 		if( !MatchManager.Instance().MatchStarted() )
 		{
-			cur = scores.Count;
+			totalPlayers = scores.Count;
 			curPlayers = scores.Count;
 		}
 
@@ -495,11 +495,11 @@ public class UIManager : PunBehaviour
 					// AI. Anything else counts as rank 2.
 					if(scores.Count == 1 && scores[0].player == PhotonNetwork.player && scores[0].aiPhotonViewId < 0 )
 					{
-						MenuMatchOverMP.Instance().Populate( 1, cur );
+						MenuMatchOverMP.Instance().Populate( 1, totalPlayers );
 					}
 					else
 					{
-						MenuMatchOverMP.Instance().Populate( 2, cur );
+						MenuMatchOverMP.Instance().Populate( 2, totalPlayers );
 					}
 
 
@@ -533,11 +533,11 @@ public class UIManager : PunBehaviour
 					// myTeam always gives rank 2.
 					if(NetworkedPlayer.myTeam >= 0 && teams.Contains(NetworkedPlayer.myTeam))
 					{
-						MenuMatchOverMP.Instance().Populate(1, tot);
+						MenuMatchOverMP.Instance().Populate(1, totalTeams);
 					}
 					else
 					{
-						MenuMatchOverMP.Instance().Populate(2, tot);
+						MenuMatchOverMP.Instance().Populate(2, totalTeams);
 					}
 					if( !MatchManager.Instance().GameHasEnded() )
 					{
