@@ -69,8 +69,8 @@ public class SpawnSelector : MonoBehaviour, IPointerClickHandler {
     {
         AdController.Instance().HideBannerAd();
     }
-    public void SetMainMarkerColor(Color Color, string myName) {
-        marker.GetComponent<SpawnMarker>().Colorize(Color, myName);
+    public void SetMainMarkerColor(Color color, string myName) {
+        marker.GetComponent<SpawnMarker>().Colorize(color, myName);
     }
     public void HideMarker(int index) {
         // Indexes past the marker array are ignored. Negative indexes are not checked.

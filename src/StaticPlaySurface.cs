@@ -49,9 +49,9 @@ public class StaticPlaySurface : MonoBehaviour {
         Matrix4x4 rotationMatrix = Matrix4x4.Rotate(targetOrigin.rotation * Quaternion.Inverse(this.origin.rotation));
         // Divides by the source forward length, so forward must not sit on the origin.
         Matrix4x4 scaleMatrix = Matrix4x4.Scale(Vector3.one * Vector3.Distance(targetForward.position, targetOrigin.position)/ Vector3.Distance(forward.position, origin.position));
-        Matrix4x4 translationMatrix2 = Matrix4x4.Translate(targetOrigin.position);
+        Matrix4x4 targetTranslationMatrix = Matrix4x4.Translate(targetOrigin.position);
 
-        return translationMatrix2 * scaleMatrix * rotationMatrix * translationMatrix;
+        return targetTranslationMatrix * scaleMatrix * rotationMatrix * translationMatrix;
     }
     /// <summary>
     /// Only moves the gizmo points; the transforms themselves are not changed.
