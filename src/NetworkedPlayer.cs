@@ -2296,7 +2296,6 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         }
 
         Vector3 direction = Vector3.zero;
-        Quaternion newRot = Quaternion.identity;
         bool resetAttackRotation = false;
 
         if (InputManager.MoveInput() != Vector2.zero) {

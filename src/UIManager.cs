@@ -481,7 +481,6 @@ public class UIManager : PunBehaviour
 			curPlayers = scores.Count;
 		}
 
-		string originalText = playerCountRemaining.text;
 		playerCountRemaining.text = Localizer.String("gr_53", true, curPlayers.ToString());
 
 		if( MatchManager.Instance().MatchStarted() )
@@ -686,7 +685,6 @@ public class UIManager : PunBehaviour
 			// overrides the bar below 10 s. Clouds drift up to 300 units diagonally as time runs
 			// out.
 			startProgressBar.fillAmount = progressCurve.Evaluate( 1 - (time - 10) / (totalTime - 10) );
-			float scale = Mathf.Lerp(0.5f, 1.1f, startProgressBar.fillAmount);
 			float cloudPosition = Mathf.Lerp(0, 300, 1 - (time / totalTime));
 			clouds.localPosition = new Vector2(-1 * cloudPosition, cloudPosition);
 		}
