@@ -443,8 +443,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 
     // Creates a networked instance of a player of the local user:
     public static NetworkedPlayer Create() {
-        GameObject newPlayerPrefab = PhotonNetwork.Instantiate(prefabPath, new Vector3(0f, -100f, 0f), Quaternion.identity, 0);
-        NetworkedPlayer player = newPlayerPrefab.GetComponent<NetworkedPlayer>();
+        NetworkedPlayer player = PhotonNetwork.Instantiate(prefabPath, new Vector3(0f, -100f, 0f), Quaternion.identity, 0).GetComponent<NetworkedPlayer>();
         player.hasSpawned = false;
         player.isDead = false;
         player.fireEffect.isAuthority = true;

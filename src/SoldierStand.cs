@@ -66,8 +66,7 @@ public class SoldierStand : MonoBehaviour
         // We need to build our own Weapon and Rig it on.
         body.RigHead(head);
         body.RigAimUpPivot();
-       Weapon w = Weapon.CreateFromDescriptor(Weapon.defaultDescriptor);
-       body.RigWeapon(w);
+       body.RigWeapon(Weapon.CreateFromDescriptor(Weapon.defaultDescriptor));
        // The layer is changed at end of frame, so objects added to the body this frame also move
        // to UI_World.
        StartCoroutine(WaitThenChangeLayer(body));
