@@ -559,11 +559,11 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     offsetCloseRight
                 };
             } else if (currentWeaponDescriptor.spreadShots > 1 || (currentWeaponDescriptor.bursts > 1 && currentWeaponDescriptor.projectileType != E_EFFECTTYPE.PROJECTILE_LASERSHORT)) {
-                Vector3 o = Vector3.forward * 1 + Vector3.right * 0.4f;
-                Vector3 offsetCloseLeft = o - (Vector3.right * shootAimWidth * 2);
-                Vector3 offsetCloseRight = o + (Vector3.right * shootAimWidth * 2);
-                Vector3 offsetFarLeft = o + (Quaternion.Euler(0, -currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength) - (Vector3.right * shootAimWidth * 2);
-                Vector3 offsetFarRight = o + (Quaternion.Euler(0, currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength) + (Vector3.right * shootAimWidth * 2);
+                Vector3 origin = Vector3.forward * 1 + Vector3.right * 0.4f;
+                Vector3 offsetCloseLeft = origin - (Vector3.right * shootAimWidth * 2);
+                Vector3 offsetCloseRight = origin + (Vector3.right * shootAimWidth * 2);
+                Vector3 offsetFarLeft = origin + (Quaternion.Euler(0, -currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength) - (Vector3.right * shootAimWidth * 2);
+                Vector3 offsetFarRight = origin + (Quaternion.Euler(0, currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength) + (Vector3.right * shootAimWidth * 2);
 
                 aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                     offsetCloseLeft,
@@ -572,11 +572,11 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     offsetCloseRight
                 };
             } else {
-                Vector3 o = Vector3.forward * 1 + Vector3.right * 0.4f;
-                Vector3 offsetCloseLeft = o - (Vector3.right * shootAimWidth);
-                Vector3 offsetCloseRight = o + (Vector3.right * shootAimWidth);
-                Vector3 offsetFarLeft = o + (Vector3.forward * shootAimLength) - (Vector3.right * shootAimWidth);
-                Vector3 offsetFarRight = o + (Vector3.forward * shootAimLength) + (Vector3.right * shootAimWidth);
+                Vector3 origin = Vector3.forward * 1 + Vector3.right * 0.4f;
+                Vector3 offsetCloseLeft = origin - (Vector3.right * shootAimWidth);
+                Vector3 offsetCloseRight = origin + (Vector3.right * shootAimWidth);
+                Vector3 offsetFarLeft = origin + (Vector3.forward * shootAimLength) - (Vector3.right * shootAimWidth);
+                Vector3 offsetFarRight = origin + (Vector3.forward * shootAimLength) + (Vector3.right * shootAimWidth);
 
                 aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                     offsetCloseLeft,
