@@ -414,7 +414,6 @@ public class MenuMatchOverMP : Menu {
     GameController.IncrementMatchRun();
     localMatchesRun++;
 
-    int numCoins = GameController.numCoins + coinsCollected;
     GiveCollectedCoins();
     Dictionary<string, object> results = new Dictionary<string, object> { { "matchNum", GameController.matchesRun }, { "coins", coinsCollected } };
     AnalyticsManager.CustomEvent("FinishedMatch", results);
