@@ -200,14 +200,14 @@ public class Util
 	public static Dictionary<string, string> ParseQueryString(System.Uri uri)
 	{
 		Match match = _regex.Match(uri.PathAndQuery);
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		Dictionary<string, string> parameters = new Dictionary<string, string>();
 		while (match.Success)
 		{
 			// Dictionary.Add throws if a key repeats in the query.
-			dictionary.Add(match.Groups[1].Value, match.Groups[2].Value);
+			parameters.Add(match.Groups[1].Value, match.Groups[2].Value);
 			match = match.NextMatch();
 		}
-		return dictionary;
+		return parameters;
 	}
 
 	public static Transform FindDeepChild(Transform t, string tName)
