@@ -756,8 +756,7 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 		ExitGames.Client.Photon.Hashtable _customRoomProperties = new ExitGames.Client.Photon.Hashtable();
 		_customRoomProperties.Add("map", (int)Level.AR);
 
-		string serializeMe = JsonUtility.ToJson(ServerSideSettings.settings);
-		_customRoomProperties.Add("settings", serializeMe);
+		_customRoomProperties.Add("settings", JsonUtility.ToJson(ServerSideSettings.settings));
 		_customRoomProperties.Add("creator", PhotonNetwork.playerName);
 		_customRoomProperties.Add("creatorFriendId", PlayerPrefs.GetString("friendId"));
 		_customRoomProperties.Add("gameType", GameType.SOLO);
@@ -787,8 +786,7 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 		options.maxPlayers = (byte)ServerSideSettings.settings.MaxPlayers(_host_level, GameController.SelectedGameType);
 		_customRoomProperties.Add("gameType", GameController.SelectedGameType); 
 
-		string serializeMe = JsonUtility.ToJson(ServerSideSettings.settings);
-		_customRoomProperties.Add("settings", serializeMe);
+		_customRoomProperties.Add("settings", JsonUtility.ToJson(ServerSideSettings.settings));
 		_customRoomProperties.Add("creator", PhotonNetwork.playerName);
 		_customRoomProperties.Add("creatorFriendId", PlayerPrefs.GetString("friendId"));
 		options.customRoomProperties = _customRoomProperties;
@@ -970,8 +968,7 @@ public class NetworkManagerTorrinex : PunBehaviour, IChatClientListener
 			_customRoomProperties.Add("gameType", GameController.SelectedGameType);
 		}
 	
-		string serializeMe = JsonUtility.ToJson(ServerSideSettings.settings);
-		_customRoomProperties.Add("settings", serializeMe);
+		_customRoomProperties.Add("settings", JsonUtility.ToJson(ServerSideSettings.settings));
 		_customRoomProperties.Add("creator", PhotonNetwork.playerName);
 		_customRoomProperties.Add("creatorFriendId", PlayerPrefs.GetString("friendId"));
 		options.customRoomProperties = _customRoomProperties;
