@@ -3037,7 +3037,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (dino == null || dino.dinoType == E_DINOTYPE.DILOPHOSAUR) {
             return;
         }
-        WorldDinosaur previousDino = null, answerDino = null;
+        WorldDinosaur previousDino = null, nearestDino = null;
         if (proximalDinos.Count > 0) {
             previousDino = proximalDinos[0];
         }
@@ -3050,10 +3050,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return d1Dist.CompareTo(d2Dist);
         });
         if (proximalDinos.Count > 0) {
-            answerDino = proximalDinos[0];
+            nearestDino = proximalDinos[0];
         }
-        if (!IsOnDino() && previousDino != answerDino && answerDino != null) {
-            UIManager.Instance().SetDinoPrompt(answerDino);
+        if (!IsOnDino() && previousDino != nearestDino && nearestDino != null) {
+            UIManager.Instance().SetDinoPrompt(nearestDino);
         }
     }
 
@@ -3064,7 +3064,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (dino == null || dino.dinoType == E_DINOTYPE.DILOPHOSAUR) {
             return;
         }
-        WorldDinosaur previousDino = null, answerDino = null;
+        WorldDinosaur previousDino = null, nearestDino = null;
         if (proximalDinos.Count > 0) {
             previousDino = proximalDinos[0];
         }
@@ -3077,10 +3077,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return d1Dist.CompareTo(d2Dist);
         });
         if (proximalDinos.Count > 0) {
-            answerDino = proximalDinos[0];
+            nearestDino = proximalDinos[0];
         }
-        if (!IsOnDino() && previousDino != answerDino) {
-            UIManager.Instance().SetDinoPrompt(answerDino);
+        if (!IsOnDino() && previousDino != nearestDino) {
+            UIManager.Instance().SetDinoPrompt(nearestDino);
         }
     }
 
@@ -3095,7 +3095,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             proximalClothingPickups.Add(clothingPickup.descriptor.type, new List<ClothingPickup>());
         }
         var pickupList = proximalClothingPickups[clothingPickup.descriptor.type];
-        ClothingPickup previousPickup = null, answerPickup = null;
+        ClothingPickup previousPickup = null, nearestPickup = null;
         if (pickupList.Count > 0) {
             previousPickup = pickupList[0];
         }
@@ -3108,10 +3108,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (pickupList.Count > 0) {
-            answerPickup = pickupList[0];
+            nearestPickup = pickupList[0];
         }
-        if (previousPickup != answerPickup && answerPickup != null) {
-            UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup && nearestPickup != null) {
+            UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? null : nearestPickup);
         }
     }
 
@@ -3126,7 +3126,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             proximalClothingPickups.Add(clothingPickup.descriptor.type, new List<ClothingPickup>());
         }
         var pickupList = proximalClothingPickups[clothingPickup.descriptor.type];
-        ClothingPickup previousPickup = null, answerPickup = null;
+        ClothingPickup previousPickup = null, nearestPickup = null;
         if (pickupList.Count > 0) {
             previousPickup = pickupList[0];
         }
@@ -3139,10 +3139,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist); 
         });
         if (pickupList.Count > 0) {
-            answerPickup = pickupList[0];
+            nearestPickup = pickupList[0];
         }
-        if (previousPickup != answerPickup) {
-            UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup) {
+            UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? null : nearestPickup);
         }
     }
 
@@ -3157,7 +3157,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             proximalWeaponPickups.Add(weaponPickup.gunDescriptor.type, new List<WeaponPickup>());
         }
         var pickupList = proximalWeaponPickups[weaponPickup.gunDescriptor.type];
-        WeaponPickup previousPickup = null, answerPickup = null;
+        WeaponPickup previousPickup = null, nearestPickup = null;
         if (pickupList.Count > 0) {
             previousPickup = pickupList[0];
         }
@@ -3170,10 +3170,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (pickupList.Count > 0) {
-            answerPickup = pickupList[0];
+            nearestPickup = pickupList[0];
         }
-        if (previousPickup != answerPickup && answerPickup != null) {
-            UIManager.Instance().SetWeaponComparison(weaponPickup.gunDescriptor.type, IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup && nearestPickup != null) {
+            UIManager.Instance().SetWeaponComparison(weaponPickup.gunDescriptor.type, IsOnDino() ? null : nearestPickup);
             switch (weaponPickup.gunDescriptor.type) {
                 case Weapon.Type.LIGHT:
                     UIManager.Instance().UpdateAmmo(Weapon.Type.LIGHT, lightAmmo, smgCapacity, smgBonusCapacity);
@@ -3199,7 +3199,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             proximalWeaponPickups.Add(weaponPickup.gunDescriptor.type, new List<WeaponPickup>());
         }
         var pickupList = proximalWeaponPickups[weaponPickup.gunDescriptor.type];
-        WeaponPickup previousPickup = null, answerPickup = null;
+        WeaponPickup previousPickup = null, nearestPickup = null;
         if (pickupList.Count > 0) {
             previousPickup = pickupList[0];
         }
@@ -3212,10 +3212,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (pickupList.Count > 0) {
-            answerPickup = pickupList[0];
+            nearestPickup = pickupList[0];
         }
-        if (previousPickup != answerPickup) {
-            UIManager.Instance().SetWeaponComparison(weaponPickup.gunDescriptor.type, IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup) {
+            UIManager.Instance().SetWeaponComparison(weaponPickup.gunDescriptor.type, IsOnDino() ? null : nearestPickup);
             switch (weaponPickup.gunDescriptor.type) {
                 case Weapon.Type.LIGHT:
                     UIManager.Instance().UpdateAmmo(Weapon.Type.LIGHT, lightAmmo, smgCapacity, smgBonusCapacity);
@@ -3237,7 +3237,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (healthPickup == null) {
             return;
         }
-        HealthPickup previousPickup = null, answerPickup = null;
+        HealthPickup previousPickup = null, nearestPickup = null;
         if (proximalHealthPickups.Count > 0) {
             previousPickup = proximalHealthPickups[0];
         }
@@ -3250,10 +3250,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (proximalHealthPickups.Count > 0) {
-            answerPickup = proximalHealthPickups[0];
+            nearestPickup = proximalHealthPickups[0];
         }
-        if (previousPickup != answerPickup && answerPickup != null) {
-            UIManager.Instance().SetHealthPickupComparison(IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup && nearestPickup != null) {
+            UIManager.Instance().SetHealthPickupComparison(IsOnDino() ? null : nearestPickup);
         }
     }
 
@@ -3264,7 +3264,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (healthPickup == null) {
             return;
         }
-        HealthPickup previousPickup = null, answerPickup = null;
+        HealthPickup previousPickup = null, nearestPickup = null;
         if (proximalHealthPickups.Count > 0) {
             previousPickup = proximalHealthPickups[0];
         }
@@ -3277,10 +3277,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (proximalHealthPickups.Count > 0) {
-            answerPickup = proximalHealthPickups[0];
+            nearestPickup = proximalHealthPickups[0];
         }
-        if (previousPickup != answerPickup) {
-            UIManager.Instance().SetHealthPickupComparison(IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup) {
+            UIManager.Instance().SetHealthPickupComparison(IsOnDino() ? null : nearestPickup);
         }
     }
 
