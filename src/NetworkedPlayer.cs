@@ -443,8 +443,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 
     // Creates a networked instance of a player of the local user:
     public static NetworkedPlayer Create() {
-        GameObject newPlayerPrefab = PhotonNetwork.Instantiate(prefabPath, new Vector3(0f, -100f, 0f), Quaternion.identity, 0);
-        NetworkedPlayer player = newPlayerPrefab.GetComponent<NetworkedPlayer>();
+        NetworkedPlayer player = PhotonNetwork.Instantiate(prefabPath, new Vector3(0f, -100f, 0f), Quaternion.identity, 0).GetComponent<NetworkedPlayer>();
         player.hasSpawned = false;
         player.isDead = false;
         player.fireEffect.isAuthority = true;
@@ -560,11 +559,11 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     offsetCloseRight
                 };
             } else if (currentWeaponDescriptor.spreadShots > 1 || (currentWeaponDescriptor.bursts > 1 && currentWeaponDescriptor.projectileType != E_EFFECTTYPE.PROJECTILE_LASERSHORT)) {
-                Vector3 o = Vector3.forward * 1 + Vector3.right * 0.4f;
-                Vector3 offsetCloseLeft = o - (Vector3.right * shootAimWidth * 2);
-                Vector3 offsetCloseRight = o + (Vector3.right * shootAimWidth * 2);
-                Vector3 offsetFarLeft = o + (Quaternion.Euler(0, -currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength) - (Vector3.right * shootAimWidth * 2);
-                Vector3 offsetFarRight = o + (Quaternion.Euler(0, currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength) + (Vector3.right * shootAimWidth * 2);
+                Vector3 origin = Vector3.forward * 1 + Vector3.right * 0.4f;
+                Vector3 offsetCloseLeft = origin - (Vector3.right * shootAimWidth * 2);
+                Vector3 offsetCloseRight = origin + (Vector3.right * shootAimWidth * 2);
+                Vector3 offsetFarLeft = origin + (Quaternion.Euler(0, -currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength) - (Vector3.right * shootAimWidth * 2);
+                Vector3 offsetFarRight = origin + (Quaternion.Euler(0, currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength) + (Vector3.right * shootAimWidth * 2);
 
                 aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                     offsetCloseLeft,
@@ -573,11 +572,11 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     offsetCloseRight
                 };
             } else {
-                Vector3 o = Vector3.forward * 1 + Vector3.right * 0.4f;
-                Vector3 offsetCloseLeft = o - (Vector3.right * shootAimWidth);
-                Vector3 offsetCloseRight = o + (Vector3.right * shootAimWidth);
-                Vector3 offsetFarLeft = o + (Vector3.forward * shootAimLength) - (Vector3.right * shootAimWidth);
-                Vector3 offsetFarRight = o + (Vector3.forward * shootAimLength) + (Vector3.right * shootAimWidth);
+                Vector3 origin = Vector3.forward * 1 + Vector3.right * 0.4f;
+                Vector3 offsetCloseLeft = origin - (Vector3.right * shootAimWidth);
+                Vector3 offsetCloseRight = origin + (Vector3.right * shootAimWidth);
+                Vector3 offsetFarLeft = origin + (Vector3.forward * shootAimLength) - (Vector3.right * shootAimWidth);
+                Vector3 offsetFarRight = origin + (Vector3.forward * shootAimLength) + (Vector3.right * shootAimWidth);
 
                 aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                     offsetCloseLeft,
@@ -784,9 +783,9 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                 name = photonView.owner.NickName;
             }
         }
-        Head head_obj = Head.Create(headId);
-        body = head_obj.CreateBody();
-        body.RigHead(head_obj);
+        Head newHead = Head.Create(headId);
+        body = newHead.CreateBody();
+        body.RigHead(newHead);
         body.transform.position = transform.position;
         body.transform.parent = transform;
         fireEffect.transform.parent = body.bodyPivot;
@@ -797,7 +796,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             emoteEffect = body.RigEmoteEffect(emoteEffects[setup.emoteType]);
         }
 
-        StartCoroutine(LockHealthBar(head_obj.transform));
+        StartCoroutine(LockHealthBar(newHead.transform));
         body.RigAimUpPivot();
         equipGunWithDescriptor(meleeDescriptor, true);
 
@@ -901,8 +900,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             transform.position = nextSpawnPosition;
         }
         if (body != null && body.legsPivot != null && body.bodyPivot != null && body.headPivot != null) {
-            var torsoSpawnRotation = spawnRotation;
-            body.legsPivot.rotation = body.bodyPivot.rotation = body.headPivot.rotation = torsoSpawnRotation;
+            body.legsPivot.rotation = body.bodyPivot.rotation = body.headPivot.rotation = spawnRotation;
         }
         if (body != null && body.legsPivot != null) {
             targetLegDirection = body.legsPivot.forward;
@@ -983,8 +981,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 
             if (body.legsPivot != null && body.bodyPivot != null && body.headPivot != null)
             {
-                var torsoRotation = rotation;
-                body.legsPivot.rotation = body.bodyPivot.rotation = body.headPivot.rotation = torsoRotation;
+                body.legsPivot.rotation = body.bodyPivot.rotation = body.headPivot.rotation = rotation;
             }
             if (body.legsPivot != null) {
                 targetLegDirection = body.legsPivot.forward;
@@ -1071,9 +1068,9 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     }
                     while (lightAmmo >= AmmoPickup.AmmoAmount(Weapon.Type.LIGHT) && smgAmmoPickupIds.Count > 0) {
                         // drop light ammo:
-                        var smgReplaceId = smgAmmoPickupIds[0];
-                        Arena.Current().photonView.RPC("CrateAmmoPickup", PhotonTargets.MasterClient, smgReplaceId, crate.photonView.viewID, transform.position);
-                        smgAmmoPickupIds.Remove(smgReplaceId);
+                        var smgPickupId = smgAmmoPickupIds[0];
+                        Arena.Current().photonView.RPC("CrateAmmoPickup", PhotonTargets.MasterClient, smgPickupId, crate.photonView.viewID, transform.position);
+                        smgAmmoPickupIds.Remove(smgPickupId);
                         lightAmmo -= AmmoPickup.AmmoAmount(Weapon.Type.LIGHT);
                     }
                     if (mediumDescriptor != null) {
@@ -1084,9 +1081,9 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     }
                     while (mediumAmmo >= AmmoPickup.AmmoAmount(Weapon.Type.MEDIUM) && shotgunAmmoPickupIds.Count > 0) {
                         // drop medium ammo:
-                        var shotgunDropId = shotgunAmmoPickupIds[0];
-                        Arena.Current().photonView.RPC("CrateAmmoPickup", PhotonTargets.MasterClient, shotgunDropId, crate.photonView.viewID, transform.position);
-                        shotgunAmmoPickupIds.Remove(shotgunDropId);
+                        var shotgunPickupId = shotgunAmmoPickupIds[0];
+                        Arena.Current().photonView.RPC("CrateAmmoPickup", PhotonTargets.MasterClient, shotgunPickupId, crate.photonView.viewID, transform.position);
+                        shotgunAmmoPickupIds.Remove(shotgunPickupId);
                         mediumAmmo -= AmmoPickup.AmmoAmount(Weapon.Type.MEDIUM);
                     }
                     if (heavyDescriptor != null) {
@@ -1129,10 +1126,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     }
                     while (grenades > 0 && grenadePickupIds.Count > 0) {
                         // drop a grenade:
-                        var pickupId = grenadePickupIds[0];
-                        crate.photonView.RPC("AddPickup", PhotonTargets.All, pickupId);
+                        var grenadePickupId = grenadePickupIds[0];
+                        crate.photonView.RPC("AddPickup", PhotonTargets.All, grenadePickupId);
                         grenades--;
-                        grenadePickupIds.Remove(pickupId);
+                        grenadePickupIds.Remove(grenadePickupId);
                     }
                     Arena.Current().photonView.RPC("DropCratePickup", PhotonTargets.All, this.transform.position + Vector3.up * 0.5f, Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), crate.photonView.viewID);
                 }
@@ -1821,8 +1818,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             }
             if (realDamage > 0) {
                 isOutOfZone = true;
-                float realDamage_forDino = realDamage * 8f;
-                if (IsOnDino() && DoDinoDamage(realDamage_forDino) == 0) {
+                if (IsOnDino() && DoDinoDamage(realDamage * 8f) == 0) {
                     realDamage = 0;
                 }
                 health -= realDamage;
@@ -1841,7 +1837,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     }
                 }
                 if (photonView.isMine && AiPhotonViewId() < 0) {
-                    zoneDamageVolumeTarget = Mathf.Lerp(shootAimWidth, 1, Mathf.InverseLerp(0, 0.4f, realDamage));
+                    zoneDamageVolumeTarget = Mathf.Lerp(0.2f, 1, Mathf.InverseLerp(0, 0.4f, realDamage));
                 }
             } else {
                 isOutOfZone = false;
@@ -1992,12 +1988,12 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         Vector3 aimLook = aimVec;
         Vector3 aimLeft = Vector3.Cross(Vector3.up, aimLook);
         Vector3 moveLook = moveVec;
-        float dot = Vector3.Angle(moveLook, aimLook);
+        float angle = Vector3.Angle(moveLook, aimLook);
         float sign = Mathf.Sign(Vector3.Dot(moveLook, aimLeft));
-        float result = sign * dot;
+        float signedAngle = sign * angle;
 
         // Lateral movement check:
-        if (result >= -45 && result < 45) {
+        if (signedAngle >= -45 && signedAngle < 45) {
             if (ShouldBeAiming() && !aimingUp) {
                 AnimTransition(AnimationState.WALK_FORWARD);
             } else {
@@ -2006,13 +2002,13 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return moveVec;
         } else {
             if (ShouldBeAiming() && !aimingUp) {
-                if (result >= 45 && result <= 135) {
+                if (signedAngle >= 45 && signedAngle <= 135) {
                     AnimTransition(AnimationState.WALK_RIGHT);
                     return Quaternion.Euler(new Vector3(0,-90,0)) * moveVec;
-                } else if (result > 135 || result < -135) {
+                } else if (signedAngle > 135 || signedAngle < -135) {
                     AnimTransition(AnimationState.WALK_BACKWARD);
                     return -moveVec;
-                } else if (result < -45 && result >= -135) {
+                } else if (signedAngle < -45 && signedAngle >= -135) {
                     AnimTransition(AnimationState.WALK_LEFT);
                     return Quaternion.Euler(new Vector3(0,90,0)) * moveVec;
                 }
@@ -2299,7 +2295,6 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         }
 
         Vector3 direction = Vector3.zero;
-        Quaternion newRot = Quaternion.identity;
         bool resetAttackRotation = false;
 
         if (InputManager.MoveInput() != Vector2.zero) {
@@ -2497,7 +2492,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         }
         lastSyncedMovementPosition = transform.position;
         syncDisparity = Vector3.Distance(transform.position, syncedPosition);
-        if (syncDisparity < shootAimWidth) {
+        if (syncDisparity < 0.2f) {
             syncMovementSpeed = runSpeed;
         }
         if (syncDisparity > 20f) {
@@ -2831,10 +2826,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
     [PunRPC]
     protected void EquipClothingWithDescriptor(string descriptorJson)
     {
-        var physicsClothesDescriptor = JsonUtility.FromJson<Clothing.ClothingComboDescriptor>(descriptorJson);
-        if (physicsClothesDescriptor != null)
+        var descriptor = JsonUtility.FromJson<Clothing.ClothingComboDescriptor>(descriptorJson);
+        if (descriptor != null)
         {
-            equipClothingWithDescriptor(physicsClothesDescriptor);
+            equipClothingWithDescriptor(descriptor);
         }
     }
 
@@ -2904,10 +2899,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
     [PunRPC]
     protected void EquipGunWithDescriptor(string descriptorJson, bool alreadyCarrying)
     {
-        Weapon.WeaponDescriptor physicsWeaponDescriptor = JsonUtility.FromJson<Weapon.WeaponDescriptor>(descriptorJson);
-        if (physicsWeaponDescriptor != null)
+        Weapon.WeaponDescriptor descriptor = JsonUtility.FromJson<Weapon.WeaponDescriptor>(descriptorJson);
+        if (descriptor != null)
         {
-            equipGunWithDescriptor(physicsWeaponDescriptor, alreadyCarrying);
+            equipGunWithDescriptor(descriptor, alreadyCarrying);
         }
     }
 
@@ -2940,8 +2935,8 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (lightDescriptor != null || mediumDescriptor != null || heavyDescriptor != null) {
             onlyHadPistol = false;
         }
-        Weapon gunPhysicsSelf = Weapon.CreateFromDescriptor(descriptor);
-        if (gunPhysicsSelf != null)
+        Weapon newWeapon = Weapon.CreateFromDescriptor(descriptor);
+        if (newWeapon != null)
         {
             Weapon.WeaponDescriptor discarding = null;
             switch (descriptor.type) {
@@ -2966,16 +2961,16 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             }
             if (alreadyCarrying || currentWeaponDescriptor == null || currentWeaponDescriptor.type == descriptor.type) {
                 // swap in the newly picked-up weapon
-                body.RigWeapon(gunPhysicsSelf);
-                gunPhysicsSelf.ShowConsumableObject(CheckAmmo(gunPhysicsSelf.type));
-                weapon = gunPhysicsSelf;
+                body.RigWeapon(newWeapon);
+                newWeapon.ShowConsumableObject(CheckAmmo(newWeapon.type));
+                weapon = newWeapon;
                 if (weapon.needsAnimatorRebind && animator != null) {
                     animator.Rebind();
                 }
                 currentWeaponDescriptor = descriptor;
                 fireEffect.SetGunDescriptor(descriptor);
             } else {
-                gunPhysicsSelf.Recycle();
+                newWeapon.Recycle();
             }
             switch (descriptor.type) {
                 case Weapon.Type.MELEE:
@@ -3042,7 +3037,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (dino == null || dino.dinoType == E_DINOTYPE.DILOPHOSAUR) {
             return;
         }
-        WorldDinosaur previousDino = null, answerDino = null;
+        WorldDinosaur previousDino = null, nearestDino = null;
         if (proximalDinos.Count > 0) {
             previousDino = proximalDinos[0];
         }
@@ -3055,10 +3050,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return d1Dist.CompareTo(d2Dist);
         });
         if (proximalDinos.Count > 0) {
-            answerDino = proximalDinos[0];
+            nearestDino = proximalDinos[0];
         }
-        if (!IsOnDino() && previousDino != answerDino && answerDino != null) {
-            UIManager.Instance().SetDinoPrompt(answerDino);
+        if (!IsOnDino() && previousDino != nearestDino && nearestDino != null) {
+            UIManager.Instance().SetDinoPrompt(nearestDino);
         }
     }
 
@@ -3069,7 +3064,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (dino == null || dino.dinoType == E_DINOTYPE.DILOPHOSAUR) {
             return;
         }
-        WorldDinosaur previousDino = null, answerDino = null;
+        WorldDinosaur previousDino = null, nearestDino = null;
         if (proximalDinos.Count > 0) {
             previousDino = proximalDinos[0];
         }
@@ -3082,10 +3077,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return d1Dist.CompareTo(d2Dist);
         });
         if (proximalDinos.Count > 0) {
-            answerDino = proximalDinos[0];
+            nearestDino = proximalDinos[0];
         }
-        if (!IsOnDino() && previousDino != answerDino) {
-            UIManager.Instance().SetDinoPrompt(answerDino);
+        if (!IsOnDino() && previousDino != nearestDino) {
+            UIManager.Instance().SetDinoPrompt(nearestDino);
         }
     }
 
@@ -3100,7 +3095,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             proximalClothingPickups.Add(clothingPickup.descriptor.type, new List<ClothingPickup>());
         }
         var pickupList = proximalClothingPickups[clothingPickup.descriptor.type];
-        ClothingPickup previousPickup = null, answerPickup = null;
+        ClothingPickup previousPickup = null, nearestPickup = null;
         if (pickupList.Count > 0) {
             previousPickup = pickupList[0];
         }
@@ -3113,10 +3108,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (pickupList.Count > 0) {
-            answerPickup = pickupList[0];
+            nearestPickup = pickupList[0];
         }
-        if (previousPickup != answerPickup && answerPickup != null) {
-            UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup && nearestPickup != null) {
+            UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? null : nearestPickup);
         }
     }
 
@@ -3131,7 +3126,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             proximalClothingPickups.Add(clothingPickup.descriptor.type, new List<ClothingPickup>());
         }
         var pickupList = proximalClothingPickups[clothingPickup.descriptor.type];
-        ClothingPickup previousPickup = null, answerPickup = null;
+        ClothingPickup previousPickup = null, nearestPickup = null;
         if (pickupList.Count > 0) {
             previousPickup = pickupList[0];
         }
@@ -3144,10 +3139,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist); 
         });
         if (pickupList.Count > 0) {
-            answerPickup = pickupList[0];
+            nearestPickup = pickupList[0];
         }
-        if (previousPickup != answerPickup) {
-            UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup) {
+            UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? null : nearestPickup);
         }
     }
 
@@ -3162,7 +3157,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             proximalWeaponPickups.Add(weaponPickup.gunDescriptor.type, new List<WeaponPickup>());
         }
         var pickupList = proximalWeaponPickups[weaponPickup.gunDescriptor.type];
-        WeaponPickup previousPickup = null, answerPickup = null;
+        WeaponPickup previousPickup = null, nearestPickup = null;
         if (pickupList.Count > 0) {
             previousPickup = pickupList[0];
         }
@@ -3175,10 +3170,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (pickupList.Count > 0) {
-            answerPickup = pickupList[0];
+            nearestPickup = pickupList[0];
         }
-        if (previousPickup != answerPickup && answerPickup != null) {
-            UIManager.Instance().SetWeaponComparison(weaponPickup.gunDescriptor.type, IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup && nearestPickup != null) {
+            UIManager.Instance().SetWeaponComparison(weaponPickup.gunDescriptor.type, IsOnDino() ? null : nearestPickup);
             switch (weaponPickup.gunDescriptor.type) {
                 case Weapon.Type.LIGHT:
                     UIManager.Instance().UpdateAmmo(Weapon.Type.LIGHT, lightAmmo, smgCapacity, smgBonusCapacity);
@@ -3204,7 +3199,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             proximalWeaponPickups.Add(weaponPickup.gunDescriptor.type, new List<WeaponPickup>());
         }
         var pickupList = proximalWeaponPickups[weaponPickup.gunDescriptor.type];
-        WeaponPickup previousPickup = null, answerPickup = null;
+        WeaponPickup previousPickup = null, nearestPickup = null;
         if (pickupList.Count > 0) {
             previousPickup = pickupList[0];
         }
@@ -3217,10 +3212,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (pickupList.Count > 0) {
-            answerPickup = pickupList[0];
+            nearestPickup = pickupList[0];
         }
-        if (previousPickup != answerPickup) {
-            UIManager.Instance().SetWeaponComparison(weaponPickup.gunDescriptor.type, IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup) {
+            UIManager.Instance().SetWeaponComparison(weaponPickup.gunDescriptor.type, IsOnDino() ? null : nearestPickup);
             switch (weaponPickup.gunDescriptor.type) {
                 case Weapon.Type.LIGHT:
                     UIManager.Instance().UpdateAmmo(Weapon.Type.LIGHT, lightAmmo, smgCapacity, smgBonusCapacity);
@@ -3242,7 +3237,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (healthPickup == null) {
             return;
         }
-        HealthPickup previousPickup = null, answerPickup = null;
+        HealthPickup previousPickup = null, nearestPickup = null;
         if (proximalHealthPickups.Count > 0) {
             previousPickup = proximalHealthPickups[0];
         }
@@ -3255,10 +3250,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (proximalHealthPickups.Count > 0) {
-            answerPickup = proximalHealthPickups[0];
+            nearestPickup = proximalHealthPickups[0];
         }
-        if (previousPickup != answerPickup && answerPickup != null) {
-            UIManager.Instance().SetHealthPickupComparison(IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup && nearestPickup != null) {
+            UIManager.Instance().SetHealthPickupComparison(IsOnDino() ? null : nearestPickup);
         }
     }
 
@@ -3269,7 +3264,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (healthPickup == null) {
             return;
         }
-        HealthPickup previousPickup = null, answerPickup = null;
+        HealthPickup previousPickup = null, nearestPickup = null;
         if (proximalHealthPickups.Count > 0) {
             previousPickup = proximalHealthPickups[0];
         }
@@ -3282,10 +3277,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return p1Dist.CompareTo(p2Dist);
         });
         if (proximalHealthPickups.Count > 0) {
-            answerPickup = proximalHealthPickups[0];
+            nearestPickup = proximalHealthPickups[0];
         }
-        if (previousPickup != answerPickup) {
-            UIManager.Instance().SetHealthPickupComparison(IsOnDino() ? null : answerPickup);
+        if (previousPickup != nearestPickup) {
+            UIManager.Instance().SetHealthPickupComparison(IsOnDino() ? null : nearestPickup);
         }
     }
 
@@ -3293,20 +3288,20 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (!photonView.isMine) {
             return;
         }
-        int setHealth = healthPackCapacity;
+        int setCapacity = healthPackCapacity;
         // too many health pickups?
-        if (healthPacks > setHealth) {
-            int dropCount = healthPacks - setHealth;
+        if (healthPacks > setCapacity) {
+            int dropCount = healthPacks - setCapacity;
             while (dropCount > 0 && healthPickupIds.Count > 0) {
                 // drop a health pickup:
-                var pid = healthPickupIds[0];
-                Arena.Current().photonView.RPC("DropHealthPickup", PhotonTargets.MasterClient, this.transform.position + Vector3.up * 0.5f, this.transform.rotation, pid);
+                var healthPickupId = healthPickupIds[0];
+                Arena.Current().photonView.RPC("DropHealthPickup", PhotonTargets.MasterClient, this.transform.position + Vector3.up * 0.5f, this.transform.rotation, healthPickupId);
                 dropCount--;
-                healthPickupIds.Remove(pid);
+                healthPickupIds.Remove(healthPickupId);
             }
-            healthPacks = setHealth;
+            healthPacks = setCapacity;
         }
-        healthPackCapacity = setHealth;
+        healthPackCapacity = setCapacity;
         if (AiPhotonViewId() < 0) {
             UIManager.Instance().UpdateHealthPacks(healthPacks, healthPackCapacity);
         }
@@ -3450,9 +3445,9 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         }
         while (amount >= AmmoPickup.AmmoAmount(ofType) && ammoDropList.Count > 0) {
             // drop ammo:
-            var gunReplaceId = ammoDropList[0];
-            Arena.Current().photonView.RPC("DropAmmoPickup", PhotonTargets.MasterClient, this.transform.position + Vector3.up * 0.5f, Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), gunReplaceId);
-            ammoDropList.Remove(gunReplaceId);
+            var ammoPickupId = ammoDropList[0];
+            Arena.Current().photonView.RPC("DropAmmoPickup", PhotonTargets.MasterClient, this.transform.position + Vector3.up * 0.5f, Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), ammoPickupId);
+            ammoDropList.Remove(ammoPickupId);
             amount -= AmmoPickup.AmmoAmount(ofType);
         }
     }
@@ -3688,8 +3683,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         if (iPickup == null) {
             return false;
         }
-        WorldDinosaur wDino = iPickup.GetWorldDinosaur();
-        if (wDino != null) {
+        if (iPickup.GetWorldDinosaur() != null) {
             return true;
         }
         WorldPickup wPickup = iPickup.GetWorldPickup();
@@ -3700,9 +3694,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         Rarity compareRarity;
         WeaponPickup weaponPickup;
         ClothingPickup clothingPickup;
-        GrenadePickup grenadePickup;
         AmmoPickup ammoPickup;
-        HealthPickup healthPickup;
         CratePickup cratePickup;
         if (wPickup is WeaponPickup) {
             weaponPickup = (WeaponPickup)wPickup;
@@ -3792,7 +3784,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             }
         } else if (wPickup is AmmoPickup) {
             ammoPickup = (AmmoPickup)wPickup;
-            switch (((AmmoPickup)wPickup).ammoType) {
+            switch (ammoPickup.ammoType) {
                 case Weapon.Type.LIGHT:
                     return lightAmmo < smgCapacity + smgBonusCapacity;
                 case Weapon.Type.MEDIUM:
@@ -3801,10 +3793,8 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                     return heavyAmmo < rifleCapacity + rifleBonusCapacity;
             }
         } else if (wPickup is HealthPickup) {
-            healthPickup = (HealthPickup)wPickup;
             return healthPacks < Mathf.RoundToInt(desperation * healthPackCapacity);
         } else if (wPickup is GrenadePickup) {
-            grenadePickup = (GrenadePickup)wPickup;
             return grenades < Mathf.RoundToInt(desperation * grenadeCapacity);
         } else if (wPickup is CratePickup) {
             cratePickup = (CratePickup)wPickup;

@@ -116,11 +116,10 @@ public class ServerSideSettings : MonoBehaviour
 
                 // Builds rich text: the title, a small age tag, then the body in a larger size.
                 // For example, "Patch <size=12>(2 days ago)</size>" followed by the body.
-                string res = string.Format("{0} <size=12>{1}</size>\n\n{2}\n",
+                return string.Format("{0} <size=12>{1}</size>\n\n{2}\n",
                     Localizer.Translate(title),
                     t,
                     "<size=20>" + Localizer.Translate(body) + "</size>");
-                return res;
             }
         }
 
@@ -154,9 +153,7 @@ public class ServerSideSettings : MonoBehaviour
                 if (n != null) n.date = n._date.ToFileTime();
             }
 
-            var json = JsonUtility.ToJson(this, true);
-
-            return json;
+            return JsonUtility.ToJson(this, true);
         }
 
         public static Social FromJson(string json)
@@ -335,12 +332,12 @@ public class ServerSideSettings : MonoBehaviour
             // A null or empty list returns false without looking up the game version.
             if (sms == null || sms.Length == 0) return false;
 
-            string gv = NetworkManagerTorrinex.Instance().GameVersion();
+            string gameVersion = NetworkManagerTorrinex.Instance().GameVersion();
 
             foreach (string v in sms)
             {
                 // Exact, case-sensitive match against the running game version string.
-                if (String.Equals(v, gv)) return true;
+                if (String.Equals(v, gameVersion)) return true;
             }
 
             return false;
@@ -376,17 +373,17 @@ public class ServerSideSettings : MonoBehaviour
                 case Level.MAP4: maxPlayers = maxPlayers_map4; break;
             }
 
-            maxPlayers = (int)20;
+            maxPlayers = 20;
 
             // Rounds down to a whole number of teams. For example, with 18, duo gives 18 and squad
             // gives 16.
             if (andGameType == GameType.DUO)
             {
-                maxPlayers = (int)(Mathf.FloorToInt(maxPlayers / 2) * 2);
+                maxPlayers = Mathf.FloorToInt(maxPlayers / 2) * 2;
             }
             else if (andGameType == GameType.SQUAD)
             {
-                maxPlayers = (int)(Mathf.FloorToInt(maxPlayers / 4) * 4);
+                maxPlayers = Mathf.FloorToInt(maxPlayers / 4) * 4;
             }            
 
             return maxPlayers;
@@ -394,9 +391,7 @@ public class ServerSideSettings : MonoBehaviour
 
         public int MaxAiPlayers(int forLevel)
         {
-            int maxAiPlayers = 20;
-
-            return maxAiPlayers;
+            return 20;
         }
 
         public bool ShouldShowXmasOffer()
@@ -429,8 +424,8 @@ public class ServerSideSettings : MonoBehaviour
     {
         // Reads plain JSON directly, without the string swaps in Settings.FromJson. Bad or empty
         // JSON falls back to the global settings.
-        Settings roomSettings_ = JsonUtility.FromJson<Settings>(settingsJson);
-        if (roomSettings_ != null) roomSettings = roomSettings_;
+        Settings parsedSettings = JsonUtility.FromJson<Settings>(settingsJson);
+        if (parsedSettings != null) roomSettings = parsedSettings;
         else
         {
             roomSettings = settings;
@@ -534,15 +529,15 @@ public class ServerSideSettings : MonoBehaviour
         if (social == null || social.updatePrompt == null) return false;
         Social.UpdatePrompt up = social.updatePrompt;
         if (string.IsNullOrEmpty(up.version) || up.title == null || up.body == null) return false;
-        float curV;
-        float upV;
+        float currentVersion;
+        float updateVersion;
         // Versions compare as floats after trimming any leading 'd' or 'r' characters (and the
         // game's split-play suffix, "_AND"). For example, "r1.10" becomes 1.1, which is less than
         // 1.9. A version that does not parse shows no prompt.
-        if (!float.TryParse(NetworkManagerTorrinex.Instance().GameVersion().Split('_')[0].TrimStart('d', 'r'), out curV)) return false;
-        if (!float.TryParse(up.version.TrimStart('d', 'r'), out upV)) return false;
+        if (!float.TryParse(NetworkManagerTorrinex.Instance().GameVersion().Split('_')[0].TrimStart('d', 'r'), out currentVersion)) return false;
+        if (!float.TryParse(up.version.TrimStart('d', 'r'), out updateVersion)) return false;
 
-        if (upV > curV)
+        if (updateVersion > currentVersion)
         {
             updateTitle.text = Localizer.Translate(up.title);
             updateBody.text = "\n" + Localizer.Translate(up.body);
@@ -625,8 +620,7 @@ public class ServerSideSettings : MonoBehaviour
         // Newest first. The comparison is reversed: n2 against n1.
         news.Sort(delegate (Social.News n1, Social.News n2)
         {
-            int compare = DateTime.Compare(n2._date, n1._date);
-            return compare;
+            return DateTime.Compare(n2._date, n1._date);
         });
 
         // The field starts from the saved value, so it never goes below what was already marked

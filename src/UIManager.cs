@@ -465,23 +465,22 @@ public class UIManager : PunBehaviour
 	/// </summary>
 	public void RefreshPlayerList( List<ScoreboardEntry> scores )
 	{
-		int cur = MatchManager.Instance().TotalPlayers();
-		int tot = MatchManager.Instance().Totalteams();
+		int totalPlayers = MatchManager.Instance().TotalPlayers();
+		int totalTeams = MatchManager.Instance().Totalteams();
 
 		int curPlayers = scores.Count;
 
-		if( curPlayers > cur )
+		if( curPlayers > totalPlayers )
 		{
-			curPlayers = cur;
+			curPlayers = totalPlayers;
 		}
 
 		if( !MatchManager.Instance().MatchStarted() )
 		{
-			cur = scores.Count;
+			totalPlayers = scores.Count;
 			curPlayers = scores.Count;
 		}
 
-		string originalText = playerCountRemaining.text;
 		playerCountRemaining.text = Localizer.String("gr_53", true, curPlayers.ToString());
 
 		if( MatchManager.Instance().MatchStarted() )
@@ -495,11 +494,11 @@ public class UIManager : PunBehaviour
 					// AI. Anything else counts as rank 2.
 					if(scores.Count == 1 && scores[0].player == PhotonNetwork.player && scores[0].aiPhotonViewId < 0 )
 					{
-						MenuMatchOverMP.Instance().Populate( 1, cur );
+						MenuMatchOverMP.Instance().Populate( 1, totalPlayers );
 					}
 					else
 					{
-						MenuMatchOverMP.Instance().Populate( 2, cur );
+						MenuMatchOverMP.Instance().Populate( 2, totalPlayers );
 					}
 
 
@@ -533,11 +532,11 @@ public class UIManager : PunBehaviour
 					// myTeam always gives rank 2.
 					if(NetworkedPlayer.myTeam >= 0 && teams.Contains(NetworkedPlayer.myTeam))
 					{
-						MenuMatchOverMP.Instance().Populate(1, tot);
+						MenuMatchOverMP.Instance().Populate(1, totalTeams);
 					}
 					else
 					{
-						MenuMatchOverMP.Instance().Populate(2, tot);
+						MenuMatchOverMP.Instance().Populate(2, totalTeams);
 					}
 					if( !MatchManager.Instance().GameHasEnded() )
 					{
@@ -686,7 +685,6 @@ public class UIManager : PunBehaviour
 			// overrides the bar below 10 s. Clouds drift up to 300 units diagonally as time runs
 			// out.
 			startProgressBar.fillAmount = progressCurve.Evaluate( 1 - (time - 10) / (totalTime - 10) );
-			float scale = Mathf.Lerp(0.5f, 1.1f, startProgressBar.fillAmount);
 			float cloudPosition = Mathf.Lerp(0, 300, 1 - (time / totalTime));
 			clouds.localPosition = new Vector2(-1 * cloudPosition, cloudPosition);
 		}
