@@ -26,8 +26,8 @@ public class MatchManager : Photon.PunBehaviour {
 
 	/// <summary>Seconds of matchmaking before the start: the server's online or offline length.</summary>
 	public static float StartTimerLength() {
-		var s = ServerSideSettings.CurrentSettings();
-		return NetworkManagerTorrinex.IsInOfflineMode() ? s.offlineMatchmakingLength : s.onlineMatchmakingLength;
+		var settings = ServerSideSettings.CurrentSettings();
+		return NetworkManagerTorrinex.IsInOfflineMode() ? settings.offlineMatchmakingLength : settings.onlineMatchmakingLength;
 	}
 
 	/// <summary>Players still in the current match (0 outside a match), shown to friends.</summary>
@@ -42,9 +42,9 @@ public class MatchManager : Photon.PunBehaviour {
 
 	void Awake() {
 		instance = this;
-		object t = RoomProperty("gameType"), m = RoomProperty("map");
-		gameType = t != null ? (GameType)Convert.ToInt32(t) : GameController.SelectedGameType;
-		map = m != null ? Convert.ToInt32(m) : LevelManager.HostLevel();
+		object gameTypeProperty = RoomProperty("gameType"), mapProperty = RoomProperty("map");
+		gameType = gameTypeProperty != null ? (GameType)Convert.ToInt32(gameTypeProperty) : GameController.SelectedGameType;
+		map = mapProperty != null ? Convert.ToInt32(mapProperty) : LevelManager.HostLevel();
 	}
 
 	/// <summary>
@@ -58,14 +58,14 @@ public class MatchManager : Photon.PunBehaviour {
 		if (ConnectionOverlay.Instance() != null) ConnectionOverlay.Instance().HideAll();
 		if (MenusManager.Instance() != null) MenusManager.Instance().CloseAllMenus();
 		if (MenuMatchOverMP.Instance() != null) MenuMatchOverMP.Instance().ClearDonePopulate();
-		Arena a = Arena.Current();
-		a.Initialize();
+		Arena arena = Arena.Current();
+		arena.Initialize();
 		if (!PhotonNetwork.isMasterClient) return;
-		var s = ServerSideSettings.CurrentSettings();
-		a.MakeDefaultGunPickups(s.MaxPlayers(map, gameType));
+		var settings = ServerSideSettings.CurrentSettings();
+		arena.MakeDefaultGunPickups(settings.MaxPlayers(map, gameType));
 		int i = 0;
-		while (a.SpawnAreaLoot(i)) i++;
-		for (i = 0; i < s.extra_numDrops; i++) a.SpawnExtraLoot();
+		while (arena.SpawnAreaLoot(i)) i++;
+		for (i = 0; i < settings.extra_numDrops; i++) arena.SpawnExtraLoot();
 	}
 
 	void CheckPing() {
@@ -85,8 +85,8 @@ public class MatchManager : Photon.PunBehaviour {
 		if (fillTime < 0 && left <= 3) {
 			fillTime = Time.time;
 			CloseRoom();
-			var s = ServerSideSettings.CurrentSettings();
-			for (int n = Mathf.Min(s.MaxAiPlayers(map), s.MaxPlayers(map, gameType) - PhotonNetwork.playerList.Length); n > 0; n--) AIPlayer.Create();
+			var settings = ServerSideSettings.CurrentSettings();
+			for (int n = Mathf.Min(settings.MaxAiPlayers(map), settings.MaxPlayers(map, gameType) - PhotonNetwork.playerList.Length); n > 0; n--) AIPlayer.Create();
 		}
 		if (fillTime >= 0 && left <= 0 && Time.time >= fillTime + 1) {
 			ForceMatchStarted();
@@ -160,10 +160,10 @@ public class MatchManager : Photon.PunBehaviour {
 			photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All, 0, PhotonNetwork.player, -1, player.teamId, 0, 0);
 		}
 		if (PhotonNetwork.isMasterClient && !player.HasTeam()) {
-			int t = 0;
-			while (players.FindAll(p => p.teamId == t).Count >= TeamSize()) t++;
-			player.teamId = t;
-			player.photonView.RPC("AssignTeam", PhotonTargets.All, t);
+			int team = 0;
+			while (players.FindAll(p => p.teamId == team).Count >= TeamSize()) team++;
+			player.teamId = team;
+			player.photonView.RPC("AssignTeam", PhotonTargets.All, team);
 		}
 		Refresh();
 	}
@@ -206,13 +206,13 @@ public class MatchManager : Photon.PunBehaviour {
 
 	// Distinct teams among the players, leaving one team out; a player without a team counts alone.
 	int Teams(int except) {
-		var t = new List<int>();
+		var teams = new List<int>();
 		int alone = 0;
 		foreach (var p in players) {
 			if (p.teamId < 0) alone++;
-			else if (p.teamId != except && !t.Contains(p.teamId)) t.Add(p.teamId);
+			else if (p.teamId != except && !teams.Contains(p.teamId)) teams.Add(p.teamId);
 		}
-		return alone + t.Count;
+		return alone + teams.Count;
 	}
 
 	/// <summary>
@@ -243,9 +243,9 @@ public class MatchManager : Photon.PunBehaviour {
 		float best = float.MaxValue;
 		foreach (var p in players) {
 			if (p == null || p == ai || !p.IsAlive() || p.IsTeammate(ai)) continue;
-			float d = (p.transform.position - ai.transform.position).sqrMagnitude;
-			if (d < best) {
-				best = d;
+			float sqrDistance = (p.transform.position - ai.transform.position).sqrMagnitude;
+			if (sqrDistance < best) {
+				best = sqrDistance;
 				nearest = p;
 			}
 		}
