@@ -156,7 +156,7 @@ public class PlayAreaWall : Photon.MonoBehaviour
 
 		nextRadius = Radius( stage );
 
-		float d = lastRadius - nextRadius;
+		float radiusDrop = lastRadius - nextRadius;
 
         if (MatchManager.isInTutorial)
         {
@@ -169,7 +169,7 @@ public class PlayAreaWall : Photon.MonoBehaviour
         }
         else
         {
-            nextPosition = lastPosition + Quaternion.Euler(0, Random.Range(0f, 360f), 0) * Vector3.forward * Random.Range(d / 4, d);
+            nextPosition = lastPosition + Quaternion.Euler(0, Random.Range(0f, 360f), 0) * Vector3.forward * Random.Range(radiusDrop / 4, radiusDrop);
         }
 
 		timeToShrink = TimeToShrink( stage );
@@ -188,14 +188,14 @@ public class PlayAreaWall : Photon.MonoBehaviour
 		{
 			// closest inside if outside
 			if ( safeZoneRadius <= 0.0f) return position;
-			Vector3 vec = new Vector3( position.x - safeZoneCenter.x, 0, position.z - safeZoneCenter.z );
+			Vector3 offset = new Vector3( position.x - safeZoneCenter.x, 0, position.z - safeZoneCenter.z );
 
-			if ( vec.magnitude <= safeZoneRadius)
+			if ( offset.magnitude <= safeZoneRadius)
 				return position;
 			else
 			{
 				// Points outside are pulled to 1 unit inside the edge, keeping their height.
-				Vector3 moveInside = safeZoneCenter + vec.normalized * ( safeZoneRadius - 1 );
+				Vector3 moveInside = safeZoneCenter + offset.normalized * ( safeZoneRadius - 1 );
 				moveInside.y = position.y;
 				return moveInside;
 			}
@@ -209,13 +209,13 @@ public class PlayAreaWall : Photon.MonoBehaviour
 			if ( playZoneRadius <= 0.0f)
 				return position;
 
-			Vector3 vec = new Vector3( position.x - playZoneCenter.x, 0, position.z - playZoneCenter.z );
+			Vector3 offset = new Vector3( position.x - playZoneCenter.x, 0, position.z - playZoneCenter.z );
 
-			if ( vec.magnitude <= playZoneRadius)
+			if ( offset.magnitude <= playZoneRadius)
 				return position;
 			else
 			{
-				Vector3 moveInside = playZoneCenter + vec.normalized * ( playZoneRadius - 1 );
+				Vector3 moveInside = playZoneCenter + offset.normalized * ( playZoneRadius - 1 );
 				moveInside.y = position.y;
 				return moveInside;
 			}
@@ -515,14 +515,14 @@ public class PlayAreaWall : Photon.MonoBehaviour
 				lastRadius = nextRadius;
 				nextRadius = Radius( stage );
 				
-				float d = lastRadius - nextRadius;
+				float radiusDrop = lastRadius - nextRadius;
 				
 				lastPosition = nextPosition;
 
 				// The next centre is moved a random distance between a quarter and all of the
 				// radius drop, so the new circle stays inside the old one. Example: 120 to 80
 				// moves 10 to 40 units.
-				nextPosition = lastPosition + Quaternion.Euler(0, Random.Range(0f, 360f), 0) * Vector3.forward * Random.Range(d / 4, d);
+				nextPosition = lastPosition + Quaternion.Euler(0, Random.Range(0f, 360f), 0) * Vector3.forward * Random.Range(radiusDrop / 4, radiusDrop);
 				NavMeshHit hit;
 				// Up to six tries to land the centre on the navmesh; after the last failure the
 				// centre stays put so the zone never drifts onto unwalkable ground.
@@ -541,7 +541,7 @@ public class PlayAreaWall : Photon.MonoBehaviour
 						}
 						else
 						{
-							nextPosition = lastPosition + Quaternion.Euler(0, Random.Range(0f, 360f), 0) * Vector3.forward * Random.Range(d / 4, d);
+							nextPosition = lastPosition + Quaternion.Euler(0, Random.Range(0f, 360f), 0) * Vector3.forward * Random.Range(radiusDrop / 4, radiusDrop);
 						}
 					}
 				}
