@@ -113,37 +113,37 @@ public class ShareSnapshot : MonoBehaviour
 
         lastRank = rank;
 
-        Head h = Head.Create(headId);
-        Body b = h.CreateBody();
-        b.GetComponentInChildren<Animator>().SetTrigger("Snapshot");
+        Head head = Head.Create(headId);
+        Body body = head.CreateBody();
+        body.GetComponentInChildren<Animator>().SetTrigger("Snapshot");
         int poseIndex = 6;
-        b.GetComponentInChildren<Animator>().SetInteger("Pose", poseIndex);
-        b.transform.SetParent(bodyParent);
-        b.transform.localScale = bodyParent.localScale;
-        b.transform.localPosition = Vector3.zero;
+        body.GetComponentInChildren<Animator>().SetInteger("Pose", poseIndex);
+        body.transform.SetParent(bodyParent);
+        body.transform.localScale = bodyParent.localScale;
+        body.transform.localPosition = Vector3.zero;
         // Takes the parent's world rotation as the local rotation. This matches only when the
         // parent's own parent is unrotated.
-        b.transform.localRotation = bodyParent.rotation;
-        b.RigHead(h);
-        b.RigAimUpPivot();
+        body.transform.localRotation = bodyParent.rotation;
+        body.RigHead(head);
+        body.RigAimUpPivot();
 
         if (armor != null)
         {
-            foreach (Clothing.ClothingComboDescriptor cd in armor)
+            foreach (Clothing.ClothingComboDescriptor combo in armor)
             {
-                if (cd != null)
+                if (combo != null)
                 {
-                    if (cd.clothingParts != null)
+                    if (combo.clothingParts != null)
                     {
                         // Only the first part of each clothing combo gets startsBold true.
                         bool startsBold = true;
-                        foreach (Clothing.ClothingDescriptor c in cd.clothingParts)
+                        foreach (Clothing.ClothingDescriptor part in combo.clothingParts)
                         {
-                            Clothing co = PrefabFactory.Instance.CreateClothingPrefab(c.id).GetComponent<Clothing>();
-                            if (co != null)
+                            Clothing clothing = PrefabFactory.Instance.CreateClothingPrefab(part.id).GetComponent<Clothing>();
+                            if (clothing != null)
                             {
-                                co.type = cd.type;
-                                b.RigClothing(co, startsBold, true);
+                                clothing.type = combo.type;
+                                body.RigClothing(clothing, startsBold, true);
                                 startsBold = false;
                             }
                         }
@@ -154,10 +154,10 @@ public class ShareSnapshot : MonoBehaviour
 
         if (guns != null)
         {
-            List<Weapon.WeaponDescriptor> gl = new List<Weapon.WeaponDescriptor>(guns);
+            List<Weapon.WeaponDescriptor> gunList = new List<Weapon.WeaponDescriptor>(guns);
             // Non-null entries first, then highest rarity, then highest type. Only the top entry
             // is rigged.
-            gl.Sort(delegate (Weapon.WeaponDescriptor g1, Weapon.WeaponDescriptor g2)
+            gunList.Sort(delegate (Weapon.WeaponDescriptor g1, Weapon.WeaponDescriptor g2)
             {
                 if (g1 != null && g2 == null) return -1;
                 if (g1 == null && g2 != null) return 1;
@@ -172,12 +172,12 @@ public class ShareSnapshot : MonoBehaviour
                 return 0;
             });
 
-            if (gl.Count > 0 && gl[0] != null)
+            if (gunList.Count > 0 && gunList[0] != null)
             {
-                Weapon w = Weapon.CreateFromDescriptor(gl[0]);
-                if (w != null)
+                Weapon weapon = Weapon.CreateFromDescriptor(gunList[0]);
+                if (weapon != null)
                 {
-                    b.RigWeapon(w);
+                    body.RigWeapon(weapon);
                 }
             }
         }
@@ -200,18 +200,18 @@ public class ShareSnapshot : MonoBehaviour
             rankText.text = Util.OrdinalSuffix(rank);
         }
 
-        b.GetComponentInChildren<Head>().skipNormalStart = true;
-        b.ShowShootingHead();
+        body.GetComponentInChildren<Head>().skipNormalStart = true;
+        body.ShowShootingHead();
 
-        StartCoroutine(WaitThenTakeSnapshot(b));
+        StartCoroutine(WaitThenTakeSnapshot(body));
     }
 
-    IEnumerator WaitThenTakeSnapshot(Body b)
+    IEnumerator WaitThenTakeSnapshot(Body body)
     {
         // Waits a frame before moving the body to the snapshot layer, then waits 0.15 s so the
         // animator reaches the pose before rendering.
         yield return new WaitForEndOfFrame();
-        Util.SetLayerRecursively(b.gameObject, LayerMask.NameToLayer("HighScoreSnapshot"));
+        Util.SetLayerRecursively(body.gameObject, LayerMask.NameToLayer("HighScoreSnapshot"));
         yield return new WaitForSeconds(.15f);
         TakeSnapshot();
     }
