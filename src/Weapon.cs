@@ -84,16 +84,16 @@ public class Weapon : MonoBehaviour
 	// Rolls damage and rate of fire within the rarity's third; rarer weapons also carry more.
 	public void Generate()
 	{
-		WeaponDescriptor d = (template ?? descriptor).Clone();
-		float low = Mathf.Min((int)d.rarity, 2) / 3f;
-		d.damageStat = UnityEngine.Random.Range(low, low + 1f / 3f);
-		d.rateOfFireStat = UnityEngine.Random.Range(low, low + 1f / 3f);
-		d._actualDamage *= 1f + d.damageStat;
-		d._actualPeriod /= 1f + d.rateOfFireStat;
-		d.capacity += Mathf.RoundToInt(d.capacity * low);
-		d.worldCounterpartId = -1;
-		d.isReward = false;
-		descriptor = d;
+		WeaponDescriptor rolled = (template ?? descriptor).Clone();
+		float low = Mathf.Min((int)rolled.rarity, 2) / 3f;
+		rolled.damageStat = UnityEngine.Random.Range(low, low + 1f / 3f);
+		rolled.rateOfFireStat = UnityEngine.Random.Range(low, low + 1f / 3f);
+		rolled._actualDamage *= 1f + rolled.damageStat;
+		rolled._actualPeriod /= 1f + rolled.rateOfFireStat;
+		rolled.capacity += Mathf.RoundToInt(rolled.capacity * low);
+		rolled.worldCounterpartId = -1;
+		rolled.isReward = false;
+		descriptor = rolled;
 	}
 
 	public void Recycle()
