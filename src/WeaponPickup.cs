@@ -123,19 +123,19 @@ public class WeaponPickup : WorldPickup
                     {
                         // Check if there are already some loose rounds around first
 
-                        bool okay = true;
+                        bool noAmmoNearby = true;
                         Collider[] cols = Physics.OverlapSphere(transform.position,1.5f, 1 << LayerMask.NameToLayer("WorldModels"));
                         for(int i = 0; i < cols.Length; i++)
                         {
                             AmmoPickup a = cols[i].GetComponentInParent<AmmoPickup>();
                             if(a != null)
                             {
-                                okay = false;
+                                noAmmoNearby = false;
                                 break;
                             }
                         }
 
-                        if(okay)
+                        if(noAmmoNearby)
                         {
                             int numToSpawn = Util.WeightedChoice<int>(
                                 new[] {
@@ -155,12 +155,12 @@ public class WeaponPickup : WorldPickup
                             {
                                 // Aim it at roughly where they'd be (mobiles with slow collider, etc)
                                 Vector3 pos = transform.position + (Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0) * Vector3.forward) * UnityEngine.Random.Range(0.7f, 1.5f);
-                                AmmoPickup ap = AmmoPickup.Create(genGun.type);
+                                AmmoPickup ammoPickup = AmmoPickup.Create(genGun.type);
                                 if (UnityEngine.AI.NavMesh.Raycast(transform.position, pos, out hitInfo, -1))
                                 {
                                     continue;
                                 }
-                                ap.Drop(pos + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0f, 360f)), false);
+                                ammoPickup.Drop(pos + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0f, 360f)), false);
                             }
                         }
                     }
@@ -411,19 +411,19 @@ public class WeaponPickup : WorldPickup
             {
                 // Check if there are already some loose rounds around first
 
-                bool okay = true;
+                bool noAmmoNearby = true;
                 Collider[] cols = Physics.OverlapSphere(transform.position, 1.5f, 1 << LayerMask.NameToLayer("WorldModels"));
                 for (int i = 0; i < cols.Length; i++)
                 {
                     AmmoPickup a = cols[i].GetComponentInParent<AmmoPickup>();
                     if (a != null)
                     {
-                        okay = false;
+                        noAmmoNearby = false;
                         break;
                     }
                 }
 
-                if (okay)
+                if (noAmmoNearby)
                 {
                     int numToSpawn = Util.WeightedChoice<int>(
                         new[] {
@@ -443,12 +443,12 @@ public class WeaponPickup : WorldPickup
                     {
                         // Aim it at roughly where they'd be (mobiles with slow collider, etc)
                         Vector3 pos = transform.position + (Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0) * Vector3.forward) * UnityEngine.Random.Range(0.7f, 1.5f);
-                        AmmoPickup ap = AmmoPickup.Create(genGun.type);
+                        AmmoPickup ammoPickup = AmmoPickup.Create(genGun.type);
                         if (UnityEngine.AI.NavMesh.Raycast(transform.position, pos, out hitInfo, -1))
                         {
                             continue;
                         }
-                        ap.Drop(pos + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0f, 360f)), false);
+                        ammoPickup.Drop(pos + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0f, 360f)), false);
                     }
                 }
             }
