@@ -90,11 +90,11 @@ public class WeaponSlot : MonoBehaviour
     [HideInInspector]
     public WeaponPickup currentComparisonPickup;
 
-    Animator[] animator;
+    Animator[] animators;
 
     void Awake()
     {
-        animator = GetComponentsInChildren<Animator>();
+        animators = GetComponentsInChildren<Animator>();
         if (ammoStripMaskObj != null)
         {
             ammoStripMaskObj.SetActive(false);
@@ -247,7 +247,7 @@ public class WeaponSlot : MonoBehaviour
             if (currentComparisonPickup == null)
             {
                 // Activate
-                foreach (Animator a in animator)
+                foreach (Animator a in animators)
                 {
                     a.SetBool("Active", true);
                 }
@@ -356,7 +356,7 @@ public class WeaponSlot : MonoBehaviour
         else
         {
             // Deactivate
-            foreach (Animator a in animator)
+            foreach (Animator a in animators)
             {
                 a.SetBool("Active", false);
             }
