@@ -62,10 +62,10 @@ public class RoofTrigger : MonoBehaviour
     {
         Debug.LogFormat("Registering roof panels");
         List<GameObject> foundRoofPanels = new List<GameObject>();
-        BoxCollider[] bc = GetComponentsInChildren<BoxCollider>();
-        for (int i = 0; i < bc.Length; ++i)
+        BoxCollider[] boxColliders = GetComponentsInChildren<BoxCollider>();
+        for (int i = 0; i < boxColliders.Length; ++i)
         {
-            Collider[] colliders = Physics.OverlapBox(transform.TransformPoint(bc[i].center), bc[i].size / 2, transform.rotation, 1 << LayerMask.NameToLayer("Roof"), QueryTriggerInteraction.Collide);
+            Collider[] colliders = Physics.OverlapBox(transform.TransformPoint(boxColliders[i].center), boxColliders[i].size / 2, transform.rotation, 1 << LayerMask.NameToLayer("Roof"), QueryTriggerInteraction.Collide);
             for(int j = 0; j < colliders.Length; ++j)
             {
                 if(!foundRoofPanels.Contains(colliders[j].gameObject))
