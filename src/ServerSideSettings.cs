@@ -97,28 +97,28 @@ public class ServerSideSettings : MonoBehaviour
                 // Uses UnbiasedTime rather than the device clock, so the relative age does not
                 // depend on the phone's clock setting.
                 DateTime now = UnbiasedTime.Instance.Now();
-                TimeSpan dif = now.Subtract(_date);
-                string t;
+                TimeSpan elapsed = now.Subtract(_date);
+                string ageTag;
 
                 // A news date in the future gives negative days, which also shows as "(Today)".
-                if (dif.Days <= 0)
+                if (elapsed.Days <= 0)
                 {
-                    t = "(Today)";
+                    ageTag = "(Today)";
                 }
-                else if (dif.Days == 1)
+                else if (elapsed.Days == 1)
                 {
-                    t = "(Yesterday)";
+                    ageTag = "(Yesterday)";
                 }
                 else
                 {
-                    t = string.Format("({0} days ago)", dif.Days);
+                    ageTag = string.Format("({0} days ago)", elapsed.Days);
                 }
 
                 // Builds rich text: the title, a small age tag, then the body in a larger size.
                 // For example, "Patch <size=12>(2 days ago)</size>" followed by the body.
                 return string.Format("{0} <size=12>{1}</size>\n\n{2}\n",
                     Localizer.Translate(title),
-                    t,
+                    ageTag,
                     "<size=20>" + Localizer.Translate(body) + "</size>");
             }
         }
@@ -159,19 +159,19 @@ public class ServerSideSettings : MonoBehaviour
         public static Social FromJson(string json)
         {
             // Returns null only if JsonUtility returns null. Missing fields keep their defaults.
-            var s = JsonUtility.FromJson<Social>(json);
-            if (s != null)
+            var parsed = JsonUtility.FromJson<Social>(json);
+            if (parsed != null)
             {
-                if (s.news != null)
+                if (parsed.news != null)
                 {
-                    foreach (News n in s.news)
+                    foreach (News n in parsed.news)
                     {
                         if (n != null) n._date = DateTime.FromFileTime(n.date);
                     }
                 }
             }
 
-            return s;
+            return parsed;
         }
     }
         
