@@ -523,15 +523,15 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             return;
         }
         if (IsOnDino()) {
-            float myReach = baseDinoObj.attackReach;
-            float myCB = baseDinoObj.attackCloseBreadth;
-            float myFB = baseDinoObj.attackFarBreadth;
+            float reach = baseDinoObj.attackReach;
+            float closeBreadth = baseDinoObj.attackCloseBreadth;
+            float farBreadth = baseDinoObj.attackFarBreadth;
 
             Vector3 origin = Vector3.forward;
-            Vector3 offsetCloseLeft = origin - (Vector3.right * myCB / 2);
-            Vector3 offsetCloseRight = origin + (Vector3.right * myCB / 2);
-            Vector3 offsetFarLeft = origin + (Vector3.forward * myReach) - (Vector3.right * myFB / 2);
-            Vector3 offsetFarRight = origin + (Vector3.forward * myReach) + (Vector3.right * myFB / 2);
+            Vector3 offsetCloseLeft = origin - (Vector3.right * closeBreadth / 2);
+            Vector3 offsetCloseRight = origin + (Vector3.right * closeBreadth / 2);
+            Vector3 offsetFarLeft = origin + (Vector3.forward * reach) - (Vector3.right * farBreadth / 2);
+            Vector3 offsetFarRight = origin + (Vector3.forward * reach) + (Vector3.right * farBreadth / 2);
 
             aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                 offsetCloseLeft,
@@ -543,14 +543,14 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             // This is an unfortunately duplicated piece of code:
             if (currentWeaponDescriptor.type == Weapon.Type.MELEE) {
                 float reach = currentWeaponDescriptor._actualMeleeReach;
-                float cb = currentWeaponDescriptor._actualMeleeCloseBreadth;
-                float fb = currentWeaponDescriptor._actualMeleeFarBreadth;
+                float closeBreadth = currentWeaponDescriptor._actualMeleeCloseBreadth;
+                float farBreadth = currentWeaponDescriptor._actualMeleeFarBreadth;
 
                 Vector3 origin = Vector3.forward * 0.5f;
-                Vector3 offsetCloseLeft = origin - (Vector3.right * cb / 2);
-                Vector3 offsetCloseRight = origin + (Vector3.right * cb / 2);
-                Vector3 offsetFarLeft = origin + (Vector3.forward * reach) - (Vector3.right * fb / 2);
-                Vector3 offsetFarRight = origin + (Vector3.forward * reach) + (Vector3.right * fb / 2);
+                Vector3 offsetCloseLeft = origin - (Vector3.right * closeBreadth / 2);
+                Vector3 offsetCloseRight = origin + (Vector3.right * closeBreadth / 2);
+                Vector3 offsetFarLeft = origin + (Vector3.forward * reach) - (Vector3.right * farBreadth / 2);
+                Vector3 offsetFarRight = origin + (Vector3.forward * reach) + (Vector3.right * farBreadth / 2);
 
                 aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                     offsetCloseLeft,
