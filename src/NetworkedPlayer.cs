@@ -193,8 +193,8 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 
     private int selectedEmote = -1;
 
-    private UnityEngine.AI.NavMeshHit navMeshHit0;
-    private UnityEngine.AI.NavMeshHit navMeshHit1;
+    private UnityEngine.AI.NavMeshHit navSampleHit;
+    private UnityEngine.AI.NavMeshHit navRaycastHit;
     private float intendedDist;
     private const float cheatDist = 1f;
     private Vector3 moveOffset = Vector3.zero;
@@ -2350,31 +2350,31 @@ public class NetworkedPlayer : Photon.PunBehaviour {
             lastTimeMounting = Time.time;
         }
         
-        bool validNav = NavMeshHandler.SamplePosition(nextPosition, out navMeshHit0, 4f, navGroup);
+        bool validNav = NavMeshHandler.SamplePosition(nextPosition, out navSampleHit, 4f, navGroup);
         if (!validNav) {
             Debug.LogFormat("NOT ON NAVMESH. position = {0}, nextPosition = {1}", transform.position, nextPosition);
             nextPosition = transform.position;
         } else {
-            if (navMeshHit0.distance > 3f && Time.time - lastTimeMounting >= 3f) {
+            if (navSampleHit.distance > 3f && Time.time - lastTimeMounting >= 3f) {
                 // too far off the navmesh
                 photonView.RPC("Die", PhotonTargets.All, Vector3.zero, 0f);
                 PhotonNetwork.SendOutgoingCommands();
                 return;
             }
             if (Time.deltaTime >= 0.09f) {
-                if (UnityEngine.AI.NavMesh.Raycast(transform.position, navMeshHit0.position, out navMeshHit1, -1)) {
-                    nextPosition = navMeshHit1.position;
+                if (UnityEngine.AI.NavMesh.Raycast(transform.position, navSampleHit.position, out navRaycastHit, -1)) {
+                    nextPosition = navRaycastHit.position;
                 } else {
-                    nextPosition = navMeshHit0.position;
+                    nextPosition = navSampleHit.position;
                 }
-            } else if (Vector3.Distance(transform.position, navMeshHit0.position) > intendedDist) {
-                if (UnityEngine.AI.NavMesh.Raycast(transform.position, navMeshHit0.position, out navMeshHit1, -1)) {
-                    nextPosition = navMeshHit1.position;
+            } else if (Vector3.Distance(transform.position, navSampleHit.position) > intendedDist) {
+                if (UnityEngine.AI.NavMesh.Raycast(transform.position, navSampleHit.position, out navRaycastHit, -1)) {
+                    nextPosition = navRaycastHit.position;
                 } else {
-                    nextPosition = navMeshHit0.position;
+                    nextPosition = navSampleHit.position;
                 }
             } else {
-                nextPosition = navMeshHit0.position;
+                nextPosition = navSampleHit.position;
             }
         }
         
