@@ -194,7 +194,7 @@ public class MenuMatchOverMP : Menu {
     else {
       killCountValueText.text = string.Format("{0}", kills.ToString());
       // With no slots maxGearPoints is 0: no gear, shown as 0%.
-      gearValueText.text = string.Format("{0}%", maxGearPoints > 0 ? Mathf.CeilToInt((float)gearPoints / (float)maxGearPoints * 100f) : 0);
+      gearValueText.text = string.Format("{0}%", maxGearPoints > 0 ? Mathf.CeilToInt((float)gearPoints / maxGearPoints * 100f) : 0);
     }
 
     donePopulate = true;
