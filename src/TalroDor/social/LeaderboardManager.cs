@@ -16,9 +16,9 @@ namespace TalroDor.social
 			Social.localUser.Authenticate(success => Debug.Log("Leaderboard sign-in: " + success));
 		}
 
-		public static void ReportScore(int s)
+		public static void ReportScore(int score)
 		{
-			Social.ReportScore(s, LEADERBOARDID, success => Debug.Log("Score " + s + " reported: " + success));
+			Social.ReportScore(score, LEADERBOARDID, success => Debug.Log("Score " + score + " reported: " + success));
 		}
 
 		public static void ShowLeaderboardUI()
