@@ -7,12 +7,12 @@ public class StartScrollAtZero : MonoBehaviour {
     [SerializeField]
     private bool animateIn;
 
-    ScrollRect sr;
+    ScrollRect scrollRect;
 
     // Use this for initialization
     private void OnEnable() {
-        sr = GetComponent<ScrollRect>();
-        if (sr != null && animateIn == true) {
+        scrollRect = GetComponent<ScrollRect>();
+        if (scrollRect != null && animateIn == true) {
             StartCoroutine(AnimateIn());
         }
     }
@@ -21,18 +21,18 @@ public class StartScrollAtZero : MonoBehaviour {
 
         // Starts well past the end of the scroll range; at 20 per second it reaches 0 in about
         // 0.25 seconds.
-        sr.horizontalNormalizedPosition = 5;
-        sr.verticalNormalizedPosition = 5;
+        scrollRect.horizontalNormalizedPosition = 5;
+        scrollRect.verticalNormalizedPosition = 5;
 
         // Stops when either axis goes below zero; both are then clamped exactly to 0.
-        while (sr.horizontalNormalizedPosition >= 0 && sr.verticalNormalizedPosition >= 0) {
-            sr.horizontalNormalizedPosition -= 20 * Time.deltaTime;
-            sr.verticalNormalizedPosition -= 20 * Time.deltaTime;
+        while (scrollRect.horizontalNormalizedPosition >= 0 && scrollRect.verticalNormalizedPosition >= 0) {
+            scrollRect.horizontalNormalizedPosition -= 20 * Time.deltaTime;
+            scrollRect.verticalNormalizedPosition -= 20 * Time.deltaTime;
 
             yield return new WaitForEndOfFrame();
         }
 
-        sr.horizontalNormalizedPosition = 0;
-        sr.verticalNormalizedPosition = 0;
+        scrollRect.horizontalNormalizedPosition = 0;
+        scrollRect.verticalNormalizedPosition = 0;
     }
 }
