@@ -100,10 +100,10 @@ public class MenuMatchOverMP : Menu {
     bool inTraining = false;
     // Empty arrays by default so the gear loops below run zero times when no descriptors exist.
     ClothingComboDescriptor[] clothing = new ClothingComboDescriptor[0];
-    Weapon.WeaponDescriptor[] gun = new Weapon.WeaponDescriptor[0];
+    Weapon.WeaponDescriptor[] guns = new Weapon.WeaponDescriptor[0];
     if (NetworkedPlayer.myPlayer != null) {
       clothing = NetworkedPlayer.myPlayer.ClothingDescriptors();
-      gun = NetworkedPlayer.myPlayer.GunDescriptors();
+      guns = NetworkedPlayer.myPlayer.GunDescriptors();
       if (!NetworkedPlayer.myPlayer.hasSpawned) {
         inTraining = true;
       }
@@ -112,7 +112,7 @@ public class MenuMatchOverMP : Menu {
         clothing = NetworkedPlayer.myClothingDescriptors;
       }
       if (NetworkedPlayer.myGunDescriptors != null) {
-        gun = NetworkedPlayer.myGunDescriptors;
+        guns = NetworkedPlayer.myGunDescriptors;
       }
     }
 
@@ -143,7 +143,7 @@ public class MenuMatchOverMP : Menu {
       // Null slots still add to the maximum, so empty slots lower the gear percentage.
       maxGearPoints += 30;
     }
-    foreach (Weapon.WeaponDescriptor weaponDescriptor in gun) {
+    foreach (Weapon.WeaponDescriptor weaponDescriptor in guns) {
       if (weaponDescriptor != null) {
         switch (weaponDescriptor.rarity) {
           case Rarity.COMMON:
@@ -341,11 +341,11 @@ public class MenuMatchOverMP : Menu {
     // Snapshot info is saved only when the rank matches or beats the stored best, or no best
     // exists yet.
     if (rank <= HighScoreSnapshot.highestRank || HighScoreSnapshot.highestRank <= 0)
-      HighScoreSnapshot.Instance().SaveInfo(Head.SelectedHeadId(), clothing, gun, inTraining ? 0 : rank);
+      HighScoreSnapshot.Instance().SaveInfo(Head.SelectedHeadId(), clothing, guns, inTraining ? 0 : rank);
 
       // Not part of the if above: the delayed snapshot runs after every match, on the snapshot's
       // object since this menu is still closed (inactive) here.
-      HighScoreSnapshot.Instance().StartCoroutine(WaitThenMakeSnapshot(3f, Head.SelectedHeadId(), clothing, gun, inTraining ? 0 : rank));
+      HighScoreSnapshot.Instance().StartCoroutine(WaitThenMakeSnapshot(3f, Head.SelectedHeadId(), clothing, guns, inTraining ? 0 : rank));
 
     // Read by ResultsSound for the first-place fanfare; 0 in training so it never plays.
     placement = inTraining ? 0 : rank;
