@@ -351,7 +351,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         }
     }
 
-    public static void SetObserver(NetworkedPlayer np) {
+    public static void SetObserver(NetworkedPlayer player) {
         if (observerPlayer != null) {
             var oldCap = observerPlayer.GetComponent<CapsuleCollider>();
             var oldHits = Physics.SphereCastAll(oldCap.transform.position + Vector3.up * 5, oldCap.radius, Vector3.down, 10, 1 << LayerMask.NameToLayer("RoofTrigger"), QueryTriggerInteraction.Collide);
@@ -362,12 +362,12 @@ public class NetworkedPlayer : Photon.PunBehaviour {
                 }
             }
         }
-        if (np == null) {
+        if (player == null) {
             return;
         }
-        observerPlayer = np;
-        observerTransform = np.transform;
-        var cap = np.GetComponent<CapsuleCollider>();
+        observerPlayer = player;
+        observerTransform = player.transform;
+        var cap = player.GetComponent<CapsuleCollider>();
         var hits = Physics.SphereCastAll(cap.transform.position + Vector3.up * 5, cap.radius, Vector3.down, 10, 1 << LayerMask.NameToLayer("RoofTrigger"), QueryTriggerInteraction.Collide);
         foreach (RaycastHit hit in hits) {
             var trigger = hit.collider.GetComponent<RoofTrigger>();
@@ -831,16 +831,16 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         }
     }
 
-    private IEnumerator StopAudioSource(AudioSource a) {
-        if (a == null || !a.isPlaying) {
+    private IEnumerator StopAudioSource(AudioSource source) {
+        if (source == null || !source.isPlaying) {
             yield break;
         }
-        while (a != null && a.volume > 0) {
-            a.volume = Mathf.MoveTowards(a.volume, 0, 1f * Time.deltaTime);
+        while (source != null && source.volume > 0) {
+            source.volume = Mathf.MoveTowards(source.volume, 0, 1f * Time.deltaTime);
             yield return new WaitForEndOfFrame();
         }
-        if (a != null) {
-            a.Stop();
+        if (source != null) {
+            source.Stop();
         }
     }
 
@@ -1182,19 +1182,19 @@ public class NetworkedPlayer : Photon.PunBehaviour {
         }
     }
     
-    private IEnumerator StopParticleSystem(ParticleSystem p, bool clearParticles)
+    private IEnumerator StopParticleSystem(ParticleSystem particles, bool clearParticles)
     {
-        p.Stop();
+        particles.Stop();
         if (clearParticles)
         {
-            p.Clear();
+            particles.Clear();
         }
-        while (p.isPlaying)
+        while (particles.isPlaying)
         {
-            p.Stop();
+            particles.Stop();
             if (clearParticles)
             {
-                p.Clear();
+                particles.Clear();
             }
             yield return new WaitForEndOfFrame();
         }
