@@ -113,7 +113,7 @@ public class Projectile : MonoBehaviour
         }
     }
     bool active;
-    Quaternion rot;
+    Quaternion curveStep;
     Vector3 lastPosition;
     Quaternion lastRotation;
     Vector3 lastVelocity;
@@ -231,9 +231,9 @@ public class Projectile : MonoBehaviour
         {
             // Turns both the facing and the velocity around world Y by curveSpeed degrees per
             // second, so the path curves while speed is kept.
-            rot = Quaternion.Euler(0, curveSpeed * Time.fixedDeltaTime, 0);
-            rigidbody.MoveRotation(rot * transform.rotation);
-            rigidbody.velocity = rot * rigidbody.velocity;
+            curveStep = Quaternion.Euler(0, curveSpeed * Time.fixedDeltaTime, 0);
+            rigidbody.MoveRotation(curveStep * transform.rotation);
+            rigidbody.velocity = curveStep * rigidbody.velocity;
         }
 
         if (Mathf.Abs(curveSpeedRateOfChange) > 0)
@@ -310,15 +310,15 @@ public class Projectile : MonoBehaviour
         }
     }
 
-    void IgnorePlayer(NetworkedPlayer np)
+    void IgnorePlayer(NetworkedPlayer player)
     {
-        if (np == null) { return; }
-        for (int i = 0; i<np.colliders.Length; i++)
+        if (player == null) { return; }
+        for (int i = 0; i<player.colliders.Length; i++)
         {
-            if(!ignoreColliders.Contains(np.colliders[i]))
+            if(!ignoreColliders.Contains(player.colliders[i]))
             {
-                Physics.IgnoreCollision(collider, np.colliders[i], true);
-                ignoreColliders.Add(np.colliders[i]);
+                Physics.IgnoreCollision(collider, player.colliders[i], true);
+                ignoreColliders.Add(player.colliders[i]);
             }
         }
     }
