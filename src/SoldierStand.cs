@@ -72,10 +72,10 @@ public class SoldierStand : MonoBehaviour
        StartCoroutine(WaitThenChangeLayer(body));
     }
 
-    private IEnumerator WaitThenChangeLayer(Body b)
+    private IEnumerator WaitThenChangeLayer(Body body)
     {
         yield return new WaitForEndOfFrame();
-        Util.SetLayerRecursively(b.gameObject, LayerMask.NameToLayer("UI_World"));
+        Util.SetLayerRecursively(body.gameObject, LayerMask.NameToLayer("UI_World"));
     }
 
 
