@@ -210,18 +210,18 @@ public class Util
 		return parameters;
 	}
 
-	public static Transform FindDeepChild(Transform t, string tName)
+	public static Transform FindDeepChild(Transform parent, string childName)
 	{
-		Transform found = t.Find(tName);
+		Transform found = parent.Find(childName);
 		if (found != null)
 		{
 			return found;
 		}
-		foreach (Transform item in t)
+		foreach (Transform item in parent)
 		{
-			if (item != t)
+			if (item != parent)
 			{
-				found = FindDeepChild(item, tName);
+				found = FindDeepChild(item, childName);
 				if (found != null)
 				{
 					return found;
