@@ -144,11 +144,11 @@ public class SpawnSelector : MonoBehaviour, IPointerClickHandler {
         Vector2 rightVec = new Vector2(right.position.x, right.position.y);
 
         // The offset from the map origin in screen space, later split into right and up parts.
-        Vector3 mousePosition = screenPoint - orig;
+        Vector3 tapOffset = screenPoint - orig;
 
         // Project our mouse location onto the right and up (or whatever x, y space we're in).
-        Vector3 projRight = Vector3.Project(mousePosition, rightVec - orig);
-        Vector3 projTop = Vector3.Project(mousePosition, upVec - orig);
+        Vector3 projRight = Vector3.Project(tapOffset, rightVec - orig);
+        Vector3 projTop = Vector3.Project(tapOffset, upVec - orig);
 
         // The magnitude drops the sign, so a tap left of or below the origin still gives a
         // positive value.
