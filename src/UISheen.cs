@@ -3,18 +3,18 @@ using System.Collections;
 
 public class UISheen : MonoBehaviour 
 {
-	float startTime;
+	float firstDelay;
 
 	[SerializeField]
 	private Animator anim;
 
 	/// <summary>
-	/// The first sheen is delayed by 2 to 6 seconds. Later ones wait 1 to 3 seconds once startTime
+	/// The first sheen is delayed by 2 to 6 seconds. Later ones wait 1 to 3 seconds once firstDelay
 	/// is cleared.
 	/// </summary>
 	void OnEnable()
 	{
-		startTime = Random.Range(1f,3f);
+		firstDelay = Random.Range(1f,3f);
 		StartCoroutine(WaitTimer());
 	}
 	
@@ -28,8 +28,8 @@ public class UISheen : MonoBehaviour
 	IEnumerator WaitTimer()
 	{
 		anim.SetBool("Swipe",false);
-		yield return new WaitForSecondsRealtime(Random.Range(1f + startTime,3f + startTime));
-		startTime = 0;
+		yield return new WaitForSecondsRealtime(Random.Range(1f + firstDelay,3f + firstDelay));
+		firstDelay = 0;
 		anim.SetBool("Swipe",true);
 	}
 }
