@@ -62,7 +62,7 @@ public class UpgradeBar : MonoBehaviour {
     {
         // Star i lights once the level reaches i + 1. For example, level 3 lights stars 0, 1 and
         // 2. Each star array needs at least five entries.
-        for (int i = 0; i < GameController.MaxUpgradeLevel; i++)
+        for (int i = 0; i < 5; i++)
         {
             speedStars1[i].enabled = GameController.speedLevel >= i + 1;
             speedStars2[i].enabled = GameController.speedLevel >= i + 1;
@@ -79,7 +79,7 @@ public class UpgradeBar : MonoBehaviour {
         }
         // At level 5 or above there is no next price, so the label is blanked and the button
         // hidden rather than reading past the price table.
-        if (GameController.speedLevel >= GameController.MaxUpgradeLevel)
+        if (GameController.speedLevel >= 5)
         {
             speedCost.text = string.Empty;
             speedButton.SetActive(false);
@@ -90,7 +90,7 @@ public class UpgradeBar : MonoBehaviour {
             speedButton.SetActive(true);
         }
 
-        if (GameController.armorLevel >= GameController.MaxUpgradeLevel)
+        if (GameController.armorLevel >= 5)
         {
             armorCost.text = string.Empty;
             armorButton.SetActive(false);
@@ -101,7 +101,7 @@ public class UpgradeBar : MonoBehaviour {
             armorButton.SetActive(true);
         }
 
-        if (GameController.ammoLevel >= GameController.MaxUpgradeLevel)
+        if (GameController.ammoLevel >= 5)
         {
             ammoCost.text = string.Empty;
             ammoButton.SetActive(false);
@@ -112,7 +112,7 @@ public class UpgradeBar : MonoBehaviour {
             ammoButton.SetActive(true);
         }
 
-        if (GameController.coinMultLevel >= GameController.MaxUpgradeLevel)
+        if (GameController.coinMultLevel >= 5)
         {
             coinsCost.text = string.Empty;
             coinsButton.SetActive(false);
@@ -124,7 +124,7 @@ public class UpgradeBar : MonoBehaviour {
         }
 
         // The level check comes first so price is never indexed at level 5 or above.
-        if(GameController.speedLevel < GameController.MaxUpgradeLevel && GameController.numGems >= price[GameController.speedLevel])
+        if(GameController.speedLevel < 5 && GameController.numGems >= price[GameController.speedLevel])
         {
             speedEnabled.SetActive(true);
         }
@@ -133,7 +133,7 @@ public class UpgradeBar : MonoBehaviour {
             speedEnabled.SetActive(false);
         }
 
-        if (GameController.armorLevel < GameController.MaxUpgradeLevel && GameController.numGems >= price[GameController.armorLevel])
+        if (GameController.armorLevel < 5 && GameController.numGems >= price[GameController.armorLevel])
         {
             armorEnabled.SetActive(true);
         }
@@ -142,7 +142,7 @@ public class UpgradeBar : MonoBehaviour {
             armorEnabled.SetActive(false);
         }
 
-        if (GameController.ammoLevel < GameController.MaxUpgradeLevel && GameController.numGems >= price[GameController.ammoLevel])
+        if (GameController.ammoLevel < 5 && GameController.numGems >= price[GameController.ammoLevel])
         {
             ammoEnabled.SetActive(true);
         }
@@ -150,7 +150,7 @@ public class UpgradeBar : MonoBehaviour {
         {
             ammoEnabled.SetActive(false);
         }
-        if (GameController.coinMultLevel < GameController.MaxUpgradeLevel && GameController.numGems >= price[GameController.coinMultLevel])
+        if (GameController.coinMultLevel < 5 && GameController.numGems >= price[GameController.coinMultLevel])
         {
             coinMultEnabled.SetActive(true);
         }
@@ -169,7 +169,7 @@ public class UpgradeBar : MonoBehaviour {
     /// </summary>
     public void UpgradeSpeedPressed()
     {
-        if (GameController.speedLevel >= GameController.MaxUpgradeLevel)
+        if (GameController.speedLevel >= 5)
             return;
 
         if (GameController.numGems >= price[GameController.speedLevel])
@@ -188,7 +188,7 @@ public class UpgradeBar : MonoBehaviour {
 
     public void UpgradeArmorPressed()
     {
-        if (GameController.armorLevel >= GameController.MaxUpgradeLevel)
+        if (GameController.armorLevel >= 5)
             return;
 
         if (GameController.numGems >= price[GameController.armorLevel])
@@ -205,7 +205,7 @@ public class UpgradeBar : MonoBehaviour {
 
     public void UpgradeAmmoPressed()
     {
-        if (GameController.ammoLevel >= GameController.MaxUpgradeLevel)
+        if (GameController.ammoLevel >= 5)
             return;
 
         if (GameController.numGems >= price[GameController.ammoLevel])
@@ -221,7 +221,7 @@ public class UpgradeBar : MonoBehaviour {
     }
     public void UpgradeCoinPressed()
     {
-        if (GameController.coinMultLevel >= GameController.MaxUpgradeLevel)
+        if (GameController.coinMultLevel >= 5)
             return;
 
         if (GameController.numGems >= price[GameController.coinMultLevel])
