@@ -31,23 +31,23 @@ public class ClothingTester2 : MonoBehaviour {
 		cameraStart = new Vector3(startPos.x, 0, -6);
 
 		for (int i = 0; i < ids.Count; i++) {
-			Head h = PrefabFactory.Instance.CreateHeadPrefab(characterId).GetComponent<Head>();
+			Head head = PrefabFactory.Instance.CreateHeadPrefab(characterId).GetComponent<Head>();
 
-			Body b = h.CreateBody();
+			Body body = head.CreateBody();
 			// Animator is disabled so all bodies hold the same pose for comparison.
-			b.GetComponentInChildren<Animator>().enabled = false;
-			b.transform.position = startPos + currentPos;
+			body.GetComponentInChildren<Animator>().enabled = false;
+			body.transform.position = startPos + currentPos;
 			currentPos += spacing;
 
-			b.RigHead(h);
+			body.RigHead(head);
 
-			Clothing c = PrefabFactory.Instance.CreateClothingPrefab(ids[i]).GetComponent<Clothing>();
+			Clothing clothing = PrefabFactory.Instance.CreateClothingPrefab(ids[i]).GetComponent<Clothing>();
 
-			b.RigClothing(c, true);
+			body.RigClothing(clothing, true);
 
-			testTransforms.Add(b.transform);
+			testTransforms.Add(body.transform);
 
-			foreach (MeshRenderer r in b.GetComponentsInChildren<MeshRenderer>()) {
+			foreach (MeshRenderer r in body.GetComponentsInChildren<MeshRenderer>()) {
 				r.receiveShadows = false;
 			}
 		}

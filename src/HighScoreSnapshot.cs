@@ -132,22 +132,22 @@ public class HighScoreSnapshot : MonoBehaviour
 		}
 
 		lastRank = rank;
-		Head h = Head.Create(headId);
-		Body b = h.CreateBody();
+		Head head = Head.Create(headId);
+		Body body = head.CreateBody();
 
-		b.GetComponentInChildren<Animator>().SetTrigger("Snapshot");
+		body.GetComponentInChildren<Animator>().SetTrigger("Snapshot");
 		// Maps rank linearly from 10 down to 1 onto poses 0..5, clamped: rank 10 or worse gives 0,
 		// rank 1 gives 5, rank 5 gives round(2.78) = 3.
 		int pose = Mathf.RoundToInt(Mathf.Lerp(0, 5, Mathf.Clamp01(Mathf.InverseLerp(10, 1, rank))));
-		b.GetComponentInChildren<Animator>().SetInteger("Pose", pose);
+		body.GetComponentInChildren<Animator>().SetInteger("Pose", pose);
 
-		b.transform.SetParent(bodyParent);
-		b.transform.localScale = Vector3.one;
-		b.transform.localPosition = Vector3.zero;
-		b.transform.localRotation = Quaternion.identity;
-		b.RigHead(h);
+		body.transform.SetParent(bodyParent);
+		body.transform.localScale = Vector3.one;
+		body.transform.localPosition = Vector3.zero;
+		body.transform.localRotation = Quaternion.identity;
+		body.RigHead(head);
 
-		b.RigAimUpPivot();
+		body.RigAimUpPivot();
 
 		if (armor != null)
 		{
@@ -159,11 +159,11 @@ public class HighScoreSnapshot : MonoBehaviour
 					//Do all parts
 					foreach (var aPart in aGroup.clothingParts)
 					{
-						Clothing c = PrefabFactory.Instance.CreateClothingPrefab(aPart.id).GetComponent<Clothing>();
-						if (c != null)
+						Clothing clothing = PrefabFactory.Instance.CreateClothingPrefab(aPart.id).GetComponent<Clothing>();
+						if (clothing != null)
 						{
-							c.type = aGroup.type;
-							b.RigClothing(c, first, true);
+							clothing.type = aGroup.type;
+							body.RigClothing(clothing, first, true);
 							first = false;
 						}
 					}
@@ -193,10 +193,10 @@ public class HighScoreSnapshot : MonoBehaviour
 			// An empty or all-null gun list leaves the body unarmed.
 			if (gList.Count > 0 && gList[0] != null)
 			{
-				Weapon w = Weapon.CreateFromDescriptor(gList[0]);
-				if (w != null)
+				Weapon weapon = Weapon.CreateFromDescriptor(gList[0]);
+				if (weapon != null)
 				{
-					b.RigWeapon(w);
+					body.RigWeapon(weapon);
 				}
 			}
 		}
@@ -204,22 +204,22 @@ public class HighScoreSnapshot : MonoBehaviour
 		// Poses 4 and 5 (ranks about 2 and better) set skipNormalStart on the head.
 		if (pose >= 4)
 		{
-			b.GetComponentInChildren<Head>().skipNormalStart = true;
+			body.GetComponentInChildren<Head>().skipNormalStart = true;
 		}
 
-		b.ShowShootingHead();
+		body.ShowShootingHead();
 
-		StartCoroutine(WaitThenTakeSnapshot(b));
+		StartCoroutine(WaitThenTakeSnapshot(body));
 	}
 
 	/// <summary>
 	/// Waits one frame so the new body is fully set up before it is moved to the snapshot layer,
 	/// then a further 0.15 s for the animator to reach the pose before rendering.
 	/// </summary>
-	IEnumerator WaitThenTakeSnapshot(Body b)
+	IEnumerator WaitThenTakeSnapshot(Body body)
 	{
 		yield return new WaitForEndOfFrame();
-		Util.SetLayerRecursively(b.gameObject, LayerMask.NameToLayer("HighScoreSnapshot"));
+		Util.SetLayerRecursively(body.gameObject, LayerMask.NameToLayer("HighScoreSnapshot"));
 		yield return new WaitForSeconds(0.15f);
 		TakeSnapshot();
 	}
