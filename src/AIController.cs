@@ -652,14 +652,14 @@ public class AIController : SimpleFSM {
 					numResults = colliderArray_watchForTargets.Length;
 				}
 				for (int i = 0; i < numResults; i++) {
-					NetworkedPlayer np;
-					if (dm.TryGet<NetworkedPlayer>(colliderArray_watchForTargets[i], out np)) {
-						if (np == null || np == aiPlayer || !np.IsAlive() || np.isDead || np.IsTeammate(aiPlayer)) {
+					NetworkedPlayer player;
+					if (dm.TryGet<NetworkedPlayer>(colliderArray_watchForTargets[i], out player)) {
+						if (player == null || player == aiPlayer || !player.IsAlive() || player.isDead || player.IsTeammate(aiPlayer)) {
 							continue;
 						}
-						float dist = Vector3.SqrMagnitude(np.transform.position - transform.position);
+						float dist = Vector3.SqrMagnitude(player.transform.position - transform.position);
 						if (dist < closestDistance) {
-							closestPlayer = np;
+							closestPlayer = player;
 							closestDistance = dist;
 						}
 					}
@@ -1043,13 +1043,13 @@ public class AIController : SimpleFSM {
 				numResults = colliderArray_flee.Length;
 			}
 			for (int i = 0; i < numResults; i++) {
-				NetworkedPlayer np;
-				if (dm.TryGet<NetworkedPlayer>(colliderArray_flee[i], out np)) {
-					if (np == null || np == aiPlayer || !np.IsAlive() || np.isDead) {
+				NetworkedPlayer player;
+				if (dm.TryGet<NetworkedPlayer>(colliderArray_flee[i], out player)) {
+					if (player == null || player == aiPlayer || !player.IsAlive() || player.isDead) {
 						continue;
 					}
 					// Sum of offsets to nearby players; its reverse points away from the group.
-					vecToPlayers += (np.transform.position - transform.position);
+					vecToPlayers += (player.transform.position - transform.position);
 					numPlayers++;
 				}
 			}
@@ -1285,14 +1285,14 @@ public class AIController : SimpleFSM {
 				numResults = colliderArray_watchForTargets.Length;
 			}
 			for (int i = 0; i < numResults; i++) {
-				NetworkedPlayer np;
-				if (dm.TryGet<NetworkedPlayer>(colliderArray_watchForTargets[i], out np)) {
-					if (np == null || np == aiPlayer || !np.IsAlive() || np.isDead || np.IsTeammate(aiPlayer)) {
+				NetworkedPlayer player;
+				if (dm.TryGet<NetworkedPlayer>(colliderArray_watchForTargets[i], out player)) {
+					if (player == null || player == aiPlayer || !player.IsAlive() || player.isDead || player.IsTeammate(aiPlayer)) {
 						continue;
 					}
-					float dist = Vector3.SqrMagnitude(np.transform.position - transform.position);
+					float dist = Vector3.SqrMagnitude(player.transform.position - transform.position);
 					if (dist < closestDistance) {
-						closestPlayer = np;
+						closestPlayer = player;
 						closestDistance = dist;
 					}
 				}

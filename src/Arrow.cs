@@ -23,12 +23,12 @@ public class Arrow : MonoBehaviour {
 	}
 
 	public void FixScreenPositioning() {
-		NetworkedPlayer p = NetworkedPlayer.myPlayer;
+		NetworkedPlayer player = NetworkedPlayer.myPlayer;
 		Camera cam = Camera.main;
-		bool show = p != null && cam != null && p.IsAlive() && !PlayAreaWall.IsInArea(p.transform.position);
+		bool show = player != null && cam != null && player.IsAlive() && !PlayAreaWall.IsInArea(player.transform.position);
 		arrow.gameObject.SetActive(show);
 		if (!show) return;
-		Vector3 from = cam.WorldToScreenPoint(p.transform.position);
+		Vector3 from = cam.WorldToScreenPoint(player.transform.position);
 		Vector2 dir = ((Vector2)(cam.WorldToScreenPoint(PlayAreaWall.playZoneCenter) - from)).normalized;
 		arrow.position = from + (Vector3)(dir * distance);
 		arrow.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg);

@@ -26,10 +26,10 @@ public class EdgeMarkerController : MonoBehaviour {
 	void LateUpdate() {
 		Camera cam = Camera.main;
 		for (int i = 0; i < markers.Length; i++) {
-			NetworkedPlayer p = players[i];
+			NetworkedPlayer player = players[i];
 			bool show = false;
-			if (cam != null && p != null && p != NetworkedPlayer.myPlayer && p.IsAlive()) {
-				Vector3 screenPoint = cam.WorldToScreenPoint(p.transform.position);
+			if (cam != null && player != null && player != NetworkedPlayer.myPlayer && player.IsAlive()) {
+				Vector3 screenPoint = cam.WorldToScreenPoint(player.transform.position);
 				show = screenPoint.z < 0 || screenPoint.x < 0 || screenPoint.y < 0 || screenPoint.x > Screen.width || screenPoint.y > Screen.height;
 				markers[i].rectTransform.position = new Vector3(Mathf.Clamp(screenPoint.x, margin, Screen.width - margin), Mathf.Clamp(screenPoint.y, margin, Screen.height - margin), 0);
 			}
