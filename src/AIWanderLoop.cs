@@ -33,12 +33,12 @@ public class AIWanderLoop : MonoBehaviour {
 		for (int i=0; i<nodes.Length; i++) {
 			if (nodes[i] == fromNode) {
 				for (int j=1; j<nodes.Length; j++) {
-					int l = (i+j) % nodes.Length;
-					if (l == i) {
+					int candidate = (i+j) % nodes.Length;
+					if (candidate == i) {
 						break;
 					}
-					if (PlayAreaWall.IsInArea(nodes[l].transform.position, safeZoneOnly)) {
-						return nodes[l];
+					if (PlayAreaWall.IsInArea(nodes[candidate].transform.position, safeZoneOnly)) {
+						return nodes[candidate];
 					}
 				}
 			}
@@ -51,12 +51,12 @@ public class AIWanderLoop : MonoBehaviour {
 				for (int j=1; j<nodes.Length; j++) {
 					// Adding nodes.Length keeps the left operand non-negative, since C# % keeps
 					// the dividend's sign. For example, i=0, j=1, 5 nodes gives 4.
-					int l = (i-j + nodes.Length) % nodes.Length;
-					if (l == i) {
+					int candidate = (i-j + nodes.Length) % nodes.Length;
+					if (candidate == i) {
 						break;
 					}
-					if (PlayAreaWall.IsInArea(nodes[l].transform.position, safeZoneOnly)) {
-						return nodes[l];
+					if (PlayAreaWall.IsInArea(nodes[candidate].transform.position, safeZoneOnly)) {
+						return nodes[candidate];
 					}
 				}
 			}

@@ -95,23 +95,23 @@ public class Body : BodyPart
 	}
 
 	private Weapon weapon;
-	public void RigWeapon(Weapon g) {
+	public void RigWeapon(Weapon newWeapon) {
 		// Recycles any weapon already under the aim pivot so only one stays rigged.
 		foreach(Weapon riggedWeapon in aimUpPivot.GetComponentsInChildren<Weapon>()) {
 			riggedWeapon.Recycle();
 		}
-		g.HideIcon();
+		newWeapon.HideIcon();
 		// Parents to the arm first to zero the local transform in arm space, then reparents to
 		// weaponPivot keeping that world pose.
-		g.transform.SetParent(armRightFemale != null ? armRightFemale : aimUpPivot);
-		g.transform.localScale = Vector3.one;
-		g.transform.localRotation = Quaternion.identity;
-		g.transform.localPosition = Vector3.zero;
-		g.transform.SetParent(weaponPivot, true);
+		newWeapon.transform.SetParent(armRightFemale != null ? armRightFemale : aimUpPivot);
+		newWeapon.transform.localScale = Vector3.one;
+		newWeapon.transform.localRotation = Quaternion.identity;
+		newWeapon.transform.localPosition = Vector3.zero;
+		newWeapon.transform.SetParent(weaponPivot, true);
 
-		g.RigClothing(bodyPivot, male);
+		newWeapon.RigClothing(bodyPivot, male);
 
-		foreach(LaserPointer pointer in g.GetComponentsInChildren<LaserPointer>()) {
+		foreach(LaserPointer pointer in newWeapon.GetComponentsInChildren<LaserPointer>()) {
 			pointer.Show();
 		}
 
@@ -119,7 +119,7 @@ public class Body : BodyPart
 		// are in the search.
 		ResolveAttackTransform();
 
-		weapon = g;
+		weapon = newWeapon;
 
 		HideWeaponTrail();
         Util.MaximizeBoundsForAR(this.gameObject);

@@ -32,18 +32,18 @@ public class ClothingPickup : WorldPickup
 		foreach (Clothing.Type t in droppedTypes)
 			if (PrefabFactory.Instance.AllClothingIds(t).Count > 0)
 				types.Add(t);
-		Clothing.ClothingComboDescriptor d = new Clothing.ClothingComboDescriptor { rarity = rarity };
+		Clothing.ClothingComboDescriptor descriptor = new Clothing.ClothingComboDescriptor { rarity = rarity };
 		if (types.Count == 0)
-			return d;
-		d.type = types[Random.Range(0, types.Count)];
-		List<string> ids = PrefabFactory.Instance.AllClothingIds(d.type);
-		d.clothingParts = new[] { new Clothing.ClothingDescriptor { id = ids[Random.Range(0, ids.Count)] } };
+			return descriptor;
+		descriptor.type = types[Random.Range(0, types.Count)];
+		List<string> ids = PrefabFactory.Instance.AllClothingIds(descriptor.type);
+		descriptor.clothingParts = new[] { new Clothing.ClothingDescriptor { id = ids[Random.Range(0, ids.Count)] } };
 		float low = (int)rarity / 3f, stat = Random.Range(low, low + 1f / 3f);
-		if (d.type == Clothing.Type.SHOES)
-			d.speedStat = stat;
-		else if (d.type != Clothing.Type.BACKPACK)
-			d.armorStat = stat;
-		return d;
+		if (descriptor.type == Clothing.Type.SHOES)
+			descriptor.speedStat = stat;
+		else if (descriptor.type != Clothing.Type.BACKPACK)
+			descriptor.armorStat = stat;
+		return descriptor;
 	}
 
 	public override void OnPhotonPlayerConnected(PhotonPlayer newPlayer)

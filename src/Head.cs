@@ -138,9 +138,9 @@ public class Head : BodyPart
     public void TryUnlockByCount(UnlockType unlockType, int count)
     {
         // Any one matching definition unlocks the head; the rest are not checked.
-        foreach (UnlockDefinition i in unlockDefinitions)
+        foreach (UnlockDefinition definition in unlockDefinitions)
         {
-            if (i.UnlockByCount(unlockType, count))
+            if (definition.UnlockByCount(unlockType, count))
             {
                 Unlock();
                 return;
@@ -152,9 +152,9 @@ public class Head : BodyPart
 
     public void TryUnlockByIdentifier(UnlockType unlockType, string identifier)
     {
-        foreach (UnlockDefinition i in unlockDefinitions)
+        foreach (UnlockDefinition definition in unlockDefinitions)
         {
-            if (i.UnlockByIdentifier(unlockType, identifier))
+            if (definition.UnlockByIdentifier(unlockType, identifier))
             {
                 Unlock();
                 return;

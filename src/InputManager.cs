@@ -223,7 +223,7 @@ public class InputManager : MonoBehaviour
 
 		// Both screen points are projected onto the horizontal plane y = -10 so the drag becomes a
 		// world-space XZ offset independent of screen size.
-		Plane p = new Plane(Vector3.up, Vector3.down * 10);
+		Plane plane = new Plane(Vector3.up, Vector3.down * 10);
 
 		// In AR mode the camera is scaled into world space for the raycasts and restored right
 		// after; the pair must stay balanced.
@@ -233,16 +233,16 @@ public class InputManager : MonoBehaviour
 		}
 
 		Vector3 start = Vector3.zero;
-		float d;
+		float distance;
 		Ray ray = Camera.main.ScreenPointToRay(moveStart_screen);
-		// A ray parallel to the plane gives d = 0, so that point collapses to the camera position.
-		p.Raycast(ray, out d);
-		start = ray.GetPoint(d);
+		// A ray parallel to the plane gives distance = 0, so that point collapses to the camera position.
+		plane.Raycast(ray, out distance);
+		start = ray.GetPoint(distance);
 
 		Vector3 cur = Vector3.zero;
 		ray = Camera.main.ScreenPointToRay(curMove_screen);
-		p.Raycast(ray, out d);
-		cur = ray.GetPoint(d);
+		plane.Raycast(ray, out distance);
+		cur = ray.GetPoint(distance);
 
 		if (GameController.arMode)
 		{
@@ -289,7 +289,7 @@ public class InputManager : MonoBehaviour
 			return ret;
 		}
 
-		Plane p = new Plane(Vector3.up, Vector3.down * 10);
+		Plane plane = new Plane(Vector3.up, Vector3.down * 10);
 
 		if (GameController.arMode)
 		{
@@ -297,14 +297,14 @@ public class InputManager : MonoBehaviour
 		}
 
 		Vector3 start, cur;
-		float d;
+		float distance;
 		Ray ray = Camera.main.ScreenPointToRay(attackStart_screen);
-		p.Raycast(ray, out d);
-		start = ray.GetPoint(d);
+		plane.Raycast(ray, out distance);
+		start = ray.GetPoint(distance);
 
 		ray = Camera.main.ScreenPointToRay(curAttack_screen);
-		p.Raycast(ray, out d);
-		cur = ray.GetPoint(d);
+		plane.Raycast(ray, out distance);
+		cur = ray.GetPoint(distance);
 
 		if (GameController.arMode)
 		{
