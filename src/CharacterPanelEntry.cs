@@ -60,18 +60,15 @@ public class CharacterPanelEntry : MonoBehaviour {
         previewBody.transform.localRotation = Quaternion.Euler(0, -15, 0);
         previewBody.transform.localScale = Vector3.one;
 
-        MeshRenderer[] renderers = GetComponentsInChildren<MeshRenderer>();
-
-        foreach (MeshRenderer r in renderers) {
+        foreach (MeshRenderer r in GetComponentsInChildren<MeshRenderer>()) {
             r.receiveShadows = false;
             r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         }
 
         Util.SetLayerRecursively(previewBody.gameObject, LayerMask.NameToLayer("UI"));
 
-        Animator[] anims = previewBody.GetComponentsInChildren<Animator>();
         // Animators are turned off so the preview stays in its static pose.
-        foreach (var an in anims) {
+        foreach (var an in previewBody.GetComponentsInChildren<Animator>()) {
             an.enabled = false;
         }
 
