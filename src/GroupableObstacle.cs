@@ -35,8 +35,7 @@ public class GroupableObstacle : MonoBehaviour
 
             // The box is half those extents, scaled 10% larger so touching neighbours overlap,
             // e.g. size 2 gives half-extent 1.1, and it is turned to the original rotation.
-            var nearbyColls = Physics.OverlapBox(collider.bounds.center, rotLessBounds.size * 0.5f * 1.1f, oldRotation, 1 << LayerMask.NameToLayer("Obstacles"));
-            foreach (var c in nearbyColls)
+            foreach (var c in Physics.OverlapBox(collider.bounds.center, rotLessBounds.size * 0.5f * 1.1f, oldRotation, 1 << LayerMask.NameToLayer("Obstacles")))
             {
                 if (!grouping.Contains(c))
                 {
