@@ -643,18 +643,18 @@ public class FireEffect : MonoBehaviour
                                                                     startRotation * Quaternion.Euler(0.0f, UnityEngine.Random.Range(-1.0f, 1.0f) * (descriptor._actualAngle * Mathf.Clamp01(Mathf.InverseLerp(0.0f, 2.0f, Time.time - shootStartTime))), 0.0f)
                                                                     );
 
-                        BulletTracer init = instance.GetComponent<BulletTracer>();
-                        if (init != null)
+                        BulletTracer pooledTracer = instance.GetComponent<BulletTracer>();
+                        if (pooledTracer != null)
                         {
-                            init.shooter = shooter;
+                            pooledTracer.shooter = shooter;
                             // Tracers take the damage set in SetGunDescriptor, which includes the
                             // server-side multiplier, while CreateProjectile gets the raw
                             // _actualDamage.
-                            init.damage = damage;
-                            init.silenced = descriptor.silenced;
-                            init.gunDescriptor = descriptor;
-                            init.Init();
-                            init.Cast(isAuthority, raycastHitsArray, raycastHitsSorted);
+                            pooledTracer.damage = damage;
+                            pooledTracer.silenced = descriptor.silenced;
+                            pooledTracer.gunDescriptor = descriptor;
+                            pooledTracer.Init();
+                            pooledTracer.Cast(isAuthority, raycastHitsArray, raycastHitsSorted);
                         }
                         break;
 
@@ -696,15 +696,15 @@ public class FireEffect : MonoBehaviour
                         // shots at angle 15 fan -15, -7.5, 0, 7.5, 15.
                         var instance = ObjectPoolManager.CreatePooled(tracer.gameObject, startPosition, startRotation * Quaternion.Euler(0.0f, ((i / (float)(descriptor.spreadShots - 1)) - 0.5f) * descriptor._actualAngle * 2.0f, 0.0f));
 
-                        BulletTracer init = instance.GetComponent<BulletTracer>();
-                        if (init != null)
+                        BulletTracer pooledTracer = instance.GetComponent<BulletTracer>();
+                        if (pooledTracer != null)
                         {
-                            init.shooter = shooter;
-                            init.damage = damage;
-                            init.silenced = descriptor.silenced;
-                            init.gunDescriptor = descriptor;
-                            init.Init();
-                            init.Cast(isAuthority, raycastHitsArray, raycastHitsSorted);
+                            pooledTracer.shooter = shooter;
+                            pooledTracer.damage = damage;
+                            pooledTracer.silenced = descriptor.silenced;
+                            pooledTracer.gunDescriptor = descriptor;
+                            pooledTracer.Init();
+                            pooledTracer.Cast(isAuthority, raycastHitsArray, raycastHitsSorted);
                         }
                         break;
 
