@@ -102,19 +102,19 @@ public class InputManager : MonoBehaviour
 		attackIndex = -1;
 	}
 
-	void OnTouchStart(Gesture g)
+	void OnTouchStart(Gesture gesture)
 	{
 		// The screen is split at half width: touches on the left steer, on the right aim; each
 		// side tracks one finger until it lifts.
-		var touchPos = g.NormalizedPosition();
+		var touchPos = gesture.NormalizedPosition();
 		if (touchPos.x < 0.5f)
 		{
 			//left stick
 			if (moveIndex == -1)
 			{
-				moveStart_screen = curMove_screen = g.position;
+				moveStart_screen = curMove_screen = gesture.position;
 				moveStart = curMove = touchPos;
-				moveIndex = g.fingerIndex;
+				moveIndex = gesture.fingerIndex;
 
 				//set the little interface that appears
 				leftOrigin.SetActive(true);
@@ -129,9 +129,9 @@ public class InputManager : MonoBehaviour
 			//right stick
 			if (attackIndex == -1)
 			{
-				attackStart_screen = curAttack_screen = g.position;
+				attackStart_screen = curAttack_screen = gesture.position;
 				attackStart = curAttack = touchPos;
-				attackIndex = g.fingerIndex;
+				attackIndex = gesture.fingerIndex;
 
 				//set the little interface that appears
 				rightOrigin.SetActive(true);
@@ -146,19 +146,19 @@ public class InputManager : MonoBehaviour
 		}
 	}
 
-	void OnTouchMove(Gesture g)
+	void OnTouchMove(Gesture gesture)
 	{
-		var touchPos = g.NormalizedPosition();
-		if (g.fingerIndex == moveIndex)
+		var touchPos = gesture.NormalizedPosition();
+		if (gesture.fingerIndex == moveIndex)
 		{
-			curMove_screen = g.position;
+			curMove_screen = gesture.position;
 			curMove = touchPos;
 			SetScreenPos(leftThumb.transform, curMove, leftOrigin.transform, thumbUiRadius);
 			moveDragged = true;
 		}
-		else if (g.fingerIndex == attackIndex)
+		else if (gesture.fingerIndex == attackIndex)
 		{
-			curAttack_screen = g.position;
+			curAttack_screen = gesture.position;
 			curAttack = touchPos;
 			SetScreenPos(rightThumb.transform, curAttack, rightOrigin.transform, thumbUiRadius);
 			attackDragged = true;
@@ -177,9 +177,9 @@ public class InputManager : MonoBehaviour
 		}
 	}
 
-	public void OnTouchEnd(Gesture g)
+	public void OnTouchEnd(Gesture gesture)
 	{
-		if (g.fingerIndex == moveIndex)
+		if (gesture.fingerIndex == moveIndex)
 		{
 			moveIndex = -1;
 			moveStart = curMove = Vector2.zero;
@@ -188,7 +188,7 @@ public class InputManager : MonoBehaviour
 			leftOrigin.transform.localPosition = leftThumb.transform.localPosition = leftDefaultPos;
 
 		}
-		else if (g.fingerIndex == attackIndex)
+		else if (gesture.fingerIndex == attackIndex)
 		{
 			attackIndex = -1;
 			attackStart = curAttack = Vector2.zero;
