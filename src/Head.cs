@@ -138,9 +138,9 @@ public class Head : BodyPart
     public void TryUnlockByCount(UnlockType unlockType, int count)
     {
         // Any one matching definition unlocks the head; the rest are not checked.
-        foreach (UnlockDefinition definition in unlockDefinitions)
+        foreach (UnlockDefinition i in unlockDefinitions)
         {
-            if (definition.UnlockByCount(unlockType, count))
+            if (i.UnlockByCount(unlockType, count))
             {
                 Unlock();
                 return;
@@ -152,9 +152,9 @@ public class Head : BodyPart
 
     public void TryUnlockByIdentifier(UnlockType unlockType, string identifier)
     {
-        foreach (UnlockDefinition definition in unlockDefinitions)
+        foreach (UnlockDefinition i in unlockDefinitions)
         {
-            if (definition.UnlockByIdentifier(unlockType, identifier))
+            if (i.UnlockByIdentifier(unlockType, identifier))
             {
                 Unlock();
                 return;
